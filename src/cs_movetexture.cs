@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class cs_movetexture : MonoBehaviour {
+
+	public float x;
+	public float y;
+	private float mx;
+	private float my;
+	public Material _material;
+
+	void Awake(){
+		var offs = _material.GetTextureOffset ("_MainTex");
+		mx = offs.x;
+		my = offs.y;
+	}
+	// Update is called once per frame
+	void Update () {
+		
+		float timer = Time.deltaTime;
+
+		mx += timer * x;
+		my += timer * y;
+
+		_material.SetTextureOffset ("_MainTex", new Vector2 (mx, my));
+	}
+}

@@ -1,0 +1,213 @@
+using UnityEngine;
+
+public class mCarController2 : Photon.MonoBehaviour
+{
+    #region video
+    private float positionX = 404;
+    private float distToNextPosition = 1;
+    public float newDistance;
+    public bool isMe;
+    private Transform tr;
+    public float velocity;
+    private float sideVelocity;
+
+    private float offsetTime = 1;
+    private float newPositionX;
+
+    private bool isPrint = false;
+    public float lerpTemp = 0.01f;
+    private float radius = 0.5f;
+
+
+    private bool isCanGo = false;
+
+    public int idCar;
+    private void Awake()
+    {
+        tr = this.transform;
+        if (!isMe)
+        {
+            defaultRotate = exterier.localEulerAngles;
+        }
+    }
+
+    // Use this for initialization
+    void Start()
+    {
+        velocity = 20;
+        newPositionX = tr.position.x;
+        oldPositionX = newPositionX;
+        fixedPosition = tr.position;
+        oldFixedPositionZ = fixedPosition.z;
+
+        Main.OnResume += Resume;
+
+        if (DataTransfer.Inst.multiplayerMode == MultiplayerMode.FREE)
+        {
+            isCanGo = true;
+        }
+    }
+
+    void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+    {
+        float _newDistance = Main.car.distForCenter;
+        float _velocity = Main.car.velocity;
+        float _newPositionX = tr.position.x;
+        float _sideVelocity = Main.car.GetSideAcceleration();
+
+        stream.Serialize(ref _newDistance);
+        stream.Serialize(ref _velocity);
+        stream.Serialize(ref _newPositionX);
+        stream.Serialize(ref _sideVelocity);
+
+        if (stream.isReading)
+        {
+            double deltaTime = PhotonNetwork.time - info.timestamp;
+            newDistance = _newDistance + (isCanGo ? (float)deltaTime * _velocity : 0);
+            newPositionX = _newPositionX;
+            oldVelocity = velocity;
+            velocity = _velocity;
+            sideVelocity = _sideVelocity;
+        }
+    }
+
+    private float oldVelocity;
+
+    float temp = 0;
+    private Vector3 fixedPosition;
+    private float deltaPositionZ;
+    private float oldFixedPositionZ;
+    private float tergetPosition;
+    private int deltaPositionCount = 1;
+
+    private void FixedUpdate()
+    {
+
+        if (!isMe)
+        {
+            if (isCanGo)
+            {
+                newDistance += velocity * Time.fixedDeltaTime;
+            }
+            else if (DataTransfer.Inst.multiplayerMode != MultiplayerMode.FREE)
+            {
+                fixedPosition.z = Mathf.Lerp(fixedPosition.z, 0, Time.fixedDeltaTime);
+            }
+
+            fixedPosition.x = Mathf.MoveTowards(fixedPosition.x, newPositionX, (Mathf.Abs(fixedPosition.x - newPositionX) + 0.01f) * Time.fixedDeltaTime * tempPosX);
+
+            tergetPosition = PhotonManagerGame.center.position.z + newDistance;
+
+
+
+            if (DataTransfer.Inst.multiplayerMode == MultiplayerMode.FREE)
+            {
+                if (tergetPosition < - PhotonManagerGame.distanceCycle * 0.5f)
+                {
+                    tergetPosition += PhotonManagerGame.distanceCycle;
+                }
+                else if (tergetPosition > PhotonManagerGame.distanceCycle * 0.5f)
+                {
+                    tergetPosition -= PhotonManagerGame.distanceCycle;
+                }
+                
+                float newPositionZ = Mathf.Lerp(fixedPosition.z, tergetPosition - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
+                fixedPosition.z = newPositionZ;
+            
+                deltaPositionCount++;
+                if (Mathf.Abs(fixedPosition.z - tergetPosition) > 500)
+                {
+                    fixedPosition.z = tergetPosition;
+                    tr.position = fixedPosition;
+                }
+                
+            }
+            else
+            {
+                if (isCanGo)
+                {
+                    float newPositionZ = Mathf.Lerp(fixedPosition.z, PhotonManagerGame.center.position.z + newDistance - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
+                    fixedPosition.z = newPositionZ;
+                }
+
+                deltaPositionCount++;
+            }
+
+        }
+    }
+
+    public float tempDist = 1;
+    public float tempPosX = 5;
+    public float tempLerpRace = 0.7f;
+
+    void Update()
+    {
+        if (!isMe)
+        {
+            positionX = Mathf.MoveTowards(tr.position.x, newPositionX, (Mathf.Abs(tr.position.x - newPositionX) + 0.01f) * Time.deltaTime * tempPosX);
+            
+            if (DataTransfer.Inst.multiplayerMode == MultiplayerMode.FREE)
+            {
+                tr.position += Vector3.forward * (fixedPosition.z - tr.position.z) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime
+                                + Vector3.right * (fixedPosition.x - tr.position.x) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime;
+            }
+            else
+            {
+                tr.position += Vector3.forward * (fixedPosition.z - tr.position.z) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime
+                                + Vector3.right * (fixedPosition.x - tr.position.x) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime;
+            }
+
+            WheelUpdate();
+            BodyUpdate();
+        }
+    }
+
+    void LateUpdate()
+    {
+        deltaPositionCount = 1;
+    }
+
+    public Transform[] wheels;
+    private void WheelUpdate()
+    {
+        for (int i = 0; i < wheels.Length; i++)
+        {
+            wheels[i].Rotate(velocity / (Mathf.PI * radius), 0, 0);
+        }
+    }
+
+    [SerializeField] Transform exterier;
+    public Vector3 defaultRotate;
+
+    float acceleration;
+    float sideAcceleration;
+    float oldPositionX;
+    private void BodyUpdate()
+    {
+        acceleration = Mathf.Clamp(Mathf.Lerp(acceleration, (oldVelocity - velocity) * 1.1f, 0.2f), -3, 3);
+        sideAcceleration = Mathf.Lerp(sideAcceleration, oldPositionX - tr.position.x, 0.15f);
+
+        exterier.localEulerAngles = defaultRotate  + new Vector3(acceleration , 0, sideAcceleration * -30);
+        tr.localEulerAngles = new Vector3(tr.localEulerAngles.x, sideAcceleration * -40, tr.localEulerAngles.z);
+
+        oldPositionX = tr.position.x;
+    }
+
+    private void Resume()
+    {
+        isCanGo = true;
+    }
+    #endregion
+
+    void OnDestroy()
+    {
+        if (DataTransfer.Inst.modeType == ModeType.ONLINE)
+        {
+            MapLine mapLime;
+            if (mapLime = FindObjectOfType<MapLine>())
+            {
+                mapLime.RemotePlayer(photonView.viewID);
+            }
+        }
+    }
+}
