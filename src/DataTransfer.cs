@@ -33,3 +33,7 @@ class DataTransfer
 	public int careerMissionId;
 	public float[] careerValues = new float[3];
 }
+
+public enum ModeType { FREE_RIDE, TO_FINISH, PURSUIT, ONLINE, CAREER, ON_TIME }
+
+public enum CareerMissionType { OnTime, Overtake, NoDamage, ToDialScore }

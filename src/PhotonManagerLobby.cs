@@ -310,3 +310,5 @@ public class DataUser
         idLobby = _idLobby;
     }
 }
+
+public enum MultiplayerMode { FREE, RACE, DRAG, DROPOUT, NONE, null_value }

@@ -2,6 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void MethodPopUp();
+
 /// <summary>
 /// Dialog box in three forms: info with one button, confirm with two, and text input. Callers find
 /// the single instance with FindObjectOfType.

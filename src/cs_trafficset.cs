@@ -8,6 +8,8 @@ using SimpleJSON;
 /// </summary>
 public class cs_trafficset : MonoBehaviour
 {
+    public enum State { Drive, Brake, ChangePosition, Acceleration }
+
     public float Speed;
     public float SideSpeed;
 

@@ -7,7 +7,7 @@ using System.Text;
 /// Drives the menu and garage: car switching, stat bars, tuning and paint purchases, with per-car
 /// settings stored through PrefsJSON.
 /// </summary>
-public class cs_mainmenu : MonoBehaviour {
+public class cs_main : MonoBehaviour {
 	public Windows window  = Windows.Main;
 	public Windows oldWin = Windows.Main;
 	public enum Windows{
@@ -434,4 +434,74 @@ public CarManager Manager;
 		  }
 		  return new Color32(r,g,b,a);
 	 }
+
+	/// <summary>
+	/// Address of the game server, from the text resource System/Server; callers append the
+	/// request's file name.
+	/// </summary>
+	public static string url_server = ((TextAsset)Resources.Load("System/Server", typeof(TextAsset))).text.Trim();
+	public static string url_googleplay { get { return "https://play.google.com/store/apps/details?id=" + Application.identifier; } }
+	public static string Identifier { get { return SystemInfo.deviceUniqueIdentifier; } }
+	public static string lastloadlevel;
+	public static int adscountloader;
+
+	/// <summary>
+	/// Every level goes through the loading scene, which reads "_loadlevel" and "_ismp".
+	/// </summary>
+	public static void LoadLevel(string level, bool isMultiplayer)
+	{
+		PlayerPrefs.SetString("_loadlevel", level);
+		PlayerPrefs.SetString("_ismp", isMultiplayer.ToString());
+		lastloadlevel = level;
+		SceneManager.LoadScene("scene_Load");
+	}
+
+	public static string RandomColorHEX()
+	{
+		return colorToHex(UnityEngine.Random.ColorHSV());
+	}
+
+	/// <summary>
+	/// The server's reply format: key→value pairs joined by ↔.
+	/// </summary>
+	public static System.Collections.Hashtable LsToHashTable(string line)
+	{
+		System.Collections.Hashtable hs = new System.Collections.Hashtable();
+		foreach (string item in line.Split('↔'))
+		{
+			string[] sub = item.Split('→');
+			if (sub.Length == 2)
+				hs[sub[0]] = sub[1];
+		}
+		return hs;
+	}
+
+	/// <summary>
+	/// Tells the server the player is online; the reply is handled in [F].
+	/// </summary>
+	public static void SendOnline()
+	{
+	}
+
+	/// <summary>
+	/// A free-ride score for the leaderboard.
+	/// </summary>
+	public static void SendScoreFreeride(int score)
+	{
+		new WWW(url_server + "RTDO_sendscore.php?deviceid=" + Identifier + "&mode=free&score=" + score);
+	}
+
+	/// <summary>
+	/// Race points for the leaderboard and medals: 3 for first place down to 1 for third.
+	/// </summary>
+	public static void SendScoreRace(int points)
+	{
+		new WWW(url_server + "RTDO_sendscore.php?deviceid=" + Identifier + "&mode=race&score=" + points);
+	}
+
+	public static Sprite Base64ToSprite(string base64)
+	{
+		Texture2D texture = TextureScale.Base64ToTexture2D(base64);
+		return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+	}
 }

@@ -1,0 +1,59 @@
+using UnityEngine;
+
+/// <summary>
+/// Script of the first scene: counts the launch, creates the save on a first run or checks it on
+/// later ones, and goes on to the main menu. Its object lives on, so the save's hash is written
+/// again whenever the game pauses or quits.
+/// </summary>
+public class sc_FisrtScene : MonoBehaviour
+{
+    /// <summary>
+    /// True once per start, until cs_player has shown its prompt.
+    /// </summary>
+    public static bool isLaunch;
+
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+        isLaunch = true;
+        PlayerPrefs.SetInt("launch", PlayerPrefs.GetInt("launch", 0) + 1);
+
+        cs_updategame update = GetComponent<cs_updategame>();
+        if (!PlayerPrefs.HasKey("data"))
+        {
+            update.CreateJSON();
+            update.UpdateJSON();
+            PlayerPrefs.SetInt("ScreenW", Screen.width);
+            PlayerPrefs.SetInt("ScreenH", Screen.height);
+            PrefsJSON.Md5Check("save");
+        }
+        else
+        {
+            // A save edited outside the game wipes the prefs and quits.
+            if (!PrefsJSON.Md5Check("check"))
+            {
+                enabled = false;
+                return;
+            }
+            update.UpdateJSON();
+        }
+    }
+
+    void Start()
+    {
+        cs_main.LoadLevel("MainMenu", false);
+    }
+
+    void OnApplicationPause(bool pause)
+    {
+        if (pause)
+        {
+            PrefsJSON.Md5Check("save");
+        }
+    }
+
+    void OnApplicationQuit()
+    {
+        PrefsJSON.Md5Check("save");
+    }
+}
