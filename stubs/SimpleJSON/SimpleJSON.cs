@@ -98,7 +98,6 @@ namespace SimpleJSON
 
         public static JSONNode LoadFromCompressedBase64(string aBase64)
         {
-            if (string.IsNullOrEmpty(aBase64)) return new JSONClass();
             using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(aBase64)))
             using (GZipStream gz = new GZipStream(ms, CompressionMode.Decompress))
             using (StreamReader r = new StreamReader(gz, Encoding.UTF8))

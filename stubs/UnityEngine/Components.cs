@@ -335,6 +335,7 @@ namespace UnityEngine
     {
         class Run { public Behaviour owner; public AnimationState state; public float t; public int next; }
         static readonly List<Run> runs = new List<Run>();
+        internal static void Reset() { runs.Clear(); }
 
         internal static void Started(Behaviour owner, AnimationState s)
         {

@@ -61,10 +61,9 @@ namespace UnityEngine
         public GameObject(string name, params Type[] comps)
         {
             this.name = name;
-            transform = new Transform();
-            Attach(transform);
+            Attach(Array.IndexOf(comps, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform());
             PlayerLoop.AddRoot(this);
-            foreach (Type t in comps) AddComponent(t);
+            foreach (Type t in comps) if (t != typeof(RectTransform)) AddComponent(t);
         }
         internal GameObject(bool bare) { }
 
@@ -393,7 +392,7 @@ namespace UnityEngine
                 return n;
             }
             Type t = v.GetType();
-            if (t.IsClass && t != typeof(string) && t.IsSerializable && !(v is Delegate) && t.GetConstructor(Type.EmptyTypes) != null && t.Namespace != "System")
+            if (t.IsClass && t != typeof(string) && (t.Attributes & TypeAttributes.Serializable) != 0 && !(v is Delegate) && t.GetConstructor(Type.EmptyTypes) != null && t.Namespace != "System")
             {
                 object n = Activator.CreateInstance(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))

@@ -57,6 +57,8 @@ namespace UnityEngine
             Application.Reset();
             Input.Reset();
             Physics.Reset();
+            AnimationEvents.Reset();
+            AsyncOperation.Clear();
             Random.InitState(1);
             ResetHook?.Invoke();
         }
@@ -88,9 +90,25 @@ namespace UnityEngine
                 if (!g.activeInHierarchy) continue;
                 if (g is T) l.Add((T)(Object)g);
                 foreach (Component c in g.components)
-                    if (c is T && !c.destroyed && (!(c is Behaviour) || ((Behaviour)c)._enabled || !(c is MonoBehaviour))) l.Add((T)(Object)c);
+                    if (c is T && !c.destroyed) l.Add((T)(Object)c);
             }
             return l;
+        }
+
+        /// <summary>Finds a scene object by name or path ("A/B"), active or not (for the host and tests).</summary>
+        public static GameObject FindAny(string nameOrPath)
+        {
+            foreach (GameObject g in AllObjects())
+            {
+                if (g.name == nameOrPath) return g;
+                if (nameOrPath.Contains("/") && nameOrPath.EndsWith("/" + g.name))
+                {
+                    string path = g.name;
+                    for (Transform t = g.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+                    if (path.EndsWith(nameOrPath)) return g;
+                }
+            }
+            return null;
         }
 
         /// <summary>Marks an object made by the host as an asset (a prefab): it stays out of the loop until instantiated.</summary>
@@ -372,6 +390,7 @@ namespace UnityEngine
                 sceneToLoad = null;
                 LoadSceneNow(s);
             }
+            Input.EndFrame();
             FrameHook?.Invoke();
         }
         /// <summary>Other stand-ins (the Photon cloud) run their part of each frame here.</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +24,27 @@ namespace Game.Tests
             Directory.CreateDirectory(DataPath);
             Restart();
         }
+
+        /// <summary>Starts the game through the host, as a new process over the same prefs folder.</summary>
+        protected void Boot()
+        {
+            Restart();
+            Host.GameHost.Start(DataPath);
+        }
+
+        /// <summary>Boots and passes the loading screen to the main menu.</summary>
+        protected void BootToMenu()
+        {
+            Boot();
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("ButtonLoad") != null, 100));
+            PlayerLoop.Run(5);
+            Exec("click ButtonLoad");
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 100));
+            PlayerLoop.Run(300);
+        }
+
+        protected static void Exec(string command) { Host.GameHost.Exec(command); }
+        protected static string Show(string name) { return Host.GameHost.Print(name).Trim(); }
 
         /// <summary>Starts the game's process again over the same prefs folder.</summary>
         protected void Restart()

@@ -18,6 +18,8 @@ namespace Game.Tests
         [Fact]
         public void SystemLanguageIsSavedAndUnknownOnesFallBackToEnglish()
         {
+            // No "data" pref yet: the language comes from the system and is written to the settings.
+            PrefsJSON.EncodeTextMD5(new SimpleJSON.JSONClass());
             Application.systemLanguage = SystemLanguage.Russian;
             LangLoad.WriteHashtable();
             Assert.Equal("RUSSIAN", PrefsJSON.GetString("settings", "language"));

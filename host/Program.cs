@@ -1,0 +1,153 @@
+// The host: does the engine's part for the game. It registers the scene builders, loads the first
+// scene and runs frames, taking the player's input as commands, one a line, from a script file
+// given as its argument or from standard input. Debug output goes to standard output.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class GameHost
+    {
+        /// <summary>Starts the game as a new process would, with its prefs under dataPath.</summary>
+        public static void Start(string dataPath)
+        {
+            PlayerLoop.Reset();
+            Application.persistentDataPath = dataPath;
+            Scenes.Register();
+            PlayerLoop.LoadSceneNow("scene_First");
+        }
+
+        /// <summary>Runs one command; returns false once the game has quit.</summary>
+        public static bool Exec(string line)
+        {
+            string[] a = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+            if (a.Length == 0 || a[0].StartsWith("#")) return true;
+            switch (a[0])
+            {
+                case "wait":
+                    for (int i = 0; i < (a.Length > 1 ? int.Parse(a[1]) : 1) && !Application.QuitRequested; i++) PlayerLoop.Frame();
+                    break;
+                case "click":
+                    Button b = Find(a[1])?.GetComponent<Button>();
+                    if (b == null || !b.Click()) Say("cannot click " + a[1]);
+                    else PlayerLoop.Frame();
+                    break;
+                case "call":
+                    Call(a[1], a[2], a.Length > 3 ? a[3] : null);
+                    PlayerLoop.Frame();
+                    break;
+                case "toggle":
+                    Find(a[1]).GetComponent<Toggle>().isOn = a[2] == "on";
+                    PlayerLoop.Frame();
+                    break;
+                case "slide":
+                    Find(a[1]).GetComponent<Slider>().value = float.Parse(a[2], CultureInfo.InvariantCulture);
+                    PlayerLoop.Frame();
+                    break;
+                case "type":
+                    Find(a[1]).GetComponent<InputField>().text = line.Trim().Split(' ', 3)[2];
+                    break;
+                case "choose":
+                    Find(a[1]).GetComponent<Dropdown>().value = int.Parse(a[2]);
+                    PlayerLoop.Frame();
+                    break;
+                case "key":
+                    Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true));
+                    PlayerLoop.Frame();
+                    break;
+                case "mouse":
+                    Input.mousePosition = new Vector3(Screen.width / 2f, float.Parse(a[1], CultureInfo.InvariantCulture), 0);
+                    break;
+                case "tilt":
+                    Input.acceleration = new Vector3(float.Parse(a[1], CultureInfo.InvariantCulture), 0, 0);
+                    break;
+                case "print":
+                    Say(a[1] + ": " + Print(a[1]));
+                    break;
+                case "quit":
+                    Quit();
+                    return false;
+                default:
+                    Say("unknown command: " + line);
+                    break;
+            }
+            if (Application.QuitRequested) { Quit(); return false; }
+            return true;
+        }
+
+        /// <summary>The engine quits: OnApplicationQuit reaches every live script.</summary>
+        public static void Quit()
+        {
+            PlayerLoop.SendApplicationMessage("OnApplicationQuit", false);
+        }
+
+        /// <summary>What `print` shows: a Text's text, an input's text, else whether the object is active.</summary>
+        public static string Print(string name)
+        {
+            GameObject g = Find(name);
+            if (g == null) return "(none)";
+            if (g.GetComponent<Text>() != null) return g.GetComponent<Text>().text;
+            if (g.GetComponent<InputField>() != null) return g.GetComponent<InputField>().text;
+            return g.activeInHierarchy ? "active" : "inactive";
+        }
+
+        public static GameObject Find(string name)
+        {
+            GameObject g = PlayerLoop.FindAny(name);
+            if (g == null) Say("no object " + name);
+            return g;
+        }
+
+        /// <summary>What a control wired in the scene calls: Component.Method with one optional argument.</summary>
+        static void Call(string name, string target, string arg)
+        {
+            GameObject g = Find(name);
+            string[] cm = target.Split('.');
+            Component c = null;
+            foreach (Component x in g.GetComponents<Component>()) if (x.GetType().Name == cm[0]) c = x;
+            if (c == null) { Say("no " + cm[0] + " on " + name); return; }
+            MethodInfo m = null;
+            foreach (MethodInfo x in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (x.Name == cm[1] && x.GetParameters().Length == (arg == null ? 0 : 1)) m = x;
+            if (m == null) { Say("no method " + target); return; }
+            object[] args = arg == null ? new object[0] : new[] { Arg(arg, m.GetParameters()[0].ParameterType) };
+            try { m.Invoke(c, args); }
+            catch (TargetInvocationException e) { PlayerLoop.LogException(e.InnerException); }
+        }
+
+        static object Arg(string s, Type t)
+        {
+            if (t == typeof(string)) return s;
+            if (t.IsEnum) return Enum.Parse(t, s);
+            return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        }
+
+        static void Say(string s) { Debug.Log("> " + s); }
+    }
+
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            string script = null;
+            string data = Path.Combine(Environment.CurrentDirectory, "game-data");
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data") data = args[++i];
+                else script = args[i];
+            }
+            GameHost.Start(data);
+            TextReader input = script != null ? new StreamReader(script) : Console.In;
+            string line;
+            while ((line = input.ReadLine()) != null)
+                if (!GameHost.Exec(line)) break;
+            Debug.Log("exceptions logged: " + PlayerLoop.Errors.Count);
+            return PlayerLoop.Errors.Count == 0 ? 0 : 1;
+        }
+    }
+}
