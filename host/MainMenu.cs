@@ -82,6 +82,8 @@ namespace Host
             RectTransform baraban = B.Rect("SelectCarCanvas", canvas, 300, 0);
             SelectCars select = B.Go("SelectCars", baraban).AddComponent<SelectCars>();
             B.Go("Drum", select.transform);
+            select.speed = 20;
+            select.minSpeed = 0.4f;
             select.scr_mainmenu = menu;
             select.carManager = manager;
             select.carSelect = B.Prefab("carSelect", g =>
@@ -153,6 +155,14 @@ namespace Host
             caseSystem.canvas = B.Go("CaseCanvas", canvas, true);
             caseSystem.canvas.SetActive(false);
             for (int i = 0; i < 3; i++) caseSystem.cases[i] = B.Prefab("case_" + i, null, false);
+            Button casesButton = B.Button("ui_button_cases", footer, menu.OpenCases);
+            casesButton.onClick.AddListener(() => caseSystem.CreateCase(0));
+            for (int i = 0; i < 3; i++)
+            {
+                int index = i;
+                B.Button("case_select_" + i, caseSystem.canvas.transform, () => caseSystem.CreateCase(index));
+            }
+            B.Button("ui_button_info_tuning", tuningCanvas).gameObject.AddComponent<cs_ButInfo>().Key = "tuning";
 
             PopUp(canvas);
         }

@@ -384,6 +384,13 @@ namespace UnityEngine
                 return n;
             }
             if (a != null) return a.Clone();
+            IDictionary dict = v as IDictionary;
+            if (dict != null)
+            {
+                IDictionary n = (IDictionary)Activator.CreateInstance(v.GetType());
+                foreach (DictionaryEntry e in dict) n[e.Key] = Remap(e.Value, map);
+                return n;
+            }
             IList list = v as IList;
             if (list != null && v.GetType().IsGenericType)
             {

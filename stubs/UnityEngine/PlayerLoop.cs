@@ -388,7 +388,8 @@ namespace UnityEngine
             {
                 string s = sceneToLoad;
                 sceneToLoad = null;
-                LoadSceneNow(s);
+                if (builders.ContainsKey(s)) LoadSceneNow(s);
+                else Debug.LogError("Scene '" + s + "' couldn't be loaded because it has not been added to the build settings");
             }
             Input.EndFrame();
             FrameHook?.Invoke();

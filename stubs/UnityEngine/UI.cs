@@ -9,6 +9,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    [Serializable]
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
@@ -24,6 +25,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
@@ -90,6 +92,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
+        [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
         /// <summary>A press by the player: only an active, enabled, interactable button answers.</summary>
@@ -103,6 +106,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
+        [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         bool on;
@@ -111,6 +115,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [Serializable]
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         float v;
@@ -121,6 +126,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
+        [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public int characterLimit { get; set; }
@@ -139,6 +145,7 @@ namespace UnityEngine.UI
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
         }
+        [Serializable]
         public class DropdownEvent : UnityEvent<int> { }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         int v;
