@@ -176,6 +176,9 @@ namespace Host
             c.sprite = B.Sprite();
             c.isEnable = true;
             c.prefabInterior = B.Prefab("interior_" + i, null, false);
+            if (gameCars == null) gameCars = new GameObject[CarNames.Length];
+            if (gameCars[i] == null) gameCars[i] = GameCar(i);
+            c.prefabGame = gameCars[i];
             c.countGears = 5 + i / 4;
             c.tuning.minMaxSpeed = 160 + 10 * i;
             c.tuning.maxMaxSpeed = 220 + 12 * i;

@@ -93,6 +93,14 @@ namespace Host
             if (g == null) return "(none)";
             if (g.GetComponent<Text>() != null) return g.GetComponent<Text>().text;
             if (g.GetComponent<InputField>() != null) return g.GetComponent<InputField>().text;
+            if (g.activeInHierarchy && g.transform.childCount > 0 && g.GetComponentsInChildren<Text>().Length > 0)
+            {
+                // A list (the results rows): each child's texts on a line of its own.
+                List<string> lines = new List<string>();
+                foreach (Transform child in g.transform)
+                    lines.Add(string.Join(" | ", Array.ConvertAll(child.GetComponentsInChildren<Text>(), t => t.text)));
+                return "\n  " + string.Join("\n  ", lines);
+            }
             return g.activeInHierarchy ? "active" : "inactive";
         }
 

@@ -13,7 +13,12 @@ namespace Host
             PlayerLoop.RegisterScene("scene_First", First);
             PlayerLoop.RegisterScene("scene_Load", Load);
             PlayerLoop.RegisterScene("MainMenu", MainMenu);
+            PlayerLoop.RegisterScene("scene_Game", Game);
+            gameCars = null;
         }
+
+        /// <summary>The cars' game prefabs, made once per process like the project's assets.</summary>
+        static GameObject[] gameCars;
 
         // ---- scene_First ----
         static void First()

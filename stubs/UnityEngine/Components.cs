@@ -116,9 +116,11 @@ namespace UnityEngine
             Vector3 d = direction.normalized;
             foreach (BoxCollider b in Boxes())
             {
-                if (b.isTrigger || (layerMask & (1 << b.gameObject.layer)) == 0) continue;
+                if ((layerMask & (1 << b.gameObject.layer)) == 0) continue;
                 Vector3 min, max;
                 b.Bounds(out min, out max);
+                // A ray that starts inside a box does not hit it, as in the engine.
+                if (origin.x > min.x && origin.x < max.x && origin.y > min.y && origin.y < max.y && origin.z > min.z && origin.z < max.z) continue;
                 float t0 = 0, t1 = maxDistance;
                 if (!Slab(origin.x, d.x, min.x, max.x, ref t0, ref t1) || !Slab(origin.y, d.y, min.y, max.y, ref t0, ref t1) || !Slab(origin.z, d.z, min.z, max.z, ref t0, ref t1)) continue;
                 if (t0 < best) { best = t0; hitInfo = new RaycastHit { distance = t0, collider = b }; }
@@ -293,6 +295,8 @@ namespace UnityEngine
             get { AnimationState s; if (!states.TryGetValue(name, out s)) states[name] = s = new AnimationState(); return s; }
         }
         public bool isPlaying { get { return playing != null; } }
+        public bool playAutomatically = true;
+        internal override void Activated() { if (playAutomatically && _clip != null) Play(); }
         public bool Play() { return _clip != null && Play(_clip.name); }
         public bool Play(string animation)
         {
@@ -321,6 +325,9 @@ namespace UnityEngine
         public float GetLayerWeight(int layerIndex) { float w; return layers.TryGetValue(layerIndex, out w) ? w : 0; }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Enter(stateName); }
         public void Play(string stateName) { Enter(stateName); }
+        /// <summary>The state the controller enters when its object is enabled.</summary>
+        public string defaultState = "Entry";
+        internal override void Activated() { Enter(defaultState); }
         void Enter(string state)
         {
             AnimationClip c;

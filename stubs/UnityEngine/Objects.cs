@@ -139,19 +139,20 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (GameObject r in PlayerLoop.Roots())
-                    if (r.name == parts[0] && r.activeInHierarchy)
-                    {
-                        Transform t = r.transform.Find(parts[1]);
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
+            // A path matches the end of an object's hierarchy path; a leading "/" anchors it at a root.
+            string[] parts = name.Split('/');
             foreach (GameObject g in PlayerLoop.AllObjects())
-                if (g.name == name && g.activeInHierarchy) return g;
+            {
+                if (g.name != parts[parts.Length - 1] || !g.activeInHierarchy) continue;
+                Transform t = g.transform;
+                int i = parts.Length - 2;
+                for (; i >= 0 && parts[i] != string.Empty; i--)
+                {
+                    t = t.parent;
+                    if (t == null || t.name != parts[i]) break;
+                }
+                if (i < 0 || parts[i] == string.Empty && t.parent == null) return g;
+            }
             return null;
         }
         public static GameObject FindWithTag(string tag)
@@ -198,6 +199,8 @@ namespace UnityEngine
             }
         }
         public bool isActiveAndEnabled { get { return _enabled && go != null && go.activeInHierarchy; } }
+        /// <summary>Called when the object becomes active in the scene (animation components start their default clip).</summary>
+        internal virtual void Activated() { }
     }
 
     public class MonoBehaviour : Behaviour

@@ -121,6 +121,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
+            if ((c is Animation || c is Animator) && pendingAwake != null) animated.Add((Behaviour)c);
             MonoBehaviour m = c as MonoBehaviour;
             if (m == null || c.gameObject.isAsset) return;
             if (pendingAwake != null) { pendingAwake.Add(m); return; }
@@ -130,9 +131,16 @@ namespace UnityEngine
         internal static void Instantiated(GameObject g)
         {
             List<MonoBehaviour> l = new List<MonoBehaviour>();
-            foreach (GameObject x in Walk(g)) foreach (Component c in x.components) if (c is MonoBehaviour) l.Add((MonoBehaviour)c);
-            if (pendingAwake != null) { pendingAwake.AddRange(l); return; }
+            List<Behaviour> anim = new List<Behaviour>();
+            foreach (GameObject x in Walk(g))
+                foreach (Component c in x.components)
+                {
+                    if (c is MonoBehaviour) l.Add((MonoBehaviour)c);
+                    if (c is Animation || c is Animator) anim.Add((Behaviour)c);
+                }
+            if (pendingAwake != null) { pendingAwake.AddRange(l); animated.AddRange(anim); return; }
             foreach (MonoBehaviour m in l) if (m.gameObject.activeInHierarchy && !m.destroyed) Wake(m);
+            foreach (Behaviour b in anim) if (b.isActiveAndEnabled) b.Activated();
         }
 
         static void Wake(MonoBehaviour m)
@@ -157,6 +165,7 @@ namespace UnityEngine
                 if (now && !x.activeInHierarchy) continue;
                 foreach (Component c in x.components.ToArray())
                 {
+                    if (now && (c is Animation || c is Animator) && ((Behaviour)c)._enabled) ((Behaviour)c).Activated();
                     MonoBehaviour m = c as MonoBehaviour;
                     if (m == null || m.destroyed) continue;
                     if (now) Wake(m);
@@ -358,7 +367,10 @@ namespace UnityEngine
             finally { pendingAwake = outer; }
             foreach (MonoBehaviour m in mine)
                 if (!m.destroyed && !m.gameObject.isAsset && m.gameObject.activeInHierarchy) Wake(m);
+            foreach (Behaviour b in animated.ToArray()) if (!b.destroyed && b.isActiveAndEnabled && !b.gameObject.isAsset) b.Activated();
+            animated.Clear();
         }
+        static readonly List<Behaviour> animated = new List<Behaviour>();
 
         // ---- the loop ----
         public static void Frame()

@@ -1,0 +1,303 @@
+// The host's scene_Game: MAIN with the game scripts, the game modes, the road system with its
+// blocks and spawn points, the camera rig, the game's windows; and the prefabs the scene uses: the
+// traffic cars (registered under Resources "Traffic/...") and each car's game prefab.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    static partial class Scenes
+    {
+        /// <summary>The traffic prefabs, registered once per process under Resources "Traffic/...".</summary>
+        static void RegisterTraffic()
+        {
+            if (Resources.LoadAll("Traffic").Length > 0) return;
+            string[] names = { "traffic_sedan", "traffic_van", "traffic_truck" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                float length = 4.5f + 1.5f * i;
+                GameObject car = B.Prefab(names[i], g =>
+                {
+                    g.tag = "Traffic";
+                    BoxCollider box = g.AddComponent<BoxCollider>();
+                    box.size = new Vector3(2.6f, 1.6f, length);
+                    box.center = new Vector3(0, 0.8f, 0);
+                    g.AddComponent<cs_trafficset>();
+                    g.AddComponent<ColliderGS>().type = ColliderGS.ColliderGSType.TRAFFIC;
+                    g.AddComponent<PathTraffic>();
+                    g.AddComponent<Animator>();
+                    g.AddComponent<PhotonView>();
+                    g.AddComponent<mCarTraffic>();
+                }, false);
+                Resources.Register("Traffic/" + names[i], car);
+            }
+        }
+
+        /// <summary>A car's game prefab (CarSetting.prefabGame): the player's car in scene_Game.</summary>
+        static GameObject GameCar(int index)
+        {
+            return B.Prefab("car_game_" + index, g =>
+            {
+                g.tag = "Player";
+                Transform t = g.transform;
+                g.AddComponent<Rigidbody>().mass = 1200;
+                BoxCollider box = g.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(2, 1.5f, 4.4f);
+                box.center = new Vector3(0, 0.75f, 0);
+                CarController11 car = g.AddComponent<CarController11>();
+                car.engine = new Engine11 { transmission = new Transmission11() };
+                car.CoM = B.Go("CoM", t, new Vector3(0, 0.4f, 0.1f)).transform;
+                List<Wheel7> wheels = new List<Wheel7>();
+                foreach (Vector3 p in new[] { new Vector3(0.8f, 0.3f, 1.3f), new Vector3(-0.8f, 0.3f, 1.3f), new Vector3(0.8f, 0.3f, -1.3f), new Vector3(-0.8f, 0.3f, -1.3f) })
+                {
+                    Wheel7 w = B.Go("Wheel", t, p).AddComponent<Wheel7>();
+                    w.obj = B.Go("WheelMesh", w.transform).transform;
+                    w.radius = 0.33f; w.upLimit = 0.1f; w.downLimit = 0.2f;
+                    wheels.Add(w);
+                }
+                car.wheel = wheels.ToArray();
+
+                Transform exterier = B.Go("Exterier", t).transform;
+                Transform flares = B.Go("rear_flares", exterier).transform;
+                B.Go("flare_left", flares).AddComponent<MeshRenderer>();
+                B.Go("flare_right", flares).AddComponent<MeshRenderer>();
+                B.Go("rearlight_plane", B.Go("shadow", exterier).transform).AddComponent<MeshRenderer>();
+                car.WheelRotationLeft = B.Go("WheelFrontLeft", exterier).transform;
+                car.WheelRotationRight = B.Go("WheelFrontRight", exterier).transform;
+
+                Transform interier = B.Go("Interier", t).transform;
+                car.WheelRotationMesh = B.Go("SteeringWheel", interier).transform;
+                HeadControl head = B.Go("Head", interier).AddComponent<HeadControl>();
+                head.car = car;
+                head.bodyRight = B.Go("BodyRight", head.transform).transform;
+                head.bodyLeft = B.Go("BodyLeft", head.transform).transform;
+                head.child = B.Go("Child", head.bodyRight).transform;
+                head.handRight = B.Go("HandRight", head.bodyRight).transform;
+                Transform camParent = B.Go("CameraParent", head.child).transform;
+                head.cameraTransformCar = B.Go("CameraCar", camParent).AddComponent<Camera>();
+                head.cameraTransformOther = B.Go("CameraOther", camParent).transform;
+                head.emptyCameraOnCar = B.Go("EmptyCamera", head.transform).transform;
+                car.headControl = head;
+                car.interier = interier;
+                car.exterier = exterier;
+                car.headForRoadRoughness = head.transform;
+                B.Go("Follow", t, new Vector3(0, 0.5f, 0));
+
+                Dashboard dash = g.AddComponent<Dashboard>();
+                dash.speedometer.startRotation = 120; dash.speedometer.endRotation = -120;
+                dash.speedometer.maxSpeedOnSpeedometer = 260;
+                dash.speedometer.arrow = B.Go("SpeedArrow", interier).transform;
+                dash.tachometer.startRotation = 120; dash.tachometer.endRotation = -120;
+                dash.tachometer.arrow = B.Go("RpmArrow", interier).transform;
+
+                ColliderGS col = g.AddComponent<ColliderGS>();
+                col.type = ColliderGS.ColliderGSType.ME;
+                col.colThirdCam = box;
+                g.AddComponent<PathTraffic>();
+
+                AudioController audio = g.AddComponent<AudioController>();
+                Transform sounds = B.Go("Sounds", t).transform;
+                audio.engine = B.Audio("engine", sounds); audio.traffic = B.Audio("traffic", sounds);
+                audio.wind = B.Audio("wind", sounds); audio.hit_1 = B.Audio("hit_1", sounds);
+                audio.hit_2 = B.Audio("hit_2", sounds); audio.gear = B.Audio("gear", sounds);
+                audio.screech = B.Audio("screech", sounds); audio.crash = B.Audio("crash", sounds);
+                g.AddComponent<PhotonView>();
+            }, false);
+        }
+
+        static void Game()
+        {
+            RegisterTraffic();
+
+            GameObject mainGo = B.Go("MAIN");
+            ControlManager control = mainGo.AddComponent<ControlManager>();
+            mainGo.AddComponent<PhotonView>().viewID = 2;
+            PhotonManagerGame photon = mainGo.AddComponent<PhotonManagerGame>();
+            mainGo.AddComponent<TrafficManager>();
+            mainGo.AddComponent<MapLine>();
+            Score score = mainGo.AddComponent<Score>();
+            Countdown2 countdown = mainGo.AddComponent<Countdown2>();
+            Main main = mainGo.AddComponent<Main>();
+            Transform modes = B.Go("GameMode", mainGo.transform).transform;
+
+            Services(true);
+            Transform canvas = B.Go("Canvas", null, true).transform;
+            canvas.gameObject.AddComponent<CanvasScaler>();
+
+            // Controls
+            control.ls_matBrakeOff = B.Material("BrakeOff"); control.ls_matBrakeOn = B.Material("BrakeOn");
+            control.ls_matroadBrakeOff = B.Material("RoadBrakeOff"); control.ls_matroadBrakeOn = B.Material("RoadBrakeOn");
+            Transform controls = B.Go("Controls", canvas, true).transform;
+            control.controlToggles = B.Go("ControlToggles", controls, true).transform;
+            B.Add<Toggle>("Wheel", control.controlToggles).onValueChanged.AddListener(control.ToggleWheel);
+            B.Add<Toggle>("Arrows", control.controlToggles).onValueChanged.AddListener(control.ToggleArrows);
+            B.Add<Toggle>("Tilt", control.controlToggles).onValueChanged.AddListener(control.ToggleAccelerometr);
+            control.ArrowsGO = B.Go("ArrowsControl", controls, true);
+            control.AccelerometrGO = B.Go("TiltControl", controls, true);
+            control.WheelGO = B.Go("WheelControl", controls, true);
+            control.sliderForWheel = B.Add<Slider>("WheelSlider", control.WheelGO.transform);
+            control.sliderForWheel.minValue = -2; control.sliderForWheel.maxValue = 2;
+            control.wheelTransform = B.Image("WheelImage", control.WheelGO.transform).transform;
+            B.Button("CameraButton", controls, control.ChangeCamera);
+
+            ThirdPersonView third = B.Go("ThirdCamera").AddComponent<ThirdPersonView>();
+            B.Go("Camera", third.transform).AddComponent<Camera>().tag = "MainCamera";
+            Animator intro = third.gameObject.AddComponent<Animator>();
+            intro.clips["Entry"] = B.Clip("CameraIntro", 4.5f).Event(0.5f, "BeginLookAt").Event(1f, "BeginRace").Event(4.2f, "EndAnimationBeginRace");
+            control.thirdCam = third;
+
+            // HUD
+            Transform hud = B.Go("HUD", canvas, true).transform;
+            score.totalScoreText = B.Text("TotalScore", hud);
+            score.carSpeedText = B.Text("CarSpeed", hud);
+            score.convergenceText = B.Text("Text", B.Go("Convergence", hud, true).transform);
+            score.opposideDirectionText = B.Text("Text", B.Go("OppositeDirection", hud, true).transform);
+            score.carIcoProgressBar = B.Image("CarIcoProgressBar", hud);
+            score.carIcoPursuit = B.Image("CarIcoPursuit", hud);
+            score.carIcoToTime = B.Image("CarIcoToTime", hud);
+            B.Button("PauseButton", hud, () => main.OpenWindow("pause"));
+
+            // Countdown
+            countdown.background = B.Image("CountdownBackground", canvas);
+            countdown.countText = B.Text("CountText", B.Go("Countdown", canvas, true).transform);
+            main.countdown = countdown.countText.transform.parent.gameObject;
+            main.background = B.Go("WindowBackground", canvas, true);
+            main.background.SetActive(false);
+
+            // Pause window
+            GameObject pause = B.Go("PauseWindow", canvas, true);
+            score.pauseTimeText = B.Text("PauseTime", pause.transform);
+            score.pauseDistanceText = B.Text("PauseDistance", pause.transform);
+            score.pauseCarIco = B.Image("PauseCarIco", pause.transform);
+            B.Button("ResumeButton", pause.transform, () => main.OpenWindow("resume"));
+            B.Button("RestartButton", pause.transform, () => main.OpenWindow("restart"));
+            B.Button("MenuButton", pause.transform, () => main.OpenWindow("goMenu"));
+            pause.SetActive(false);
+
+            main.windows = new[] { pause, GameOver(canvas, score, main) };
+            FreeRideMode(modes);
+
+            Road();
+            Dressing();
+        }
+
+        static GameObject GameOver(Transform canvas, Score score, Main main)
+        {
+            GameObject over = B.Go("GameOver", canvas, true);
+            GS_ForAnimationEvent ev = over.AddComponent<GS_ForAnimationEvent>();
+            ev.score = score;
+            over.AddComponent<Animator>().clips["Entry"] = B.Clip("GameOverShow", 1f).Event(0.6f, "ShowScore");
+            score.GameOverObject = over;
+            Transform image = B.Go("BackgroundImage", B.Go("Background", over.transform, true).transform, true).transform;
+            Transform panel = B.Go("Background", B.Go("Score", image, true).transform, true).transform;
+            score.carIco = B.Image("CarIco", panel);
+            score.carName = B.Text("CarName", panel);
+            score.playerName = B.Text("PlayerName", panel);
+            score.statusTitle = B.Text("StatusTitle", panel);
+            score.statusDescription = B.Text("StatusDescription", panel);
+            score.statusIco = B.Image("StatusIco", panel);
+            score.win = B.Sprite(); score.lose = B.Sprite(); score.standard = B.Sprite();
+            score.BackgroundScore = B.Image("BackgroundScore", panel);
+            score.rows = B.Go("Rows", panel, true).transform;
+            score.rowScore = B.Prefab("RowScore", g =>
+            {
+                foreach (string n in new[] { "Title", "Result", "Price", "PriceVip" }) B.Text(n, g.transform);
+            }).transform;
+            score.totalOUTVip = B.Text("Total", panel);
+            score.totalVip = B.Text("TotalVip", panel);
+            score.selectedWithoutVip = B.Go("SelectedWithoutVip", panel, true);
+            score.selectedWithVip = B.Go("SelectedWithVip", panel, true);
+            score.bonusVisual = B.Go("BonusVisual", panel, true);
+            score.scores = new List<ScoreItem>
+            {
+                new ScoreItem("overtake", 50), new ScoreItem("distance", 0.5f), new ScoreItem("speed100", 20),
+                new ScoreItem("oncoming", 1), new ScoreItem("time", 2), new ScoreItem("combo", 1),
+            };
+            Transform footer = B.Go("Footer", panel, true).transform;
+            score.bonusGet = B.Button("BonusButton", footer, main.ShowRewardBonus).gameObject;
+            score.buttonRestartSingle = B.Button("ScoreRestartButton", footer, () => main.OpenWindow("restart")).gameObject;
+            B.Button("ScoreMenuButton", footer, () => main.OpenWindow("goMenu"));
+            Button next = B.Button("ContinueButton", footer, score.ButtonAdsContinue);
+            score.buttonContinueMultiplayer = B.Text("Text", next.transform);
+            score.buttonContinueMultiplayerDescription = B.Text("Description", next.transform);
+            next.gameObject.SetActive(false);
+            foreach (Button b in footer.GetComponentsInChildren<Button>(true)) b.interactable = false;
+            over.SetActive(false);
+            return over;
+        }
+
+        static void FreeRideMode(Transform modes)
+        {
+            GameModes.FreeRide free = B.Go("FreeRide", modes).AddComponent<GameModes.FreeRide>();
+            free.parentProgresBar = B.Go("ProgressBar", GameObject.Find("HUD").transform, true);
+            free.gameObject.SetActive(false);
+        }
+
+        static void Road()
+        {
+            GameObject roadGo = B.Go("ROAD_SYSTEM");
+            cs_roadsystem road = roadGo.AddComponent<cs_roadsystem>();
+            B.Go("Roads", roadGo.transform);
+            Transform traffic = B.Go("Traffic", roadGo.transform).transform;
+            B.Go("Back", traffic);
+            B.Go("Forward", traffic);
+            B.Go("Center", B.Go("Other", roadGo.transform).transform);
+            Transform points = B.Go("Points", traffic).transform;
+            Transform left = B.Go("PointLeft", points).transform;
+            B.Go("1", left, new Vector3(395.5f, 0, 0));
+            B.Go("2", left, new Vector3(391, 0, 0));
+            Transform right = B.Go("PointRight", points).transform;
+            B.Go("1", right, new Vector3(402.5f, 0, 0));
+            B.Go("2", right, new Vector3(407, 0, 0));
+
+            string[] themes = { "city", "highway", "desert" };
+            road.MainRoads = new cs_roadsystem.MainRoad[themes.Length];
+            for (int a = 0; a < themes.Length; a++)
+            {
+                cs_roadsystem.MainRoad m = new cs_roadsystem.MainRoad { name = themes[a], RoadsSet = new List<cs_roadsystem.RoadSetting>(), InTo = new List<bool>(), Prefabs = new List<GameObject>() };
+                for (int i = 0; i < 3; i++)
+                    m.RoadsSet.Add(new cs_roadsystem.RoadSetting { Prefab = B.Prefab(themes[a] + "_block_" + i, null, false), Percent = 3 - i, enable = true });
+                for (int b = 0; b < themes.Length; b++)
+                {
+                    m.InTo.Add(b != a);
+                    m.Prefabs.Add(B.Prefab(themes[a] + "_to_" + themes[b], null, false));
+                }
+                road.MainRoads[a] = m;
+            }
+            road.ambientLenght = 40;
+
+            GameObject bg = B.Go("BackGround");
+            bg.AddComponent<cs_bgchange>();
+            B.Go("Sky", bg.transform).AddComponent<MeshRenderer>().sharedMaterial = B.Material("Background");
+            Animation change = bg.AddComponent<Animation>();
+            change.playAutomatically = false;
+            change.AddClip(B.Clip("Anim_BackGround_change", 6f).Event(4f, "ChangeBG"));
+        }
+
+        static void Dressing()
+        {
+            GameObject lights = B.Go("Global Direction");
+            B.Go("DayLight", lights.transform).AddComponent<Light>();
+            B.Go("NightLight", lights.transform).AddComponent<Light>().enabled = false;
+            cs_weathersystem weather = B.Go("Weather").AddComponent<cs_weathersystem>();
+            B.Go("Moon", weather.transform);
+            weather.mSky = B.Material("Sky");
+            weather.mStars = B.Material("Stars");
+            for (int i = 0; i < 8; i++)
+            {
+                float v = i < 4 ? 0.4f + 0.15f * i : 1.4f - 0.15f * i;
+                weather.ColorSDir[i] = new Color(v, v, v * 0.9f);
+                weather.ColorSAmb[i] = new Color(v * 0.5f, v * 0.5f, v * 0.6f);
+                weather.ColorSFog[i] = new Color(v * 0.7f, v * 0.7f, v * 0.8f);
+            }
+
+            B.Go("CameraRear").AddComponent<Camera>();
+            cs_MirrorSetting mirror = B.Go("Mirror").AddComponent<cs_MirrorSetting>();
+            mirror.materialMirror = B.Material("Mirror");
+            mirror.renderTextureMirror = new RenderTexture(256, 128, 16);
+            mirror.liteTextureMirror = new Texture2D(4, 4);
+        }
+    }
+}
