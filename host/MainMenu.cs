@@ -77,6 +77,7 @@ namespace Host
             B.Button("ui_button_share", footer, menu.ShareGame);
             B.Button("ui_button_rate", footer, () => menu.OpenURL(cs_main.url_googleplay));
             B.Button("ui_button_reward", footer, () => menu.AppodealShowVideo("reward"));
+            B.Button("ui_button_bonus", footer, () => menu.AppodealShowVideo("bonus"));
 
             // Car carousel
             RectTransform baraban = B.Rect("SelectCarCanvas", canvas, 300, 0);

@@ -22,6 +22,10 @@ namespace Game.Tests
         {
             DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataPath);
+            UnityEngine.Purchasing.Store.Reset();
+            AppodealAds.Unity.Api.Appodeal.Reset();
+            NativeShare.Shared.Clear();
+            WWW.Requests.Clear();
             Restart();
         }
 
@@ -41,6 +45,31 @@ namespace Game.Tests
             Exec("click ButtonLoad");
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 100));
             PlayerLoop.Run(300);
+        }
+
+        /// <summary>From the menu's start button into scene_Game, past the camera intro and countdown.</summary>
+        protected void StartRun(int mode = -1, bool boot = true)
+        {
+            if (boot) BootToMenu();
+            Exec("click ui_button_start");
+            if (mode > 0) Exec("click mode_" + mode);
+            Exec("click ui_button_startgame");
+            PlayerLoop.Run(10);
+            Exec("click ButtonLoad");
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+            PlayerLoop.Run(270);
+        }
+
+        protected static ControlManager Control { get { return GameObject.Find("MAIN").GetComponent<ControlManager>(); } }
+
+        /// <summary>Holds gas and steers into the oncoming lane until the run ends.</summary>
+        protected static void DriveIntoOncomingTraffic()
+        {
+            Control.Gas(true);
+            Control.Left(true);
+            Assert.True(PlayerLoop.RunUntil(() => Main.car.transform.position.x < 396.5f, 300));
+            Control.Left(false);
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0, 6000));
         }
 
         protected static void Exec(string command) { Host.GameHost.Exec(command); }

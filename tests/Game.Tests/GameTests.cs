@@ -8,31 +8,6 @@ namespace Game.Tests
 {
     public class GameTests : Fresh
     {
-        /// <summary>From the menu's start button into scene_Game, past the camera intro and countdown.</summary>
-        void StartRun(int mode = -1)
-        {
-            BootToMenu();
-            Exec("click ui_button_start");
-            if (mode > 0) Exec("click mode_" + mode);
-            Exec("click ui_button_startgame");
-            PlayerLoop.Run(10);
-            Exec("click ButtonLoad");
-            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
-            PlayerLoop.Run(270);
-        }
-
-        static ControlManager Control { get { return GameObject.Find("MAIN").GetComponent<ControlManager>(); } }
-
-        /// <summary>Holds gas and steers into the oncoming lane until the run ends.</summary>
-        static void DriveIntoOncomingTraffic()
-        {
-            Control.Gas(true);
-            Control.Left(true);
-            Assert.True(PlayerLoop.RunUntil(() => Main.car.transform.position.x < 396.5f, 300));
-            Control.Left(false);
-            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0, 6000));
-        }
-
         [Fact]
         public void FreeRideRunsFromSpawnToResultsAndSavesProgress()
         {
