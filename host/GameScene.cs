@@ -177,7 +177,9 @@ namespace Host
             pause.SetActive(false);
 
             main.windows = new[] { pause, GameOver(canvas, score, main) };
-            FreeRideMode(modes);
+            Modes(modes, hud, score);
+            photon.Prefabs_mCar = new GameObject[8];
+            for (int i = 0; i < 8; i++) photon.Prefabs_mCar[i] = NetCar(i);
 
             Road();
             Dressing();
@@ -228,11 +230,105 @@ namespace Host
             return over;
         }
 
-        static void FreeRideMode(Transform modes)
+        /// <summary>MAIN/GameMode: one inactive child per mode, activated by Main.StartGameMode.</summary>
+        static void Modes(Transform modes, Transform hud, Score score)
         {
-            GameModes.FreeRide free = B.Go("FreeRide", modes).AddComponent<GameModes.FreeRide>();
-            free.parentProgresBar = B.Go("ProgressBar", GameObject.Find("HUD").transform, true);
-            free.gameObject.SetActive(false);
+            GameObject bar = B.Go("ProgressBar", hud, true);
+            bar.AddComponent<Animator>();
+            GameObject checkPoint = B.Prefab("CheckPoint", g => g.AddComponent<cs_objectposition>(), false);
+            RectTransform fill = (RectTransform)B.Go("Fill", B.Go("FillFrame", B.Go("FillBar", bar.transform, true).transform, true).transform, true).transform;
+            B.Image("CarIco", fill);
+            fill.parent.parent.gameObject.SetActive(false);
+            Text timer = B.Text("Timer", B.Go("TimerPanel", bar.transform, true).transform);
+            timer.transform.parent.gameObject.SetActive(false);
+            Text count = B.Text("Count", B.Go("CountPanel", bar.transform, true).transform);
+            count.transform.parent.gameObject.SetActive(false);
+
+            Mode<GameModes.FreeRide>(modes, "FreeRide", bar);
+
+            GameModes.Pursuit pursuit = Mode<GameModes.Pursuit>(modes, "Pursuit", bar);
+            GameObject police = B.Go("PoliceBar", bar.transform, true);
+            Set(pursuit, "progressBarGO", police);
+            Set(pursuit, "sliderLeft", B.Image("SliderLeft", police.transform));
+            Set(pursuit, "sliderRight", B.Image("SliderRight", police.transform));
+            police.SetActive(false);
+            Set(pursuit, "policePrefab", B.Prefab("Police", g =>
+            {
+                BoxCollider box = g.AddComponent<BoxCollider>();
+                box.size = new Vector3(2.2f, 1.6f, 4.8f);
+                box.isTrigger = true;
+                g.tag = "Traffic";
+                PathSearch search = g.AddComponent<PathSearch>();
+                search.isFollowMe = true;
+                g.transform.position = new Vector3(406, 0.4f, -60);
+                g.AddComponent<ColliderGS>().type = ColliderGS.ColliderGSType.AI;
+                g.AddComponent<PathTraffic>();
+            }, false));
+
+            GameModes.ToFinish toFinish = Mode<GameModes.ToFinish>(modes, "ToFinish", bar);
+            Transform track = B.Go("Track", B.Go("TrackPanel", hud, true).transform, true).transform;
+            toFinish.myCarIco = B.Image("MyCarIco", track).transform;
+            toFinish.aiCarIco = B.Image("AiCarIco", track).transform;
+            track.parent.gameObject.SetActive(false);
+            Set(toFinish, "prefabCheckPoint", checkPoint);
+            Set(toFinish, "botAvatar", B.Sprite());
+
+            GameModes.CareerOnTime onTime = Mode<GameModes.CareerOnTime>(modes, "CareerOnTime", bar);
+            Set(onTime, "prefabCheckPoint", checkPoint);
+            Set(onTime, "trFill", fill);
+            Set(onTime, "textTimer", timer);
+            Set(onTime, "trAddTime", B.Text("AddTime", bar.transform).transform);
+            GameModes.CareerOvertakeCars overtake = Mode<GameModes.CareerOvertakeCars>(modes, "CareerOvertakeCars", bar);
+            Set(overtake, "textCount", count);
+            Set(overtake, "textTimer", timer);
+            GameModes.CareerNoDamage noDamage = Mode<GameModes.CareerNoDamage>(modes, "CareerNoDamage", bar);
+            Set(noDamage, "prefabCheckPoint", checkPoint);
+            Set(noDamage, "trFill", fill);
+            GameModes.CareerToDialScore dial = Mode<GameModes.CareerToDialScore>(modes, "CareerToDialScore", bar);
+            Set(dial, "textCount", count);
+            Set(dial, "textTotalScore", score.totalScoreText);
+            bar.SetActive(false);
+        }
+
+        static T Mode<T>(Transform modes, string name, GameObject bar) where T : GameMode
+        {
+            T mode = B.Go(name, modes).AddComponent<T>();
+            mode.parentProgresBar = bar;
+            mode.gameObject.SetActive(false);
+            return mode;
+        }
+
+        /// <summary>Sets a serialized private field, as the scene file does.</summary>
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+        }
+
+        /// <summary>PhotonManagerGame's car prefabs: the other players' cars online, the bot offline.</summary>
+        static GameObject NetCar(int index)
+        {
+            return B.Prefab("mCar_" + index, g =>
+            {
+                g.tag = "Multiplayer";
+                BoxCollider box = g.AddComponent<BoxCollider>();
+                box.size = new Vector3(2, 1.5f, 4.4f);
+                box.center = new Vector3(0, 0.75f, 0);
+                g.AddComponent<PhotonView>();
+                mCarController2 car = g.AddComponent<mCarController2>();
+                car.idCar = index;
+                Transform exterier = B.Go("Exterier", g.transform).transform;
+                Set(car, "exterier", exterier);
+                car.wheels = new Transform[4];
+                for (int w = 0; w < 4; w++) car.wheels[w] = B.Go("Wheel" + w, exterier).transform;
+                PlayerInfo info = g.AddComponent<PlayerInfo>();
+                Transform label = B.Go("Label", g.transform, true).transform;
+                info.avatar = B.Image("Avatar", label);
+                info.nickName = B.Text("Nick", label);
+                info.bodyColor = B.Go("Body", exterier).AddComponent<MeshRenderer>();
+                info.bodyColor.materials = new[] { B.Material("Glass"), B.Material("Paint") };
+                info.indexMaterial = 1;
+                g.AddComponent<ColliderGS>().type = ColliderGS.ColliderGSType.MULTIPLAYER;
+            }, false);
         }
 
         static void Road()

@@ -246,10 +246,12 @@ namespace Host
         {
             cs_missions_system ms = w.gameObject.AddComponent<cs_missions_system>();
             ms.missions = new List<cs_missions_system.Mission>();
+            // OnTime: seconds per leg, leg length, reward; Overtake: seconds, cars, reward;
+            // NoDamage: distance, reward; ToDialScore: score, reward.
             float[][] values =
             {
-                new float[] { 2, 40, 3000 }, new float[] { 30, 60, 4000 }, new float[] { 5, 3000, 0 }, new float[] { 5000, 3500, 0 },
-                new float[] { 3, 35, 6000 }, new float[] { 50, 90, 7000 }, new float[] { 8, 6000, 0 }, new float[] { 9000, 8000, 0 },
+                new float[] { 15, 500, 3000 }, new float[] { 60, 5, 4000 }, new float[] { 1500, 3000, 0 }, new float[] { 500, 3500, 0 },
+                new float[] { 12, 500, 6000 }, new float[] { 90, 10, 7000 }, new float[] { 3000, 6000, 0 }, new float[] { 1500, 8000, 0 },
             };
             for (int i = 0; i < values.Length; i++)
                 ms.missions.Add(new cs_missions_system.Mission { type = (CareerMissionType)(i % 4), values = values[i] });

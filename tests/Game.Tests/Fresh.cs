@@ -69,7 +69,29 @@ namespace Game.Tests
             Control.Left(true);
             Assert.True(PlayerLoop.RunUntil(() => Main.car.transform.position.x < 396.5f, 300));
             Control.Left(false);
-            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0, 6000));
+            WaitForResults(6000);
+        }
+
+        /// <summary>Holds gas and steers onto the centre line (x 399), where no lane's traffic reaches.</summary>
+        protected static void DriveOnTheCentreLine()
+        {
+            Control.Gas(true);
+            for (int i = 0; i < 400; i++)
+            {
+                float x = Main.car.transform.position.x;
+                Control.Left(x > 400.6f);
+                Control.Right(x < 398.4f && !Control.isLeft);
+                PlayerLoop.Run(1);
+            }
+            Control.Left(false);
+            Control.Right(false);
+            Assert.InRange(Main.car.transform.position.x, 398f, 400.2f);
+        }
+
+        /// <summary>Runs until the results rows are shown.</summary>
+        protected static void WaitForResults(int frames)
+        {
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0, frames));
         }
 
         protected static void Exec(string command) { Host.GameHost.Exec(command); }

@@ -88,8 +88,8 @@ namespace Game.Tests
             Assert.NotEqual(new Color(0, 0, 0, 0), RenderSettings.ambientLight);
 
             cs_roadsystem road = Object.FindObjectOfType<cs_roadsystem>();
-            Control.Gas(true);
-            PlayerLoop.Run(500);
+            DriveOnTheCentreLine();
+            PlayerLoop.Run(200);
             int ambient = road.Ambient;
             road.ambientLenght = (int)typeof(cs_roadsystem).GetField("roadBlockCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(road) + 1;
             Animation change = GameObject.Find("BackGround").GetComponent<Animation>();
