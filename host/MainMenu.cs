@@ -25,6 +25,7 @@ namespace Host
             mainGo.AddComponent<cs_friends>();
             cs_Lobby lobby = mainGo.AddComponent<cs_Lobby>();
             cs_TopList top = mainGo.AddComponent<cs_TopList>();
+            cs_notices notices = mainGo.AddComponent<cs_notices>();
             for (int i = 0; i < CarNames.Length; i++)
             {
                 GameObject model = B.Go("menu_car_" + i, mainGo.transform);
@@ -138,14 +139,14 @@ namespace Host
             GameModes(B.Go("UI_GameModes", windows, true).transform, menu, lobby);
             Profile(B.Go("UI_Profile", windows, true).transform, player, manager);
             menu.parentButtonsForDonate = Donate(B.Go("UI_Donate", windows, true).transform);
-            Notifications(B.Go("UI_Notifications", windows, true).transform, lobbyManager);
-            B.Go("UI_Friends", windows, true);
+            Notifications(B.Go("UI_Notifications", windows, true).transform, notices, lobbyManager);
+            Friends(B.Go("UI_Friends", windows, true).transform, mainGo.GetComponent<cs_friends>());
             CreateLobby(B.Go("UI_CreateLobby", windows, true).transform, lobby, menu, lobbyManager);
             B.Go("UI_Lobby", windows, true);
             B.Go("UI_LobbyList", windows, true);
             TopList(B.Go("UI_TopList", windows, true).transform, top);
-            GameObject inventory = B.Go("UI_Inventory", windows, true);
-            inventory.AddComponent<cs_Inventory>();
+            B.Go("UI_Inventory", windows, true);
+            mainGo.AddComponent<cs_Inventory>();
             B.Go("UI_Case", windows, true);
             EveryDayBonus(B.Go("UI_EveryDayBonus", windows, true).transform, menu);
 
@@ -285,16 +286,21 @@ namespace Host
             foreach (string n in new[] { "ui_favorite_car" }) B.Image(n, w);
             foreach (string n in new[] { "ui_all_km", "ui_all_money", "ui_level_aggressor", "ui_cost_fines" }) B.Text(n, w);
             B.Button("ui_button_avatar", w, player.AvatarPick);
-            B.Button("ui_button_inventory", w, player.OpenFriendInventory);
+            B.Button("ui_button_codes", w, player.OpenInputPopUp);
+            B.Button("ui_button_cloudsave", w, player.JsonSave);
+            B.Button("ui_button_cloudload", w, player.JsonLoad);
 
-            player.UserProfile = B.Go("UserProfile", w, true);
+            // The other player's profile is an overlay over any window (the top list opens it too).
+            player.UserProfile = B.Go("UserProfile", GameObject.Find("Canvas").transform, true);
             player.UserProfileLoad = B.Go("UserProfileLoad", player.UserProfile.transform, true);
             player.UserNoAvatar = B.Sprite();
             player.UserProfileText = B.Text("UserProfileText", player.UserProfile.transform);
             player.UserProfileAvatar = B.Image("UserProfileAvatar", player.UserProfile.transform);
             player.UserProfileGold = B.Go("UserProfileGold", player.UserProfile.transform, true).transform;
             for (int i = 1; i <= 3; i++) B.Text("place_" + i + "_text", player.UserProfileGold);
-            player.UserProfileButFriend = B.Button("UserProfileButFriend", player.UserProfile.transform);
+            player.UserProfileButFriend = B.Button("UserProfileButFriend", player.UserProfile.transform, player.SendFriendTo);
+            B.Button("UserProfileClose", player.UserProfile.transform, player.CloseProfile);
+            B.Button("UserProfileInventory", player.UserProfile.transform, player.OpenFriendInventory);
             B.Image("Icon", player.UserProfileButFriend.transform);
             B.Text("Text", player.UserProfileButFriend.transform);
             player.UserProfile.SetActive(false);
@@ -317,10 +323,9 @@ namespace Host
             return parent;
         }
 
-        static void Notifications(Transform w, PhotonManagerLobby lobbyManager)
+        static void Notifications(Transform w, cs_notices notices, PhotonManagerLobby lobbyManager)
         {
-            cs_notices notices = w.gameObject.AddComponent<cs_notices>();
-            cs_langsetting lang = w.gameObject.AddComponent<cs_langsetting>();
+            cs_langsetting lang = notices.gameObject.AddComponent<cs_langsetting>();
             lang.Languages = new[]
             {
                 new cs_langsetting.Language { name = "ENGLISH", shortname = "en" },
@@ -366,6 +371,21 @@ namespace Host
             lobby.lobbysParent = B.Go("Lobbys", w, true).transform;
         }
 
+        static void Friends(Transform w, cs_friends friends)
+        {
+            B.LangText("Title", w, "friend_listtitle");
+            friends.FriendsList = B.Go("FriendsList", w, true).transform;
+            friends.PrefabFriend = B.Prefab("Friend", g =>
+            {
+                g.AddComponent<Image>();
+                g.AddComponent<Button>();
+                cs_invite_item item = g.AddComponent<cs_invite_item>();
+                item.Nickname = B.Text("Nickname", g.transform);
+                item.Avatar = B.Image("Avatar", g.transform);
+                item.Online = B.Image("Online", g.transform);
+            });
+        }
+
         static void TopList(Transform w, cs_TopList top)
         {
             B.LangText("Title", w, "top_title");
@@ -374,7 +394,11 @@ namespace Host
             {
                 g.AddComponent<Image>();
                 g.AddComponent<Button>();
-                g.AddComponent<cs_topitem>();
+                cs_topitem item = g.AddComponent<cs_topitem>();
+                item.ui_avatar = B.Image("Avatar", g.transform);
+                item.ui_nick = B.Text("Nick", g.transform);
+                item.ui_place = B.Text("Place", g.transform);
+                item.ui_score = B.Text("Score", g.transform);
             }).transform;
             top.prefabItem_separator = B.Prefab("TopSeparator", null).transform;
             top.loading = B.Go("TopLoading", w, true);

@@ -477,10 +477,34 @@ public CarManager Manager;
 	}
 
 	/// <summary>
-	/// Tells the server the player is online; the reply is handled in [F].
+	/// Tells the server the player is online and waits for the reply, as ShareGame waits for its
+	/// file. The reply gives the player's server id, nickname, referral key, medals and, on the
+	/// first request of a day, the daily-bonus state.
 	/// </summary>
 	public static void SendOnline()
 	{
+		WWW www = new WWW(url_server + "RTDO_online.php?deviceid=" + Identifier);
+		while (!www.isDone)
+		{
+			//do nothing
+		}
+		if (www.error != null)
+		{
+			PrefsJSON.Set("player", "isOnline", "False");
+			return;
+		}
+		System.Collections.Hashtable info = LsToHashTable(www.text);
+		PrefsJSON.Set("player", "asset", (string)info["asset"]);
+		PrefsJSON.Set("player", "name", (string)info["nickname"]);
+		if (info["bde"] != null)
+		{
+			PrefsJSON.Set("player", "bde", (string)info["bde"]);
+		}
+		PrefsJSON.Set("player", "isOnline", "True");
+		PlayerPrefs.SetString("_refkey", (string)info["refkey"]);
+		PlayerPrefs.SetString("_gold", (string)info["gold"]);
+		PlayerPrefs.SetString("_silver", (string)info["silver"]);
+		PlayerPrefs.SetString("_bronze", (string)info["bronze"]);
 	}
 
 	/// <summary>

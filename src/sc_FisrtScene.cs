@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Script of the first scene: counts the launch, creates the save on a first run or checks it on
-/// later ones, and goes on to the main menu. Its object lives on, so the save's hash is written
+/// later ones, asks the server who the player is and goes on to the main menu. Its object lives on, so the save's hash is written
 /// again whenever the game pauses or quits.
 /// </summary>
 public class sc_FisrtScene : MonoBehaviour
@@ -37,6 +37,8 @@ public class sc_FisrtScene : MonoBehaviour
             }
             update.UpdateJSON();
         }
+        // Who the player is comes from the server before the menu loads.
+        cs_main.SendOnline();
     }
 
     void Start()

@@ -103,6 +103,23 @@ namespace Game.Tests
             PlayerLoop.Reset();
             Application.persistentDataPath = DataPath;
             ResetStatics(typeof(PrefsJSON).Assembly);
+            if (server != null) cs_main.url_server = ServerUrl;
+        }
+
+        protected GameServer.Server server;
+        protected string ServerUrl;
+
+        /// <summary>Starts the game server stand-in on a free port, seeded from its seed file, and points the game at it.</summary>
+        protected void StartServer()
+        {
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = new GameServer.Server(port, Path.Combine(AppContext.BaseDirectory, "seed.txt"));
+            server.Start();
+            ServerUrl = "http://127.0.0.1:" + port + "/";
+            cs_main.url_server = ServerUrl;
         }
 
         static Dictionary<FieldInfo, object> initial;
@@ -135,6 +152,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            if (server != null) server.Stop();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }
     }
