@@ -104,6 +104,9 @@ namespace Host
                 audio.hit_2 = B.Audio("hit_2", sounds); audio.gear = B.Audio("gear", sounds);
                 audio.screech = B.Audio("screech", sounds); audio.crash = B.Audio("crash", sounds);
                 g.AddComponent<PhotonView>();
+                mCarController2 net = g.AddComponent<mCarController2>();
+                net.isMe = true;
+                net.wheels = new Transform[0];
             }, false);
         }
 
@@ -178,10 +181,21 @@ namespace Host
 
             main.windows = new[] { pause, GameOver(canvas, score, main) };
             Modes(modes, hud, score);
+            GameModes.Online online = Mode<GameModes.Online>(modes, "Online", PlayerLoop.FindAny("ProgressBar"));
+            Set(online, "toFinishForRace", B.Go("RaceBar", hud, true));
+            PlayerLoop.FindAny("RaceBar").SetActive(false);
+            MapLine map = mainGo.GetComponent<MapLine>();
+            map.parentMapLine = B.Go("MapLine", hud, true).transform;
+            map.parentMapLine.gameObject.SetActive(false);
+            map.parentNickName = B.Go("NickNames", hud, true).transform;
+            map.prefabMapLine = B.Prefab("MapLineCar", g => g.AddComponent<Image>());
+            map.prefabNickName = B.Prefab("NickName", g => { g.AddComponent<Image>(); B.Text("Text", g.transform); });
+            map.colors = new[] { Color.red, Color.blue, Color.green, Color.yellow, Color.white, Color.gray, new Color(1, 0.5f, 0), new Color(0.5f, 0, 1) };
+            Set(map, "toFinish", modes.Find("ToFinish").GetComponent<GameModes.ToFinish>());
             photon.Prefabs_mCar = new GameObject[8];
             for (int i = 0; i < 8; i++) photon.Prefabs_mCar[i] = NetCar(i);
 
-            Road();
+            mainGo.GetComponent<TrafficManager>().roadSystem = Road();
             Dressing();
         }
 
@@ -331,7 +345,7 @@ namespace Host
             }, false);
         }
 
-        static void Road()
+        static cs_roadsystem Road()
         {
             GameObject roadGo = B.Go("ROAD_SYSTEM");
             cs_roadsystem road = roadGo.AddComponent<cs_roadsystem>();
@@ -370,6 +384,7 @@ namespace Host
             Animation change = bg.AddComponent<Animation>();
             change.playAutomatically = false;
             change.AddClip(B.Clip("Anim_BackGround_change", 6f).Event(4f, "ChangeBG"));
+            return road;
         }
 
         static void Dressing()
@@ -377,16 +392,30 @@ namespace Host
             GameObject lights = B.Go("Global Direction");
             B.Go("DayLight", lights.transform).AddComponent<Light>();
             B.Go("NightLight", lights.transform).AddComponent<Light>().enabled = false;
-            cs_weathersystem weather = B.Go("Weather").AddComponent<cs_weathersystem>();
-            B.Go("Moon", weather.transform);
-            weather.mSky = B.Material("Sky");
-            weather.mStars = B.Material("Stars");
+            Color[] dir = new Color[8], amb = new Color[8], fog = new Color[8];
             for (int i = 0; i < 8; i++)
             {
                 float v = i < 4 ? 0.4f + 0.15f * i : 1.4f - 0.15f * i;
-                weather.ColorSDir[i] = new Color(v, v, v * 0.9f);
-                weather.ColorSAmb[i] = new Color(v * 0.5f, v * 0.5f, v * 0.6f);
-                weather.ColorSFog[i] = new Color(v * 0.7f, v * 0.7f, v * 0.8f);
+                dir[i] = new Color(v, v, v * 0.9f);
+                amb[i] = new Color(v * 0.5f, v * 0.5f, v * 0.6f);
+                fog[i] = new Color(v * 0.7f, v * 0.7f, v * 0.8f);
+            }
+            GameObject weatherGo = B.Go("Weather");
+            B.Go("Moon", weatherGo.transform);
+            // The online scene's weather follows the room's daytime setting (cs_WeatherSystem_v2).
+            if (DataTransfer.Inst.modeType == ModeType.ONLINE)
+            {
+                B.Go("Sun", weatherGo.transform);
+                cs_WeatherSystem_v2 v2 = weatherGo.AddComponent<cs_WeatherSystem_v2>();
+                v2.Light = lights;
+                v2.mSky = B.Material("Sky"); v2.mStars = B.Material("Stars"); v2.buildingLight = B.Material("Buildings");
+                v2.ColorSDir = dir; v2.ColorSAmb = amb; v2.ColorSFog = fog;
+            }
+            else
+            {
+                cs_weathersystem weather = weatherGo.AddComponent<cs_weathersystem>();
+                weather.mSky = B.Material("Sky"); weather.mStars = B.Material("Stars");
+                weather.ColorSDir = dir; weather.ColorSAmb = amb; weather.ColorSFog = fog;
             }
 
             B.Go("CameraRear").AddComponent<Camera>();

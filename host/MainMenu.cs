@@ -141,9 +141,7 @@ namespace Host
             menu.parentButtonsForDonate = Donate(B.Go("UI_Donate", windows, true).transform);
             Notifications(B.Go("UI_Notifications", windows, true).transform, notices, lobbyManager);
             Friends(B.Go("UI_Friends", windows, true).transform, mainGo.GetComponent<cs_friends>());
-            CreateLobby(B.Go("UI_CreateLobby", windows, true).transform, lobby, menu, lobbyManager);
-            B.Go("UI_Lobby", windows, true);
-            B.Go("UI_LobbyList", windows, true);
+            Lobby(windows, lobby, menu, lobbyManager);
             TopList(B.Go("UI_TopList", windows, true).transform, top);
             B.Go("UI_Inventory", windows, true);
             mainGo.AddComponent<cs_Inventory>();
@@ -352,23 +350,95 @@ namespace Host
             notices.manager = lobbyManager;
         }
 
-        static void CreateLobby(Transform w, cs_Lobby lobby, cs_menuui menu, PhotonManagerLobby manager)
+        /// <summary>The online windows: the lobby list, the create-lobby form and the lobby itself.</summary>
+        static void Lobby(Transform windows, cs_Lobby lobby, cs_menuui menu, PhotonManagerLobby manager)
         {
             lobby.menu = menu;
             lobby.managerLobby = manager;
-            lobby.trCreateLobby = w;
-            foreach (string n in new[] { "game_mode", "time_mode", "rate_mode" })
-                B.Add<Dropdown>("Dropdown", B.Go("layout", B.Go(n, w, true).transform, true).transform);
-            w.Find("rate_mode/layout/Dropdown").GetComponent<Dropdown>().options.Add(new Dropdown.OptionData(string.Empty));
-            B.Add<InputField>("InputField", B.Go("layout", B.Go("name_lobby", w, true).transform, true).transform);
-            lobby.input_lobby_mode = B.Add<Dropdown>("Dropdown", B.Text("LobbyModeTopic", w).transform);
-            lobby.createLobbyText = B.Text("CreateLobbyText", w);
-            lobby.NameLobbyNick = B.Text("NameLobbyNick", w);
-            lobby.mp_photon_load = B.Go("mp_photon_load", w, true);
-            lobby.mp_list_load = B.Go("mp_list_load", w, true);
-            lobby.LobbyCreateLoading = B.Go("LobbyCreateLoading", w, true);
             lobby.AvatarDefault = B.Sprite();
-            lobby.lobbysParent = B.Go("Lobbys", w, true).transform;
+            Transform modes = GameObject.Find("UI_GameModes").transform;
+            lobby.mp_photon_load = B.Go("mp_photon_load", modes, true);
+            B.Button("ui_button_lobbylist", modes, lobby.OpenListOrCreateLobby);
+            B.Button("ui_button_quickgame", modes, lobby.StartRandomGame);
+            B.Button("ui_button_quickfree", modes, lobby.StartRandomFree);
+
+            // Lobby list
+            Transform list = B.Go("UI_LobbyList", windows, true).transform;
+            Transform tabs = B.Go("ListTabs", list, true).transform;
+            for (int i = 0; i < 3; i++)
+            {
+                int tab = i;
+                B.Image("Mark", B.Button("tab_" + i, tabs, () => lobby.TabSwitch(tab)).transform);
+            }
+            lobby.input_lobby_mode = B.Add<Dropdown>("Dropdown", B.Text("LobbyModeTopic", list).transform);
+            lobby.input_lobby_mode.onValueChanged.AddListener(v => lobby.UpdateLobbys());
+            lobby.NameLobbyNick = B.Text("NameLobbyNick", list);
+            lobby.lobbysParent = B.Go("Lobbys", list, true).transform;
+            lobby.mp_list_load = B.Go("mp_list_load", list, true);
+            lobby.prefab_lobby_item = B.Prefab("LobbyItem", g => LobbyInfo(g, true));
+
+            // Create-lobby form
+            Transform form = B.Go("UI_CreateLobby", windows, true).transform;
+            lobby.trCreateLobby = form;
+            Dropdown mode = B.Add<Dropdown>("Dropdown", B.Go("layout", B.Go("game_mode", form, true).transform, true).transform);
+            Text number = B.Text("MaxPlayers", form);
+            mode.onValueChanged.AddListener(v => lobby.DropChangeNumber(number));
+            Transform content = B.Go("Content", B.Go("Dropdown List", mode.transform, true).transform, true).transform;
+            B.Go("Item", content, true).SetActive(false);
+            for (int i = 0; i < System.Enum.GetNames(typeof(MultiplayerMode)).Length; i++)
+                B.Go("Players", B.Go("Label", B.Go("Item " + i, content, true).transform, true).transform, true).AddComponent<Text>().gameObject.AddComponent<cs_dropelement>();
+            B.Add<Dropdown>("Dropdown", B.Go("layout", B.Go("time_mode", form, true).transform, true).transform);
+            Dropdown rate = B.Add<Dropdown>("Dropdown", B.Go("layout", B.Go("rate_mode", form, true).transform, true).transform);
+            foreach (string r in new[] { string.Empty, "100", "500", "2000" }) rate.options.Add(new Dropdown.OptionData(r));
+            B.Add<InputField>("InputField", B.Go("layout", B.Go("name_lobby", form, true).transform, true).transform);
+            lobby.createLobbyText = B.Text("CreateLobbyText", form);
+            lobby.LobbyCreateLoading = B.Go("LobbyCreateLoading", form, true);
+            B.Button("ui_button_createlobby", form, lobby.CreateLobby);
+
+            // The lobby: four player slots, the room's info, the invite window
+            Transform room = B.Go("UI_Lobby", windows, true).transform;
+            lobby.Users = new Transform[4];
+            for (int i = 0; i < 4; i++) lobby.Users[i] = B.Go("Slot" + i, room, true).transform;
+            lobby.prefab_user = B.Prefab("LobbyUser", g => LobbyInfo(g, false));
+            lobby.prefab_none = B.Prefab("LobbyNone", null);
+            lobby.prefab_invite = B.Prefab("LobbyInvite", g => { g.AddComponent<Image>(); g.AddComponent<Button>(); });
+            foreach (string n in new[] { "name", "mode", "players", "daytime", "rates" })
+                B.Text("Text", B.Go("Title", B.Go("Lobby_Info_" + n, room, true).transform, true).transform);
+            lobby.butStart = B.Button("ui_button_startlobby", room, lobby.StartGame);
+            B.Text("Text", B.Go("Label", lobby.butStart.transform, true).transform);
+            B.Button("ui_button_leavelobby", room, lobby.DisconnectFromLobby);
+            B.Button("ui_button_invite", room, lobby.OpenIviteFriends);
+            lobby.InviteWindow = B.Go("InviteWindow", room, true);
+            lobby.InviteItems = B.Go("InviteItems", lobby.InviteWindow.transform, true).transform;
+            lobby.InviteWindow.SetActive(false);
+            lobby.prefab_friend = B.Prefab("InviteFriend", g =>
+            {
+                g.AddComponent<Image>();
+                g.AddComponent<Button>();
+                cs_invite_item item = g.AddComponent<cs_invite_item>();
+                item.Nickname = B.Text("Nickname", g.transform);
+                item.Avatar = B.Image("Avatar", g.transform);
+                item.Online = B.Image("Online", g.transform);
+            }).transform;
+        }
+
+        static void LobbyInfo(GameObject g, bool listItem)
+        {
+            cs_LobbyInfo info = g.AddComponent<cs_LobbyInfo>();
+            info.Avatar = B.Image("Avatar", g.transform);
+            info.Name = B.Text("Name", g.transform);
+            if (listItem)
+            {
+                info.Mode = B.Text("Mode", g.transform);
+                info.Rate = B.Text("Rate", g.transform);
+                info.Players = B.Text("Players", g.transform);
+                info.Connect = B.Button("Connect", g.transform);
+            }
+            else
+            {
+                info.Car = B.Image("Car", g.transform);
+                info.Master = B.Image("Master", g.transform);
+            }
         }
 
         static void Friends(Transform w, cs_friends friends)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,6 +20,7 @@ namespace Host
             PlayerLoop.Reset();
             Application.persistentDataPath = dataPath;
             Scenes.Register();
+            peers.Clear();
             PlayerLoop.LoadSceneNow("scene_First");
         }
 
@@ -69,6 +71,10 @@ namespace Host
                 case "print":
                     Say(a[1] + ": " + Print(a[1]));
                     break;
+                case "peer":
+                    Peer(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                    PlayerLoop.Frame();
+                    break;
                 case "quit":
                     Quit();
                     return false;
@@ -106,7 +112,10 @@ namespace Host
 
         public static GameObject Find(string name)
         {
-            GameObject g = PlayerLoop.FindAny(name);
+            // "NAME:N" picks the N-th object of that name (0 the first), as in a list of items.
+            int colon = name.LastIndexOf(':');
+            int nth;
+            GameObject g = colon > 0 && int.TryParse(name.Substring(colon + 1), out nth) ? PlayerLoop.FindAny(name.Substring(0, colon), nth) : PlayerLoop.FindAny(name);
             if (g == null) Say("no object " + name);
             return g;
         }
@@ -136,6 +145,65 @@ namespace Host
         }
 
         static void Say(string s) { Debug.Log("> " + s); }
+
+        static readonly Dictionary<string, PhotonPlayer> peers = new Dictionary<string, PhotonPlayer>();
+
+        static ExitGames.Client.Photon.Hashtable PeerProps(string nick)
+        {
+            ExitGames.Client.Photon.Hashtable p = new ExitGames.Client.Photon.Hashtable();
+            p["idBase"] = "9" + (peers.Count + 1);
+            p["idCar"] = "2";
+            return p;
+        }
+
+        /// <summary>
+        /// A simulated remote player: peer create NICK ROOM MODE [STAKE] | join NICK | leave NICK |
+        /// car NICK CARID X (its car reaches us) | drive NICK DISTANCE VELOCITY X | finish NICK | start NICK.
+        /// </summary>
+        public static void Peer(string[] a)
+        {
+            string nick = a[2];
+            PhotonPlayer p;
+            peers.TryGetValue(nick, out p);
+            switch (a[1])
+            {
+                case "create":
+                    MultiplayerMode mode = (MultiplayerMode)Enum.Parse(typeof(MultiplayerMode), a[4]);
+                    RoomOptions o = new RoomOptions { MaxPlayers = (byte)(mode == MultiplayerMode.FREE ? 8 : mode == MultiplayerMode.DRAG ? 2 : 4), CustomRoomProperties = new ExitGames.Client.Photon.Hashtable() };
+                    o.CustomRoomProperties["m"] = a[4];
+                    o.CustomRoomProperties["r"] = a.Length > 5 ? int.Parse(a[5]) : 0;
+                    o.CustomRoomProperties["daytime"] = "auto";
+                    o.CustomRoomProperties["p"] = string.Empty;
+                    peers[nick] = PhotonCloud.PeerCreateRoom(nick, a[3], o, PeerProps(nick));
+                    break;
+                case "join":
+                    peers[nick] = PhotonCloud.PeerJoin(nick, PeerProps(nick));
+                    break;
+                case "leave":
+                    PhotonCloud.PeerLeave(p);
+                    break;
+                case "car":
+                    PhotonCloud.PeerRpc(p, 2, "CreateCar", PhotonTargets.Others, p.ID * 1000 + 1, (string)p.CustomProperties["idBase"], int.Parse(a[3]), "FF0000", float.Parse(a[4], CultureInfo.InvariantCulture), p.ID);
+                    PlayerLoop.Frame();
+                    // The master asks the new player to take a map colour; its client answers to all.
+                    string ask = PhotonCloud.RemoteRpcs.LastOrDefault(r => r.StartsWith(p.ID + " AcceptColor "));
+                    if (ask != null)
+                    {
+                        string[] args = ask.Split(' ')[2].Split(',');
+                        PhotonCloud.PeerRpc(p, 2, "SetColorPlayer", PhotonTargets.AllBuffered, int.Parse(args[0]), int.Parse(args[1]));
+                    }
+                    break;
+                case "drive":
+                    PhotonCloud.PeerSendState(p.ID * 1000 + 1, float.Parse(a[3], CultureInfo.InvariantCulture), float.Parse(a[4], CultureInfo.InvariantCulture), float.Parse(a[5], CultureInfo.InvariantCulture), 0f);
+                    break;
+                case "finish":
+                    PhotonCloud.PeerRpc(p, 2, "SendFinishRPC", PhotonTargets.Others, nick, PhotonNetwork.time);
+                    break;
+                case "start":
+                    PhotonCloud.PeerRpc(p, 1, "LoadScene", PhotonTargets.All, "scene_Game");
+                    break;
+            }
+        }
     }
 
     static class Program

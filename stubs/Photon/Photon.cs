@@ -121,8 +121,10 @@ public class PhotonView : UnityEngine.MonoBehaviour
         set { if (id != 0) views.Remove(id); id = value; if (value != 0) views[value] = this; }
     }
     public object[] instantiationData { get; set; }
-    public PhotonPlayer owner { get { return ownerId == 0 ? null : PhotonPlayer.Find(ownerId); } }
-    public bool isMine { get { return ownerId == 0 ? PhotonNetwork.isMasterClient || !PhotonNetwork.inRoom : ownerId == PhotonNetwork.player.ID; } }
+    /// <summary>As in PUN, the owner's actor number is the view id divided by 1000; 0 is a scene object, owned by the master.</summary>
+    int Actor { get { return ownerId != 0 ? ownerId : id / 1000; } }
+    public PhotonPlayer owner { get { return Actor == 0 ? null : PhotonPlayer.Find(Actor); } }
+    public bool isMine { get { return Actor == 0 ? PhotonNetwork.isMasterClient || !PhotonNetwork.inRoom : Actor == PhotonNetwork.player.ID; } }
     public static PhotonView Find(int viewID) { PhotonView v; return views.TryGetValue(viewID, out v) && v ? v : null; }
 
     void OnDestroy() { if (id != 0 && views.ContainsKey(id) && views[id] == this) views.Remove(id); }
@@ -231,7 +233,7 @@ public static class PhotonNetwork
 public static class PhotonCloud
 {
     internal static readonly List<Room> rooms = new List<Room>();
-    internal static int lastView, nextPlayer = 2, lobbyPlayers;
+    internal static int lastView, lastSceneView, nextPlayer = 2, lobbyPlayers;
     static readonly List<Action> queue = new List<Action>();
     static float lastSend;
     /// <summary>State the remote players last sent for each view id (OnPhotonSerializeView reads it).</summary>
@@ -240,7 +242,6 @@ public static class PhotonCloud
     public static readonly Dictionary<int, List<object>> Sent = new Dictionary<int, List<object>>();
     /// <summary>RPCs that went to remote players: "target method args".</summary>
     public static readonly List<string> RemoteRpcs = new List<string>();
-    static readonly List<KeyValuePair<string, object[]>> buffered = new List<KeyValuePair<string, object[]>>();
 
     static PhotonCloud()
     {
@@ -250,9 +251,9 @@ public static class PhotonCloud
 
     public static void Reset()
     {
-        rooms.Clear(); queue.Clear(); remoteState.Clear(); Sent.Clear(); RemoteRpcs.Clear(); buffered.Clear();
+        rooms.Clear(); queue.Clear(); remoteState.Clear(); Sent.Clear(); RemoteRpcs.Clear();
         PhotonView.views.Clear();
-        lastView = 0; nextPlayer = 2; lobbyPlayers = 0; lastSend = 0;
+        lastView = 0; lastSceneView = 0; nextPlayer = 2; lobbyPlayers = 0; lastSend = 0;
         PhotonNetwork.connected = false; PhotonNetwork.insideLobby = false; PhotonNetwork.room = null;
         PhotonNetwork.player = new PhotonPlayer(1, string.Empty);
         PhotonNetwork.isMessageQueueRunning = true;
@@ -308,7 +309,6 @@ public static class PhotonCloud
         PhotonNetwork.insideLobby = false;
         if (created) Send("OnCreatedRoom", null);
         Send("OnJoinedRoom", null);
-        foreach (KeyValuePair<string, object[]> b in buffered.ToArray()) Deliver(b.Key, b.Value);
     }
 
     internal static void Remove(Room r, PhotonPlayer p)
@@ -353,8 +353,6 @@ public static class PhotonCloud
         }
     }
 
-    static void Deliver(string method, object[] args) { }
-
     internal static GameObject Spawn(GameObject prefab, string name, Vector3 pos, Quaternion rot, object[] data, int owner, bool local)
     {
         GameObject go = null;
@@ -364,7 +362,7 @@ public static class PhotonCloud
             go.name = prefab.name + "(Clone)";
             foreach (PhotonView v in go.GetComponentsInChildren<PhotonView>(true))
             {
-                v.viewID = PhotonNetwork.AllocateViewID();
+                v.viewID = owner == 0 ? 100 + ++lastSceneView : owner * 1000 + ++lastView % 1000;
                 v.instantiationData = data;
                 v.ownerId = owner;
             }
@@ -401,20 +399,22 @@ public static class PhotonCloud
     // ---- simulated remote players (tests and the host's `peer` command) ----
 
     /// <summary>A remote player connects to the cloud and creates a room of its own.</summary>
-    public static PhotonPlayer PeerCreateRoom(string nick, string roomName, RoomOptions options)
+    public static PhotonPlayer PeerCreateRoom(string nick, string roomName, RoomOptions options, ExitGames.Client.Photon.Hashtable props = null)
     {
         PhotonPlayer p = new PhotonPlayer(nextPlayer++, nick);
+        if (props != null) foreach (KeyValuePair<object, object> kv in props) p.CustomProperties[kv.Key] = kv.Value;
         Room r = Make(roomName, options, p);
         r.players.Add(p);
         if (PhotonNetwork.insideLobby) Later(() => Send("OnReceivedRoomListUpdate", null));
         return p;
     }
 
-    /// <summary>A remote player joins the room the local client is in.</summary>
-    public static PhotonPlayer PeerJoin(string nick)
+    /// <summary>A remote player (with the game's player properties) joins the room the local client is in.</summary>
+    public static PhotonPlayer PeerJoin(string nick, ExitGames.Client.Photon.Hashtable props = null)
     {
         Room r = PhotonNetwork.room;
         PhotonPlayer p = new PhotonPlayer(nextPlayer++, nick);
+        if (props != null) foreach (KeyValuePair<object, object> kv in props) p.CustomProperties[kv.Key] = kv.Value;
         r.players.Add(p);
         Later(() => Send("OnPhotonPlayerConnected", new object[] { p }));
         return p;

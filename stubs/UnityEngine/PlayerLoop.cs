@@ -96,16 +96,16 @@ namespace UnityEngine
         }
 
         /// <summary>Finds a scene object by name or path ("A/B"), active or not (for the host and tests).</summary>
-        public static GameObject FindAny(string nameOrPath)
+        public static GameObject FindAny(string nameOrPath, int nth = 0)
         {
             foreach (GameObject g in AllObjects())
             {
-                if (g.name == nameOrPath) return g;
+                if (g.name == nameOrPath && nth-- == 0) return g;
                 if (nameOrPath.Contains("/") && nameOrPath.EndsWith("/" + g.name))
                 {
                     string path = g.name;
                     for (Transform t = g.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
-                    if (path.EndsWith(nameOrPath)) return g;
+                    if (path.EndsWith(nameOrPath) && nth-- == 0) return g;
                 }
             }
             return null;

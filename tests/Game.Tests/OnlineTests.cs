@@ -1,0 +1,181 @@
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class OnlineTests : Fresh
+    {
+        void ToOnlinePanel()
+        {
+            BootToMenu();
+            Exec("click ui_button_start");
+            Exec("click mode_3");
+            PlayerLoop.Run(3);
+            Assert.True(PhotonNetwork.insideLobby);
+        }
+
+        static void Peer(string args) { Exec("peer " + args); PlayerLoop.Run(3); }
+
+        static string[] Lobbys()
+        {
+            return GameObject.Find("Lobbys").GetComponentsInChildren<cs_LobbyInfo>().Select(i => i.Name.text + "|" + i.Players.text).ToArray();
+        }
+
+        [Fact]
+        public void LobbyListsRoomsAndTheCreateFormChecksItsFields()
+        {
+            ToOnlinePanel();
+            Peer("create Alice Alices RACE");
+            Exec("click ui_button_lobbylist");
+            Assert.Equal(new[] { "RTD Online|0 / 8", "Alices|1 / 4" }, Lobbys());
+            Exec("choose LobbyModeTopic/Dropdown 2");
+            Assert.Equal(new[] { "Alices|1 / 4" }, Lobbys());
+            Exec("choose LobbyModeTopic/Dropdown 1");
+            Assert.Equal(new[] { "RTD Online|0 / 8" }, Lobbys());
+
+            Exec("click tab_2");
+            Assert.Equal("8", Show("Item 0/Label/Players"));
+            Assert.Equal("2", Show("Item 2/Label/Players"));
+            Exec("choose game_mode/layout/Dropdown 1");
+            Assert.Equal("4", Show("MaxPlayers"));
+            GameObject.Find("name_lobby/layout/InputField").GetComponent<InputField>().text = string.Empty;
+            Exec("click ui_button_createlobby");
+            Assert.Equal("Enter the lobby name", Show("PopUp/Message"));
+            Exec("type name_lobby/layout/InputField MyRace");
+            Exec("choose rate_mode/layout/Dropdown 3");
+            Exec("click ui_button_createlobby");
+            Assert.Equal("Not enough money for the rate", Show("PopUp/Message"));
+            Exec("choose rate_mode/layout/Dropdown 1");
+            Exec("choose game_mode/layout/Dropdown 2");
+            Exec("click ui_button_createlobby");
+            Assert.Equal("closed", Show("PopUp/Message"));
+            Assert.False(PhotonNetwork.inRoom);
+
+            Exec("choose game_mode/layout/Dropdown 1");
+            Exec("choose time_mode/layout/Dropdown 2");
+            Exec("click ui_button_createlobby");
+            PlayerLoop.Run(3);
+            Assert.Equal("MyRace", Show("Lobby_Info_name/Title/Text"));
+            Assert.Equal("Race", Show("Lobby_Info_mode/Title/Text"));
+            Assert.Equal("2 - 4", Show("Lobby_Info_players/Title/Text"));
+            Assert.Equal("Night", Show("Lobby_Info_daytime/Title/Text"));
+            Assert.Equal("100", Show("Lobby_Info_rates/Title/Text"));
+        }
+
+        [Fact]
+        public void LobbySlotsFollowPlayersAndStartNeedsTwo()
+        {
+            ToOnlinePanel();
+            Exec("click ui_button_lobbylist");
+            Exec("click tab_2");
+            Exec("choose game_mode/layout/Dropdown 1");
+            Exec("choose rate_mode/layout/Dropdown 1");
+            Exec("click ui_button_createlobby");
+            PlayerLoop.Run(3);
+            Exec("click ui_button_startlobby");
+            Assert.Equal("At least two players are needed to start", Show("PopUp/Message"));
+            Assert.Equal("LobbyInvite(Clone)", GameObject.Find("Slot1").transform.GetChild(0).name);
+
+            Peer("join Bob");
+            Assert.Equal("Bob", GameObject.Find("Slot1").GetComponentInChildren<cs_LobbyInfo>().Name.text);
+            Assert.True(GameObject.Find("Slot0").GetComponentInChildren<cs_LobbyInfo>().Master.gameObject.activeSelf);
+            Assert.False(GameObject.Find("Slot1").GetComponentInChildren<cs_LobbyInfo>().Master.gameObject.activeSelf);
+            Peer("leave Bob");
+            Assert.Equal("LobbyInvite(Clone)", GameObject.Find("Slot1").transform.GetChild(0).name);
+            Peer("join Bob");
+
+            Exec("click ui_button_startlobby");
+            Assert.False(PhotonNetwork.room.IsOpen);
+            Assert.Contains(PhotonCloud.RemoteRpcs, r => r.StartsWith("All LoadScene scene_Game"));
+            Assert.Equal(900, MoneyTransaction.GetMoney());
+            Assert.Equal(200f, DataTransfer.Inst.winRate);
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+        }
+
+        [Fact]
+        public void AClosedRoomRefusesAndLeavingReturnsToTheCar()
+        {
+            ToOnlinePanel();
+            Peer("create Alice Alices RACE");
+            PhotonNetwork.GetRoomList().Single(r => r.Name == "Alices").IsOpen = false;
+            Exec("click ui_button_lobbylist");
+            Exec("click Lobbys/LobbyItem(Clone)/Connect:1");
+            PlayerLoop.Run(3);
+            Assert.False(PhotonNetwork.inRoom);
+
+            PhotonNetwork.GetRoomList().Single(r => r.Name == "Alices").IsOpen = true;
+            Exec("click Lobbys/LobbyItem(Clone)/Connect:1");
+            PlayerLoop.Run(3);
+            Assert.Equal("Alices", PhotonNetwork.room.Name);
+            Assert.Equal("Alice", GameObject.Find("Slot1").GetComponentInChildren<cs_LobbyInfo>().Name.text);
+            Assert.True(GameObject.Find("Slot1").GetComponentInChildren<cs_LobbyInfo>().Master.gameObject.activeSelf);
+            Exec("click ui_button_leavelobby");
+            PlayerLoop.Run(3);
+            Assert.False(PhotonNetwork.inRoom);
+            Assert.False(Object.FindObjectOfType<cs_menuui>().inLobby);
+            Assert.Equal("null", Object.FindObjectOfType<cs_menuui>().WindowUI);
+        }
+
+        [Fact]
+        public void OnlineFreeRideSharesTrafficCarsAndResults()
+        {
+            ToOnlinePanel();
+            Exec("click ui_button_quickfree");
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+            PlayerLoop.Run(10);
+            Assert.Equal(30, Object.FindObjectsOfType<mCarTraffic>().Length);
+            Assert.Equal(407.7f, Main.car.transform.position.x, 2);
+            Peer("join Bob");
+            Peer("car Bob 2 403");
+            mCarController2 bob = Object.FindObjectsOfType<mCarController2>().Single(c => !c.isMe);
+            Assert.Equal("Bob", bob.GetComponent<PlayerInfo>().nickName.text);
+            Assert.Contains("Bob", GameObject.Find("NickNames").GetComponentsInChildren<Text>().Select(t => t.text));
+            Peer("drive Bob 100 120 397");
+            PlayerLoop.Run(100);
+            Assert.InRange(bob.transform.position.x, 396.5f, 398f);
+            Assert.True(PlayerLoop.RunUntil(() => PhotonCloud.RemoteRpcs.Any(r => r.StartsWith("Others SetTraffics")), 1000));
+
+            DriveIntoOncomingTraffic();
+            Assert.NotNull(GameObject.Find("ContinueButton"));
+            Assert.Contains(WWW.Requests, u => u.Contains("RTDO_sendscore.php") && u.Contains("mode=free"));
+            PlayerLoop.Run(1300);
+            Exec("click ContinueButton");
+            Assert.Null(GameObject.Find("GameOver"));
+            Control.Gas(true);
+            PlayerLoop.Run(50);
+            Assert.True(Main.car.velocity > 20);
+        }
+
+        [Fact]
+        public void OnlineRaceStartsTogetherAndTheFinishingOrderGivesThePlace()
+        {
+            ToOnlinePanel();
+            Exec("click ui_button_lobbylist");
+            Exec("click tab_2");
+            Exec("choose game_mode/layout/Dropdown 1");
+            Exec("click ui_button_createlobby");
+            PlayerLoop.Run(3);
+            Peer("join Bob");
+            Exec("click ui_button_startlobby");
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+            PlayerLoop.Run(2);
+            Assert.True((double)PhotonNetwork.room.CustomProperties["endToTime"] > 0);
+            Peer("car Bob 2 403");
+            Assert.True(PlayerLoop.RunUntil(() => Show("CountText") == "GO", 600));
+
+            Peer("finish Bob");
+            DriveOnTheCentreLine();
+            WaitForResults(8000);
+            Assert.Equal("Defeat", Show("StatusTitle"));
+            Assert.Equal("Your place: 2", Show("StatusDescription"));
+            Transform row = GameObject.Find("Rows").transform.GetChild(0);
+            Assert.Equal("Place", row.GetChild(0).GetComponent<Text>().text);
+            Assert.Equal("1250", row.GetChild(2).GetComponent<Text>().text);
+            Assert.Contains(WWW.Requests, u => u.Contains("mode=race&score=2"));
+        }
+    }
+}
