@@ -39,6 +39,53 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WheelTiltAndCameraControlsActOnTheCar()
+        {
+            StartRun();
+            Exec("toggle Tilt on");
+            Assert.Equal(2, PlayerPrefs.GetInt("_control"));
+            Exec("tilt 0.3");
+            PlayerLoop.Run(60);
+            Assert.True(Main.car.transform.position.x > 406.5f);
+            Exec("tilt 0");
+            Exec("toggle Wheel on");
+            Assert.Equal("active", Show("WheelControl"));
+            Control.UseWheel(true);
+            Exec("slide WheelSlider -1.5");
+            Assert.Equal(-1f, Control.horizontal);
+            PlayerLoop.Run(60);
+            Assert.True(Main.car.transform.position.x < 406.5f);
+            Control.UseWheel(false);
+
+            ControlManager.CameraView view = Control.camType;
+            Exec("click CameraButton");
+            Assert.NotEqual(view, Control.camType);
+            Assert.Equal(Control.camType == ControlManager.CameraView.FIRST_PERSON, Main.car.transform.Find("Interier").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TrafficBrakesBehindSlowerCarsAndAsksThemToChangeLane()
+        {
+            StartRun();
+            foreach (cs_trafficset t in Object.FindObjectsOfType<cs_trafficset>()) Object.Destroy(t.gameObject);
+            PlayerLoop.Run(1);
+            Object.FindObjectOfType<cs_roadsystem>().TrafficDensity = 0;
+            GameObject prefab = (GameObject)Resources.Load("Traffic/traffic_sedan", typeof(GameObject));
+            Transform forward = GameObject.Find("Traffic/Forward").transform;
+            cs_trafficset slow = ((GameObject)Object.Instantiate(prefab, new Vector3(402.5f, 0.4f, 230), Quaternion.identity, forward)).GetComponent<cs_trafficset>();
+            cs_trafficset fast = ((GameObject)Object.Instantiate(prefab, new Vector3(402.5f, 0.4f, 200), Quaternion.identity, forward)).GetComponent<cs_trafficset>();
+            slow.pos_Forward = fast.pos_Forward = true;
+            slow.pos_number = fast.pos_number = 1;
+            slow.Speed = 18;
+            fast.Speed = 30;
+            Assert.True(PlayerLoop.RunUntil(() => fast.Status == cs_trafficset.State.Brake, 300));
+            Assert.Equal(18 * 0.96f, fast.Speed, 3);
+            Assert.Equal(cs_trafficset.State.ChangePosition, slow.Status);
+            Assert.True(PlayerLoop.RunUntil(() => slow.pos_number == 2, 600));
+            Assert.Equal(407f, slow.fixedPosition.x, 2);
+        }
+
+        [Fact]
         public void PauseStopsTheRunResumeCountsDownAndMenuReturns()
         {
             StartRun();
