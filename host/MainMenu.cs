@@ -411,15 +411,7 @@ namespace Host
             lobby.InviteWindow = B.Go("InviteWindow", room, true);
             lobby.InviteItems = B.Go("InviteItems", lobby.InviteWindow.transform, true).transform;
             lobby.InviteWindow.SetActive(false);
-            lobby.prefab_friend = B.Prefab("InviteFriend", g =>
-            {
-                g.AddComponent<Image>();
-                g.AddComponent<Button>();
-                cs_invite_item item = g.AddComponent<cs_invite_item>();
-                item.Nickname = B.Text("Nickname", g.transform);
-                item.Avatar = B.Image("Avatar", g.transform);
-                item.Online = B.Image("Online", g.transform);
-            }).transform;
+            lobby.prefab_friend = FriendItem("InviteFriend").transform;
         }
 
         static void LobbyInfo(GameObject g, bool listItem)
@@ -445,7 +437,13 @@ namespace Host
         {
             B.LangText("Title", w, "friend_listtitle");
             friends.FriendsList = B.Go("FriendsList", w, true).transform;
-            friends.PrefabFriend = B.Prefab("Friend", g =>
+            friends.PrefabFriend = FriendItem("Friend");
+        }
+
+        /// <summary>A friend's row: the UI_Friends list and the lobby's invite list use the same item.</summary>
+        static GameObject FriendItem(string name)
+        {
+            return B.Prefab(name, g =>
             {
                 g.AddComponent<Image>();
                 g.AddComponent<Button>();

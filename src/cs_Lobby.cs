@@ -714,7 +714,7 @@ public class cs_Lobby : Photon.MonoBehaviour
         {
             but.interactable = false;
             print("Invite to player with ID: " + ID + ". In room with name:" + namelobby);
-            WWW sendInvite = new WWW(cs_main.url_server + "RTDO_friend.php?deviceid=" + cs_main.Identifier + "&friendid=" + ID + "&event=3&namelobby=" + namelobby);
+            WWW sendInvite = new WWW(cs_main.url_server + "RTDO_friend.php?deviceid=" + cs_main.Identifier + "&friendid=" + ID + "&event=3&namelobby=" + WWW.EscapeURL(namelobby));
         }
         else{
             cs_PopUp.Show(Lang.Get("popup_error"), Lang.Get("popup_playeroffline",nameplayer));

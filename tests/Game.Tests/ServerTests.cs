@@ -274,6 +274,21 @@ namespace Game.Tests
             Assert.True(items.Single(i => i.Nickname.text == "Racer").Online.enabled);
             Assert.False(items.Single(i => i.Nickname.text == "Sleeper").Online.enabled);
             Assert.Equal(2, UnityEngine.Object.FindObjectOfType<cs_friends>().friends.Count);
+
+            // A lobby lists the friends to invite; an online friend gets the invitation.
+            Exec("click ui_button_start");
+            Exec("click mode_3");
+            PlayerLoop.Run(3);
+            Exec("click ui_button_lobbylist");
+            Exec("click tab_2");
+            Exec("choose game_mode/layout/Dropdown 1");
+            Exec("click ui_button_createlobby");
+            PlayerLoop.Run(3);
+            Exec("click ui_button_invite");
+            PlayerLoop.Run(10);
+            cs_invite_item racer = GameObject.Find("InviteItems").GetComponentsInChildren<cs_invite_item>().Single(i => i.Nickname.text == "Racer");
+            racer.GetComponent<Button>().Click();
+            Assert.Contains(server.Notices, n => n.Type == "invite" && n.Receiver.ToString() == id && n.Argument == PhotonNetwork.room.Name);
         }
     }
 }
