@@ -125,7 +125,7 @@ namespace Host
             Main main = mainGo.AddComponent<Main>();
             Transform modes = B.Go("GameMode", mainGo.transform).transform;
 
-            Services(true);
+            Services();
             Transform canvas = B.Go("Canvas", null, true).transform;
             canvas.gameObject.AddComponent<CanvasScaler>();
 

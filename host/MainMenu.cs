@@ -50,7 +50,7 @@ namespace Host
             snd.as_Hat = B.Audio("hat", sounds.transform);
             snd.as_buy = B.Audio("buy", sounds.transform);
 
-            Services(false);
+            Services();
             B.Go("BackSystem").AddComponent<cs_backsystem>();
 
             // Canvas
@@ -190,7 +190,7 @@ namespace Host
         }
 
         /// <summary>The store and ad managers the game's scripts find in every scene.</summary>
-        static void Services(bool game)
+        static void Services()
         {
             GameObject services = B.Go("Services");
             services.AddComponent<PurchaseManagerGS>();

@@ -49,7 +49,6 @@ public class PhotonPlayer
     public PhotonPlayer(int id, string nick) { ID = id; NickName = nick; CustomProperties = new ExitGames.Client.Photon.Hashtable(); }
     public int ID { get; private set; }
     public string NickName { get; set; }
-    public bool IsLocal { get { return this == PhotonNetwork.player; } }
     public ExitGames.Client.Photon.Hashtable CustomProperties { get; internal set; }
     public static PhotonPlayer Find(int ID)
     {
@@ -106,8 +105,6 @@ public class PhotonStream
         if (isWriting) data.Add(obj);
         else if (read < data.Count) obj = Convert.ToSingle(data[read++]);
     }
-    public void SendNext(object o) { data.Add(o); }
-    public object ReceiveNext() { return read < data.Count ? data[read++] : null; }
 }
 
 public class PhotonView : UnityEngine.MonoBehaviour
@@ -140,7 +137,6 @@ public static class PhotonNetwork
     public static Room room { get; internal set; }
     public static bool inRoom { get { return room != null; } }
     public static PhotonPlayer player { get; internal set; } = new PhotonPlayer(1, string.Empty);
-    public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
     public static bool isMasterClient { get { return room == null || room.masterId == player.ID; } }
     public static bool isMessageQueueRunning { get; set; } = true;
     public static double time { get { return Time.time; } }
@@ -149,7 +145,7 @@ public static class PhotonNetwork
     public static PhotonPlayer[] otherPlayers { get { return room == null ? new PhotonPlayer[0] : room.players.FindAll(p => p != player).ToArray(); } }
     public static int countOfRooms { get { return PhotonCloud.rooms.Count; } }
     public static int countOfPlayersInRooms { get { int n = 0; foreach (Room r in PhotonCloud.rooms) n += r.PlayerCount; return n; } }
-    public static int countOfPlayers { get { return countOfPlayersInRooms + (inRoom ? 0 : connected ? 1 : 0) + PhotonCloud.lobbyPlayers; } }
+    public static int countOfPlayers { get { return countOfPlayersInRooms + (inRoom ? 0 : connected ? 1 : 0); } }
 
     public static bool ConnectUsingSettings(string gameVersion)
     {
@@ -233,13 +229,11 @@ public static class PhotonNetwork
 public static class PhotonCloud
 {
     internal static readonly List<Room> rooms = new List<Room>();
-    internal static int lastView, lastSceneView, nextPlayer = 2, lobbyPlayers;
+    internal static int lastView, lastSceneView, nextPlayer = 2;
     static readonly List<Action> queue = new List<Action>();
     static float lastSend;
     /// <summary>State the remote players last sent for each view id (OnPhotonSerializeView reads it).</summary>
     static readonly Dictionary<int, List<object>> remoteState = new Dictionary<int, List<object>>();
-    /// <summary>What the local client last sent for each view id.</summary>
-    public static readonly Dictionary<int, List<object>> Sent = new Dictionary<int, List<object>>();
     /// <summary>RPCs that went to remote players: "target method args".</summary>
     public static readonly List<string> RemoteRpcs = new List<string>();
 
@@ -251,9 +245,9 @@ public static class PhotonCloud
 
     public static void Reset()
     {
-        rooms.Clear(); queue.Clear(); remoteState.Clear(); Sent.Clear(); RemoteRpcs.Clear();
+        rooms.Clear(); queue.Clear(); remoteState.Clear(); RemoteRpcs.Clear();
         PhotonView.views.Clear();
-        lastView = 0; lastSceneView = 0; nextPlayer = 2; lobbyPlayers = 0; lastSend = 0;
+        lastView = 0; lastSceneView = 0; nextPlayer = 2; lastSend = 0;
         PhotonNetwork.connected = false; PhotonNetwork.insideLobby = false; PhotonNetwork.room = null;
         PhotonNetwork.player = new PhotonPlayer(1, string.Empty);
         PhotonNetwork.isMessageQueueRunning = true;
@@ -382,9 +376,7 @@ public static class PhotonCloud
                 PhotonMessageInfo info = new PhotonMessageInfo { timestamp = PhotonNetwork.time, sender = v.owner };
                 if (v.isMine)
                 {
-                    List<object> d = new List<object>();
-                    PlayerLoop.Call(m, "OnPhotonSerializeView", new object[] { new PhotonStream(true, d), info });
-                    Sent[v.viewID] = d;
+                    PlayerLoop.Call(m, "OnPhotonSerializeView", new object[] { new PhotonStream(true, new List<object>()), info });
                 }
                 else
                 {
@@ -428,11 +420,6 @@ public static class PhotonCloud
         Remove(r, p);
         Later(() => Send("OnPhotonPlayerDisconnected", new object[] { p }));
     }
-
-    public static PhotonPlayer Peer(int id) { return PhotonNetwork.room == null ? null : PhotonNetwork.room.players.Find(p => p.ID == id); }
-
-    /// <summary>A remote player sets properties of the room (as its master or as a player).</summary>
-    public static void PeerSetRoomProperties(ExitGames.Client.Photon.Hashtable props) { PhotonNetwork.room.SetCustomProperties(props); }
 
     /// <summary>A remote player sends an RPC on a view.</summary>
     public static void PeerRpc(PhotonPlayer sender, int viewId, string method, PhotonTargets target, params object[] args)

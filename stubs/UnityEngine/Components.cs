@@ -162,8 +162,6 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        public Material() { }
-        public Material(Material m) { foreach (var kv in m.colors) colors[kv.Key] = kv.Value; foreach (var kv in m.floats) floats[kv.Key] = kv.Value; name = m.name; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Color GetColor(string n) { Color c; return colors.TryGetValue(n, out c) ? c : Color.white; }
         public void SetColor(string n, Color c) { colors[n] = c; }
@@ -172,7 +170,6 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string n) { Vector2 v; return offsets.TryGetValue(n, out v) ? v : Vector2.zero; }
         public void SetTextureOffset(string n, Vector2 o) { offsets[n] = o; }
         public void SetTexture(string n, Texture t) { textures[n] = t; }
-        public Texture GetTexture(string n) { Texture t; return textures.TryGetValue(n, out t) ? t : null; }
     }
 
     public class Texture : Object
@@ -187,8 +184,6 @@ namespace UnityEngine
         Color32[] pixels;
         public Texture2D(int w, int h) { Reinitialize(w, h); }
         public void Reinitialize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
-        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-        public void SetPixels32(Color32[] p) { pixels = (Color32[])p.Clone(); }
         public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
         public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
         public void Apply() { }
@@ -224,14 +219,12 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot) { return new Sprite { texture = t, rect = r }; }
+        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot) { return new Sprite { texture = t }; }
     }
 
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60;
-        public RenderTexture targetTexture { get; set; }
         public static Camera main
         {
             get
@@ -256,13 +249,11 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool isPlaying { get; private set; }
         public bool mute { get; set; }
-        public bool loop { get; set; }
         public float pitch { get; set; } = 1;
         public float volume { get; set; } = 1;
         public void Play() { isPlaying = true; }
         public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { }
     }
 
     /// <summary>A clip: its length and the (time, method) events the host attaches to it.</summary>
@@ -315,9 +306,7 @@ namespace UnityEngine
         /// <summary>The state clips with their events, by state or parameter name, that the host attaches.</summary>
         public readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
         public float speed { get; set; } = 1;
-        public string currentState;
         public bool GetBool(string n) { object v; return parameters.TryGetValue(n, out v) && (bool)v; }
-        public int GetInteger(string n) { object v; return parameters.TryGetValue(n, out v) ? (int)v : 0; }
         public void SetBool(string n, bool v) { parameters[n] = v; if (v) Enter(n); }
         public void SetInteger(string n, int v) { parameters[n] = v; Enter(n + "=" + v); }
         public void SetTrigger(string n) { parameters[n] = true; Enter(n); }
@@ -332,7 +321,6 @@ namespace UnityEngine
         {
             AnimationClip c;
             if (!clips.TryGetValue(state, out c)) return;
-            currentState = state;
             AnimationEvents.Started(this, new AnimationState { clip = c });
         }
     }

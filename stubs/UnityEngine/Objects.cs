@@ -87,8 +87,6 @@ namespace UnityEngine
             bool now = activeInHierarchy;
             if (was != now) PlayerLoop.ActiveChanged(this, now);
         }
-        public bool CompareTag(string t) { return tag == t; }
-
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type t)
         {
@@ -155,17 +153,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject g in PlayerLoop.AllObjects()) if (g.tag == tag && g.activeInHierarchy) return g;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> l = new List<GameObject>();
-            foreach (GameObject g in PlayerLoop.AllObjects()) if (g.tag == tag && g.activeInHierarchy) l.Add(g);
-            return l.ToArray();
-        }
     }
 
     public class Component : Object
@@ -181,7 +168,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public bool CompareTag(string t) { return go.tag == t; }
         public void SendMessage(string method, object arg = null) { go.SendMessage(method, arg); }
     }
 
@@ -214,10 +200,6 @@ namespace UnityEngine
             return r is IEnumerator ? PlayerLoop.StartCoroutine(this, (IEnumerator)r, methodName) : null;
         }
         public void StopCoroutine(string methodName) { PlayerLoop.StopCoroutines(this, methodName); }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this, null); }
-        public void Invoke(string methodName, float time) { PlayerLoop.StartCoroutine(this, PlayerLoop.Delayed(this, methodName, time), null); }
-        public void CancelInvoke() { }
     }
 
     public class Transform : Component, IEnumerable
@@ -284,8 +266,6 @@ namespace UnityEngine
             Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x != 0 ? l.x / s.x : 0, s.y != 0 ? l.y / s.y : 0, s.z != 0 ? l.z / s.z : 0);
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
@@ -311,7 +291,7 @@ namespace UnityEngine
         public static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-            if (src == null) return original is ScriptableClone ? ((ScriptableClone)original).CloneAsset() : original;
+            if (src == null) return original;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             List<GameObject> made = new List<GameObject>();
             GameObject copy = CopyTree(src, map, made);
@@ -412,9 +392,4 @@ namespace UnityEngine
             return v;
         }
     }
-
-    /// <summary>An asset that Instantiate copies on its own (a material).</summary>
-    internal interface ScriptableClone { Object CloneAsset(); }
-
-    public class ScriptableObject : Object { }
 }

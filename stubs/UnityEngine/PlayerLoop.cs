@@ -25,8 +25,6 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float s) { seconds = s; }
     }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public static class PlayerLoop
     {
@@ -42,8 +40,6 @@ namespace UnityEngine
 
         /// <summary>Exceptions the engine logged from callbacks; a run that has any has failed.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
-        /// <summary>Set the frame length used by the loop (0.02 s by default).</summary>
-        public static float FrameTime { get { return deltaTime; } set { deltaTime = value; } }
 
         /// <summary>Forget every object, scene, pref cache and clock value (a new process).</summary>
         public static void Reset()
@@ -288,11 +284,6 @@ namespace UnityEngine
             if (!c.done) coroutines.Add(c);
             return c;
         }
-        internal static IEnumerator Delayed(MonoBehaviour m, string method, float t)
-        {
-            yield return new WaitForSeconds(t);
-            Call(m, method, null);
-        }
         internal static void StopCoroutines(MonoBehaviour owner, string name)
         {
             foreach (Coroutine c in coroutines) if (c.owner == (object)owner && (name == null || c.name == name)) c.done = true;
@@ -342,7 +333,6 @@ namespace UnityEngine
         // ---- scenes ----
         /// <summary>Registers the code that builds a scene, by the scene's name.</summary>
         public static void RegisterScene(string name, Action builder) { builders[name] = builder; }
-        public static bool HasScene(string name) { return builders.ContainsKey(name); }
 
         internal static void RequestLoad(string name) { sceneToLoad = name; }
 

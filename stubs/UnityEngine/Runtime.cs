@@ -76,7 +76,6 @@ namespace UnityEngine
         static void Set(string k, string v) { Values[k] = v; Save(); }
         public static bool HasKey(string k) { return Values.ContainsKey(k); }
         public static void DeleteAll() { Values.Clear(); Save(); }
-        public static void DeleteKey(string k) { Values.Remove(k); Save(); }
         public static void SetString(string k, string v) { Set(k, "s" + v); }
         public static void SetInt(string k, int v) { Set(k, "i" + v.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
         public static void SetFloat(string k, float v) { Set(k, "f" + v.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
@@ -130,7 +129,6 @@ namespace UnityEngine
         public static float time { get { return PlayerLoop.time; } }
         public static float realtimeSinceStartup { get { return PlayerLoop.time; } }
         public static int frameCount { get { return PlayerLoop.frameCount; } }
-        public static float timeScale = 1;
     }
 
     public static class Screen
@@ -221,10 +219,6 @@ namespace UnityEngine
     public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Class)]
-    public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 }
 
 namespace UnityEngine.SocialPlatforms { internal class Unused { } }

@@ -46,7 +46,7 @@ namespace UnityEngine
         public void AddField(string fieldName, int value) { AddField(fieldName, value.ToString()); }
     }
 
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         /// <summary>Every URL requested, in order (what the game asked the network for).</summary>
@@ -56,12 +56,10 @@ namespace UnityEngine
         public string error { get; private set; }
         public byte[] bytes { get; private set; }
         public string text { get { return bytes == null ? string.Empty : Encoding.UTF8.GetString(bytes); } }
-        public string url { get; private set; }
 
         public WWW(string url) : this(url, null) { }
         public WWW(string url, WWWForm form)
         {
-            this.url = url;
             Requests.Add(url);
             try
             {
@@ -87,7 +85,6 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? string.Empty); }
-        public void Dispose() { }
     }
 }
 

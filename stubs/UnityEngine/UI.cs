@@ -82,8 +82,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
     }
 
-    public class RawImage : Graphic { public Texture texture { get; set; } }
-
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
@@ -126,9 +124,6 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public int characterLimit { get; set; }
         string t = string.Empty;
         public string text
