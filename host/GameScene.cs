@@ -124,6 +124,9 @@ namespace Host
             Countdown2 countdown = mainGo.AddComponent<Countdown2>();
             Main main = mainGo.AddComponent<Main>();
             Transform modes = B.Go("GameMode", mainGo.transform).transform;
+            Transform pool = B.Go("Pool").transform;
+            for (int i = 0; i < 5; i++) B.Go("PoolItem", pool).AddComponent<cs_poolitem>();
+            pool.gameObject.AddComponent<cs_PoolSystem>();
 
             Services();
             Transform canvas = B.Go("Canvas", null, true).transform;
@@ -134,21 +137,25 @@ namespace Host
             control.ls_matroadBrakeOff = B.Material("RoadBrakeOff"); control.ls_matroadBrakeOn = B.Material("RoadBrakeOn");
             Transform controls = B.Go("Controls", canvas, true).transform;
             control.controlToggles = B.Go("ControlToggles", controls, true).transform;
+            ToggleGroup group = control.controlToggles.gameObject.AddComponent<ToggleGroup>();
             B.Add<Toggle>("Wheel", control.controlToggles).onValueChanged.AddListener(control.ToggleWheel);
             B.Add<Toggle>("Arrows", control.controlToggles).onValueChanged.AddListener(control.ToggleArrows);
             B.Add<Toggle>("Tilt", control.controlToggles).onValueChanged.AddListener(control.ToggleAccelerometr);
+            foreach (Toggle t in control.controlToggles.GetComponentsInChildren<Toggle>()) t.group = group;
             control.ArrowsGO = B.Go("ArrowsControl", controls, true);
             control.AccelerometrGO = B.Go("TiltControl", controls, true);
             control.WheelGO = B.Go("WheelControl", controls, true);
             control.sliderForWheel = B.Add<Slider>("WheelSlider", control.WheelGO.transform);
             control.sliderForWheel.minValue = -2; control.sliderForWheel.maxValue = 2;
             control.wheelTransform = B.Image("WheelImage", control.WheelGO.transform).transform;
+            // Only the chosen control's panel shows: its toggle turns it on when ControlManager starts.
+            foreach (GameObject panel in new[] { control.ArrowsGO, control.AccelerometrGO, control.WheelGO }) panel.SetActive(false);
             B.Button("CameraButton", controls, control.ChangeCamera);
 
             ThirdPersonView third = B.Go("ThirdCamera").AddComponent<ThirdPersonView>();
             B.Go("Camera", third.transform).AddComponent<Camera>().tag = "MainCamera";
             Animator intro = third.gameObject.AddComponent<Animator>();
-            intro.clips["Entry"] = B.Clip("CameraIntro", 4.5f).Event(0.5f, "BeginLookAt").Event(1f, "BeginRace").Event(4.2f, "EndAnimationBeginRace");
+            intro.clips["Entry"] = B.Clip("CameraIntro", 4.5f).Event(0.5f, "BeginLookAt").Event(4f, "BeginRace").Event(4.2f, "EndAnimationBeginRace");
             control.thirdCam = third;
 
             // HUD

@@ -213,11 +213,14 @@ namespace Host
             settings.toggleHD = B.Add<Toggle>("HDToggle", w);
             settings.toggleHD.onValueChanged.AddListener(v => settings.ChangeHDSetting());
             Transform controls = B.Go("ControlToggles", w, true).transform;
+            ToggleGroup group = controls.gameObject.AddComponent<ToggleGroup>();
             string[] names = { "Wheel", "Arrows", "Tilt" };
             for (int i = 0; i < names.Length; i++)
             {
                 int index = i;
-                B.Add<Toggle>(names[i], controls).onValueChanged.AddListener(on => { if (on) settings.SetControl(index); });
+                Toggle t = B.Add<Toggle>(names[i], controls);
+                t.group = group;
+                t.onValueChanged.AddListener(on => { if (on) settings.SetControl(index); });
             }
         }
 
@@ -235,7 +238,6 @@ namespace Host
                 Button tile = B.Button("mode_" + i, tiles, () => menu.ui_changegamemod(mode));
                 B.Text("Record", tile.transform);
             }
-            B.Button("mode_ontime", w, () => menu.ui_changegamemod(5));
             B.Button("ui_button_startgame", w, menu.ui_clickStartGame);
             B.Button("ui_button_backtomodes", w, menu.ui_backtomodes);
             Missions(B.Go("Career", w, true).transform, menu);
@@ -262,7 +264,8 @@ namespace Host
             ms.CareerRecord = B.Text("CareerRecord", w);
             ms.mtitle = B.Text("MissionTitle", w);
             ms.minfo = B.Text("MissionInfo", w);
-            B.Button("ui_button_startmission", w, ms.StartMission);
+            ms.anim.shows["isSelected"] = B.Button("ui_button_startmission", w, ms.StartMission).gameObject;
+            ms.anim.shows["isSelected"].SetActive(false);
         }
 
         static void Profile(Transform w, cs_player player, CarManager manager)

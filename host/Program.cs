@@ -52,7 +52,11 @@ namespace Host
                     PlayerLoop.Frame();
                     break;
                 case "type":
-                    Find(a[1]).GetComponent<InputField>().text = line.Trim().Split(' ', 3)[2];
+                    string[] typed = line.Trim().Split(' ', 3);
+                    Find(a[1]).GetComponent<InputField>().text = typed.Length > 2 ? typed[2] : string.Empty;
+                    break;
+                case "gallery":
+                    NativeGallery.NextPick = line.Trim().Split(' ', 2)[1];
                     break;
                 case "choose":
                     Find(a[1]).GetComponent<Dropdown>().value = int.Parse(a[2]);
@@ -92,13 +96,16 @@ namespace Host
             PlayerLoop.SendApplicationMessage("OnApplicationQuit", false);
         }
 
-        /// <summary>What `print` shows: a Text's text, an input's text, else whether the object is active.</summary>
+        /// <summary>What `print` shows: a Text's or input's text, a sound's clip and state, a light's on/off, else whether the object is active.</summary>
         public static string Print(string name)
         {
             GameObject g = Find(name);
             if (g == null) return "(none)";
             if (g.GetComponent<Text>() != null) return g.GetComponent<Text>().text;
             if (g.GetComponent<InputField>() != null) return g.GetComponent<InputField>().text;
+            AudioSource audio = g.GetComponent<AudioSource>();
+            if (audio != null) return (audio.clip != null ? audio.clip.name : "no clip") + (audio.isPlaying ? " playing" : " stopped") + (audio.mute ? ", muted" : "") + ", volume " + audio.volume.ToString(CultureInfo.InvariantCulture);
+            if (g.GetComponent<Light>() != null) return g.GetComponent<Light>().isActiveAndEnabled ? "on" : "off";
             if (g.activeInHierarchy && g.transform.childCount > 0 && g.GetComponentsInChildren<Text>().Length > 0)
             {
                 // A list (the results rows): each child's texts on a line of its own.
@@ -141,6 +148,7 @@ namespace Host
         {
             if (t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s);
+            if (t == typeof(Color)) return cs_main.hexToColor(s);
             return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Appodeal ads SDK (AppodealAds.Unity): records initialisation and rules; show()
-// plays the ad at once and calls the registered listener's callbacks.
+// plays the ad at once, says so on the output and calls the registered listener's callbacks.
 using System.Collections.Generic;
 
 namespace AppodealAds.Unity.Common
@@ -62,12 +62,14 @@ namespace AppodealAds.Unity.Api
             if (adTypes == INTERSTITIAL)
             {
                 Shown.Add("interstitial");
+                UnityEngine.Debug.Log("Appodeal: interstitial shown");
                 if (interstitial != null) { interstitial.onInterstitialShown(); interstitial.onInterstitialClosed(); }
                 return true;
             }
             if (adTypes == REWARDED_VIDEO)
             {
                 Shown.Add("rewarded:" + placement);
+                UnityEngine.Debug.Log("Appodeal: rewarded video '" + placement + "' shown");
                 if (rewarded != null)
                 {
                     rewarded.onRewardedVideoShown();

@@ -307,7 +307,15 @@ namespace UnityEngine
         public readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
         public float speed { get; set; } = 1;
         public bool GetBool(string n) { object v; return parameters.TryGetValue(n, out v) && (bool)v; }
-        public void SetBool(string n, bool v) { parameters[n] = v; if (v) Enter(n); }
+        /// <summary>Objects that a bool's state shows (its clips' active curves), as the host attaches them.</summary>
+        public readonly Dictionary<string, GameObject> shows = new Dictionary<string, GameObject>();
+        public void SetBool(string n, bool v)
+        {
+            parameters[n] = v;
+            GameObject g;
+            if (shows.TryGetValue(n, out g)) g.SetActive(v);
+            if (v) Enter(n);
+        }
         public void SetInteger(string n, int v) { parameters[n] = v; Enter(n + "=" + v); }
         public void SetTrigger(string n) { parameters[n] = true; Enter(n); }
         public void SetLayerWeight(int layerIndex, float weight) { layers[layerIndex] = weight; }

@@ -55,7 +55,7 @@ namespace UnityEngine
             Physics.Reset();
             AnimationEvents.Reset();
             AsyncOperation.Clear();
-            Random.InitState(1);
+            Random.InitState(Environment.TickCount);
             ResetHook?.Invoke();
         }
         /// <summary>Other stand-ins clear their state here when the engine resets.</summary>

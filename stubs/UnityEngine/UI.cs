@@ -93,10 +93,15 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-        /// <summary>A press by the player: only an active, enabled, interactable button answers.</summary>
+        /// <summary>A press by the player: only an active, enabled, interactable button under no closed CanvasGroup answers.</summary>
         public bool Click()
         {
             if (!isActiveAndEnabled || !interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                CanvasGroup g = t.GetComponent<CanvasGroup>();
+                if (g != null && g.enabled && !g.interactable) return false;
+            }
             onClick.Invoke();
             return true;
         }
@@ -108,8 +113,24 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         bool on;
-        public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
+        /// <summary>Toggles of one group: turning one on turns the others off.</summary>
+        ToggleGroup g;
+        public ToggleGroup group { get { return g; } set { g?.toggles.Remove(this); g = value; g?.toggles.Add(this); } }
+        public bool isOn
+        {
+            get { return on; }
+            set
+            {
+                if (on == value) return;
+                on = value;
+                if (value && g != null)
+                    foreach (Toggle t in g.toggles.ToArray()) if (t != this) t.isOn = false;
+                onValueChanged.Invoke(value);
+            }
+        }
     }
+
+    public class ToggleGroup : Behaviour { internal readonly List<Toggle> toggles = new List<Toggle>(); }
 
     public class Slider : Selectable
     {

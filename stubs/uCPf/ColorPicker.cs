@@ -59,7 +59,7 @@ namespace uCPf
             set { hsv = HSV.ColorToHSV(value); onValueChanged.Invoke(value); }
         }
 
-        /// <summary>Redraws the picker's handles from hsv; here the shown colour simply follows it.</summary>
-        public void UpdateUI() { }
+        /// <summary>Redraws the picker from hsv: the shown colour follows it, as on the player's change.</summary>
+        public void UpdateUI() { onValueChanged.Invoke(color); }
     }
 }

@@ -48,7 +48,7 @@ namespace Game.Tests
         }
 
         /// <summary>From the menu's start button into scene_Game, past the camera intro and countdown.</summary>
-        protected void StartRun(int mode = -1, bool boot = true)
+        protected void StartRun(int mode = -1, bool boot = true, int frames = 270)
         {
             if (boot) BootToMenu();
             Exec("click ui_button_start");
@@ -57,7 +57,7 @@ namespace Game.Tests
             PlayerLoop.Run(10);
             Exec("click ButtonLoad");
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
-            PlayerLoop.Run(270);
+            PlayerLoop.Run(frames);
         }
 
         protected static ControlManager Control { get { return GameObject.Find("MAIN").GetComponent<ControlManager>(); } }

@@ -44,6 +44,8 @@ namespace Game.Tests
             StartRun();
             Exec("toggle Tilt on");
             Assert.Equal(2, PlayerPrefs.GetInt("_control"));
+            Assert.Equal("inactive", Show("WheelControl"));
+            Assert.Equal("inactive", Show("ArrowsControl"));
             Exec("tilt 0.3");
             PlayerLoop.Run(60);
             Assert.True(Main.car.transform.position.x > 406.5f);
@@ -157,18 +159,13 @@ namespace Game.Tests
         [Fact]
         public void PoolShowsOnQAndHidesOnE()
         {
-            GameObject pool = new GameObject("Pool");
-            for (int i = 0; i < 3; i++)
-            {
-                GameObject item = new GameObject("item_" + i);
-                item.transform.SetParent(pool.transform);
-                item.AddComponent<cs_poolitem>();
-            }
-            cs_PoolSystem system = pool.AddComponent<cs_PoolSystem>();
+            StartRun();
+            cs_PoolSystem system = Object.FindObjectOfType<cs_PoolSystem>();
+            GameObject pool = system.gameObject;
             Assert.Equal(0, system.PoolItemsCount);
             Exec("key Q");
             Assert.Equal(1, system.PoolItemsCount);
-            Transform shown = pool.transform.GetChild(2);
+            Transform shown = pool.transform.GetChild(pool.transform.childCount - 1);
             Assert.NotEqual(-400f, shown.localPosition.y);
             Assert.True(system.objects[shown.GetComponent<cs_poolitem>().index].isShow);
             Exec("key E");

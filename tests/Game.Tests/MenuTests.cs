@@ -93,7 +93,7 @@ namespace Game.Tests
             MoneyTransaction.AddMoney(10000);
             Exec("click ui_button_tuning");
             Exec("click tab_color");
-            GameObject.Find("PresetColorPicker").GetComponent<uCPf.ColorPicker>().color = new Color(1, 0, 0);
+            Exec("call PresetColorPicker ColorPicker.set_color FF0000");
             Exec("slide MetalicSlider 0.5");
             Assert.Equal("4 500", Show("Button_buy/TextCost"));
             Exec("click Button_buy");
@@ -106,6 +106,13 @@ namespace Game.Tests
             CarSetting car = GameObject.Find("MAIN").GetComponent<CarManager>().carSettings[3];
             Assert.Equal(new Color(1, 0, 0), car.Color);
             Assert.Equal(0.5f, car.ColorMetalic);
+            // A repaint of the metallic alone keeps the saved colour, which the picker shows again.
+            Exec("click ui_button_tuning");
+            Exec("click tab_color");
+            Exec("slide MetalicSlider 0");
+            Exec("click Button_buy");
+            Assert.Equal("FF0000", PrefsJSON.GetString("cars", "3", "color"));
+            Assert.Equal(0f, PrefsJSON.GetFloat("cars", "3", "colormetalic"));
         }
 
         [Fact]
@@ -118,7 +125,9 @@ namespace Game.Tests
             Exec("toggle MusicToggle off");
             Exec("toggle MirrorToggle off");
             Exec("toggle HDToggle off");
+            Exec("toggle Arrows on");
             Exec("toggle Tilt on");
+            Assert.False(GameObject.Find("Arrows").GetComponent<Toggle>().isOn);
             Assert.Equal(3, QualitySettings.level);
             Assert.Equal(0.4f, AudioListener.volume);
             Assert.True(Object.FindObjectOfType<cs_musicsystem>().AS.mute);
@@ -147,6 +156,7 @@ namespace Game.Tests
             Button[] points = Object.FindObjectsOfType<Button>().Where(b => b.name == "MissionPoint(Clone)").ToArray();
             Assert.Equal(3, points.Length);
             Assert.All(points, p => Assert.Equal(1, p.transform.parent.childCount));
+            Assert.Equal("inactive", Show("ui_button_startmission"));
 
             Object.FindObjectOfType<cs_missions_system>().ButtonMissions[0].button.Click();
             Assert.Equal("No damage", Show("MissionTitle"));
@@ -221,8 +231,8 @@ namespace Game.Tests
             Exec("click ui_button_startgame");
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(ModeType.FREE_RIDE, DataTransfer.Inst.modeType);
-            Exec("click mode_ontime");
-            Assert.Equal(ModeType.ON_TIME, DataTransfer.Inst.modeType);
+            Exec("click mode_1");
+            Assert.Equal(ModeType.TO_FINISH, DataTransfer.Inst.modeType);
             Exec("click ui_button_startgame");
             Assert.Equal(1, PrefsJSON.GetInt("cars", "3", "countenter"));
             Assert.Equal("scene_Game", PlayerPrefs.GetString("_loadlevel"));

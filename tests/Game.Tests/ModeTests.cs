@@ -42,7 +42,11 @@ namespace Game.Tests
         [Fact]
         public void RaceAgainstTheBotIsDecidedAtTheFinish()
         {
-            StartRun(1);
+            StartRun(1, frames: 0);
+            // The 7 s count runs through to GO when the camera intro restarts it at 3.
+            System.Collections.Generic.List<string> counts = new System.Collections.Generic.List<string>();
+            Assert.True(PlayerLoop.RunUntil(() => { string c = Show("CountText"); if (c != "" && counts.LastOrDefault() != c) counts.Add(c); return c == "GO"; }, 500));
+            Assert.Equal(new[] { "7", "6", "5", "4", "3", "2", "1", "GO" }, counts.Where(c => c != "8"));
             PathSearch bot = Object.FindObjectOfType<PathSearch>();
             Assert.NotNull(bot.GetComponent<ColliderGS>());
             Assert.True(bot.GetComponent<ColliderGS>().isAI);

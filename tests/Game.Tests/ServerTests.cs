@@ -56,6 +56,8 @@ namespace Game.Tests
             Exec("click ui_button_getbonus");
             Assert.Equal(1500, MoneyTransaction.GetMoney());
             Assert.Equal("null", UnityEngine.Object.FindObjectOfType<cs_menuui>().WindowUI);
+            Exec("click ui_button_getbonus");
+            Assert.Equal(1500, MoneyTransaction.GetMoney());
             Host.GameHost.Quit();
 
             BootToMenu();
@@ -91,7 +93,7 @@ namespace Game.Tests
             Exec("type profile_nickname_field Player #7");
             Exec("click EditNick");
             Assert.Equal("This nickname is already taken", Show("PopUp/Message"));
-            Exec("type profile_nickname_field Ab");
+            Exec("type profile_nickname_field");
             Exec("click EditNick");
             Assert.Equal("The nickname is too short", Show("PopUp/Message"));
             Exec("type profile_nickname_field Speedy");
@@ -103,7 +105,7 @@ namespace Game.Tests
             Texture2D picture = new Texture2D(300, 200);
             string path = Path.Combine(DataPath, "photo.png");
             File.WriteAllBytes(path, picture.EncodeToPNG());
-            NativeGallery.NextPick = path;
+            Exec("gallery " + path);
             Exec("click ui_button_avatar");
             Sprite header = GameObject.Find("HeaderAvatar").GetComponent<Image>().sprite;
             Assert.Equal(128, header.texture.width);
