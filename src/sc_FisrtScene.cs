@@ -29,10 +29,11 @@ public class sc_FisrtScene : MonoBehaviour
         }
         else
         {
-            // A save edited outside the game wipes the prefs and quits.
+            // A save edited outside the game wipes the prefs and quits; the object is deactivated so
+            // that nothing else on it wakes and writes into the wiped prefs.
             if (!PrefsJSON.Md5Check("check"))
             {
-                enabled = false;
+                gameObject.SetActive(false);
                 return;
             }
             update.UpdateJSON();

@@ -38,8 +38,10 @@ namespace GameServer
         public string RefBonus = string.Empty;
         int nextPlayer = 100, nextNotice = 1;
 
-        /// <summary>The server's clock; tests move it to pass days.</summary>
-        public DateTime Now = DateTime.UtcNow;
+        /// <summary>How far the server's clock runs ahead of the real one; tests move it to pass days.</summary>
+        public TimeSpan Offset;
+        /// <summary>The server's clock: the real one, moved by Offset.</summary>
+        public DateTime Now { get { return DateTime.UtcNow + Offset; } }
 
         public Server(int port, string seedFile = null)
         {

@@ -228,7 +228,19 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        /// <summary>This device's id: the same on every run of this machine; the host and tests may set another.</summary>
-        public static string deviceUniqueIdentifier = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
+        /// <summary>This device's id: one per device folder (persistentDataPath), kept there from its first read.</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                string file = Path.Combine(Application.persistentDataPath, "device-id.txt");
+                if (!File.Exists(file))
+                {
+                    Directory.CreateDirectory(Application.persistentDataPath);
+                    File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+                }
+                return File.ReadAllText(file).Trim();
+            }
+        }
     }
 }

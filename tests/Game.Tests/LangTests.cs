@@ -9,7 +9,7 @@ namespace Game.Tests
         public void TableGivesTextsWithArgumentsAndMarksMissingKeys()
         {
             LangLoad.WriteHashtable("ENGLISH");
-            Assert.Equal("Record: 12", Lang.Get("gamemode_record", "12"));
+            Assert.Equal("Distance: 12 m", Lang.Get("profile_score_allkm", "12"));
             Assert.Equal("Tuning", Lang.Get("tuning"));
             Assert.Equal("#_no_such_key", Lang.Get("no_such_key"));
             Assert.Equal("#_no_such_key", Lang.Get("no_such_key", "1"));

@@ -152,7 +152,7 @@ namespace Game.Tests
             PlayerPrefs.SetString("_mcom", "0;1;");
             Host.GameHost.Quit();
             BootToMenu();
-            Assert.Equal("Progress: {0}%\n25%", Show("CareerRecord"));
+            Assert.Equal("Progress\n25%", Show("CareerRecord"));
             Button[] points = Object.FindObjectsOfType<Button>().Where(b => b.name == "MissionPoint(Clone)").ToArray();
             Assert.Equal(3, points.Length);
             Assert.All(points, p => Assert.Equal(1, p.transform.parent.childCount));

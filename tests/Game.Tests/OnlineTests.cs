@@ -42,6 +42,7 @@ namespace Game.Tests
             Assert.Equal("2", Show("Item 2/Label/Players"));
             Exec("choose game_mode/layout/Dropdown 1");
             Assert.Equal("4", Show("MaxPlayers"));
+            Assert.DoesNotContain("closed", Show("CreateLobbyText"));
             GameObject.Find("name_lobby/layout/InputField").GetComponent<InputField>().text = string.Empty;
             Exec("click ui_button_createlobby");
             Assert.Equal("Enter the lobby name", Show("PopUp/Message"));
@@ -51,6 +52,7 @@ namespace Game.Tests
             Assert.Equal("Not enough money for the rate", Show("PopUp/Message"));
             Exec("choose rate_mode/layout/Dropdown 1");
             Exec("choose game_mode/layout/Dropdown 2");
+            Assert.Contains("closed", Show("CreateLobbyText"));
             Exec("click ui_button_createlobby");
             Assert.Equal("closed", Show("PopUp/Message"));
             Assert.False(PhotonNetwork.inRoom);

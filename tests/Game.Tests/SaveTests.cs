@@ -50,14 +50,18 @@ namespace Game.Tests
         [Fact]
         public void HashCheckWipesASaveEditedOutsideTheGame()
         {
-            NewSave();
-            PrefsJSON.Md5Check("save");
+            Boot();
+            PlayerLoop.Run(5);
+            Host.GameHost.Quit();
+            Restart();
             Assert.True(PrefsJSON.Md5Check("check"));
 
             PrefsJSON.Set("player", "money", "999999");
-            Assert.False(PrefsJSON.Md5Check("check"));
+            Boot();
+            PlayerLoop.Run(5);
             Assert.False(PlayerPrefs.HasKey("data"));
             Assert.True(Application.QuitRequested);
+            Assert.Empty(PlayerLoop.Errors);
         }
 
         [Fact]

@@ -64,14 +64,14 @@ namespace Game.Tests
             Assert.Equal("null", UnityEngine.Object.FindObjectOfType<cs_menuui>().WindowUI);
             Host.GameHost.Quit();
 
-            server.Now = server.Now.AddDays(1);
+            server.Offset += TimeSpan.FromDays(1);
             BootToMenu();
             Assert.Equal(marked, Day(1));
             Exec("click ui_button_getbonus");
             Assert.Equal(2500, MoneyTransaction.GetMoney());
             Host.GameHost.Quit();
 
-            server.Now = server.Now.AddDays(2);
+            server.Offset += TimeSpan.FromDays(2);
             BootToMenu();
             Assert.Equal(marked, Day(0));
             Assert.NotEqual(marked, Day(1));
@@ -119,10 +119,10 @@ namespace Game.Tests
             string id = Other("other-device", "Racer");
             Http("RTDO_sendscore.php?deviceid=other-device&mode=race&score=2");
             BootToMenu();
-            server.Now = server.Now.AddHours(2);
+            server.Offset += TimeSpan.FromHours(2);
             UnityEngine.Object.FindObjectOfType<cs_player>().OpenProfile(id, "Racer");
             PlayerLoop.Run(10);
-            Assert.Contains("Racer", Show("UserProfileText"));
+            Assert.Contains("Nickname: Racer", Show("UserProfileText"));
             Assert.Contains("2 h 0 min ago", Show("UserProfileText"));
             Assert.Equal("x1", Show("UserProfileGold/place_2_text"));
             Assert.Equal("Add friend", Show("UserProfileButFriend/Text"));
@@ -252,7 +252,7 @@ namespace Game.Tests
             rows[0].GetComponent<Button>().Click();
             PlayerLoop.Run(10);
             Assert.NotNull(GameObject.Find("UserProfile"));
-            Assert.Contains("Racer", Show("UserProfileText"));
+            Assert.Contains("Nickname: Racer", Show("UserProfileText"));
         }
 
         [Fact]
@@ -267,7 +267,7 @@ namespace Game.Tests
                 Http("RTDO_friend.php?deviceid=" + device + "&friendid=" + me + "&event=0");
                 Http("RTDO_friend.php?deviceid=" + cs_main.Identifier + "&friendid=" + (device == "far-device" ? far : id) + "&event=1");
             }
-            server.Now = server.Now.AddMinutes(10);
+            server.Offset += TimeSpan.FromMinutes(10);
             Other("other-device");
             Exec("click ui_button_friends");
             PlayerLoop.Run(10);
