@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,6 +21,7 @@ namespace Host
             PlayerLoop.Reset();
             Application.persistentDataPath = dataPath;
             Scenes.Register();
+            foreach (ScriptedPeer p in peers.Values) p.Close();
             peers.Clear();
             PlayerLoop.LoadSceneNow("scene_First");
         }
@@ -32,7 +34,7 @@ namespace Host
             switch (a[0])
             {
                 case "wait":
-                    for (int i = 0; i < (a.Length > 1 ? int.Parse(a[1]) : 1) && !Application.QuitRequested; i++) PlayerLoop.Frame();
+                    for (int i = 0; i < (a.Length > 1 ? int.Parse(a[1]) : 1) && !Application.QuitRequested; i++) { PlayerLoop.Frame(); Pace(); }
                     break;
                 case "click":
                     Button b = Find(a[1])?.GetComponent<Button>();
@@ -154,63 +156,82 @@ namespace Host
 
         static void Say(string s) { Debug.Log("> " + s); }
 
-        static readonly Dictionary<string, PhotonPlayer> peers = new Dictionary<string, PhotonPlayer>();
+        static readonly Dictionary<string, ScriptedPeer> peers = new Dictionary<string, ScriptedPeer>();
 
-        static ExitGames.Client.Photon.Hashtable PeerProps(string nick)
+        static ExitGames.Client.Photon.Hashtable PeerProps(string idBase)
         {
             ExitGames.Client.Photon.Hashtable p = new ExitGames.Client.Photon.Hashtable();
-            p["idBase"] = "9" + (peers.Count + 1);
+            p["idBase"] = idBase;
             p["idCar"] = "2";
             return p;
         }
 
         /// <summary>
-        /// A simulated remote player: peer create NICK ROOM MODE [STAKE] | join NICK | leave NICK |
-        /// car NICK CARID X (its car reaches us) | drive NICK DISTANCE VELOCITY X | finish NICK | start NICK.
+        /// A scripted remote player on the Photon cloud: peer create NICK ROOM MODE [STAKE [ID]] (ID: its
+        /// game-server id) | join NICK (our room) | leave NICK | car NICK CARID X (its car reaches us) |
+        /// drive NICK DISTANCE VELOCITY X | finish NICK.
         /// </summary>
         public static void Peer(string[] a)
         {
             string nick = a[2];
-            PhotonPlayer p;
+            ScriptedPeer p;
             peers.TryGetValue(nick, out p);
             switch (a[1])
             {
                 case "create":
                     MultiplayerMode mode = (MultiplayerMode)Enum.Parse(typeof(MultiplayerMode), a[4]);
-                    RoomOptions o = new RoomOptions { MaxPlayers = (byte)(mode == MultiplayerMode.FREE ? 8 : mode == MultiplayerMode.DRAG ? 2 : 4), CustomRoomProperties = new ExitGames.Client.Photon.Hashtable() };
+                    string id = a.Length > 6 ? a[6] : "9" + (peers.Count + 1);
+                    RoomOptions o = new RoomOptions { MaxPlayers = (byte)(mode == MultiplayerMode.FREE ? 8 : mode == MultiplayerMode.DRAG ? 2 : 4), CustomRoomProperties = new ExitGames.Client.Photon.Hashtable(), CustomRoomPropertiesForLobby = new[] { "m", "r", "p" } };
                     o.CustomRoomProperties["m"] = a[4];
                     o.CustomRoomProperties["r"] = a.Length > 5 ? int.Parse(a[5]) : 0;
                     o.CustomRoomProperties["daytime"] = "auto";
-                    o.CustomRoomProperties["p"] = string.Empty;
-                    peers[nick] = PhotonCloud.PeerCreateRoom(nick, a[3], o, PeerProps(nick));
+                    o.CustomRoomProperties["p"] = id;
+                    peers[nick] = new ScriptedPeer(nick, PeerProps(id));
+                    peers[nick].Create(a[3], o);
                     break;
                 case "join":
-                    peers[nick] = PhotonCloud.PeerJoin(nick, PeerProps(nick));
+                    peers[nick] = new ScriptedPeer(nick, PeerProps("9" + (peers.Count + 1)));
+                    peers[nick].Join(PhotonNetwork.room.Name);
                     break;
                 case "leave":
-                    PhotonCloud.PeerLeave(p);
+                    p.Leave();
+                    p.Close();
+                    peers.Remove(nick);
                     break;
                 case "car":
-                    PhotonCloud.PeerRpc(p, 2, "CreateCar", PhotonTargets.Others, p.ID * 1000 + 1, (string)p.CustomProperties["idBase"], int.Parse(a[3]), "FF0000", float.Parse(a[4], CultureInfo.InvariantCulture), p.ID);
+                    p.Rpc(2, "CreateCar", PhotonTargets.OthersBuffered, p.ID * 1000 + 1, (string)p.Properties["idBase"], int.Parse(a[3]), "FF0000", float.Parse(a[4], CultureInfo.InvariantCulture), p.ID);
                     PlayerLoop.Frame();
+                    p.Read();
                     // The master asks the new player to take a map colour; its client answers to all.
-                    string ask = PhotonCloud.RemoteRpcs.LastOrDefault(r => r.StartsWith(p.ID + " AcceptColor "));
+                    string ask = p.Received.LastOrDefault(r => r.StartsWith("AcceptColor "));
                     if (ask != null)
                     {
-                        string[] args = ask.Split(' ')[2].Split(',');
-                        PhotonCloud.PeerRpc(p, 2, "SetColorPlayer", PhotonTargets.AllBuffered, int.Parse(args[0]), int.Parse(args[1]));
+                        string[] args = ask.Split(' ')[1].Split(',');
+                        p.Rpc(2, "SetColorPlayer", PhotonTargets.AllBuffered, int.Parse(args[0]), int.Parse(args[1]));
                     }
                     break;
                 case "drive":
-                    PhotonCloud.PeerSendState(p.ID * 1000 + 1, float.Parse(a[3], CultureInfo.InvariantCulture), float.Parse(a[4], CultureInfo.InvariantCulture), float.Parse(a[5], CultureInfo.InvariantCulture), 0f);
+                    p.Serialize(p.ID * 1000 + 1, float.Parse(a[3], CultureInfo.InvariantCulture), float.Parse(a[4], CultureInfo.InvariantCulture), float.Parse(a[5], CultureInfo.InvariantCulture), 0f);
                     break;
                 case "finish":
-                    PhotonCloud.PeerRpc(p, 2, "SendFinishRPC", PhotonTargets.Others, nick, PhotonNetwork.time);
-                    break;
-                case "start":
-                    PhotonCloud.PeerRpc(p, 1, "LoadScene", PhotonTargets.All, "scene_Game");
+                    p.Rpc(2, "SendFinishRPC", PhotonTargets.Others, nick, PhotonNetwork.time);
                     break;
             }
+        }
+
+        /// <summary>The scripted remote players in the cloud, by nickname.</summary>
+        public static ScriptedPeer PeerNamed(string nick) { return peers[nick]; }
+
+        static System.Diagnostics.Stopwatch paced;
+        static float pacedFrom;
+
+        /// <summary>While online the frames keep to the real clock, as on a device, so that every player's clock follows the cloud's.</summary>
+        static void Pace()
+        {
+            if (!PhotonNetwork.connected) { paced = null; return; }
+            if (paced == null) { paced = System.Diagnostics.Stopwatch.StartNew(); pacedFrom = Time.realtimeSinceStartup; }
+            double ahead = Time.realtimeSinceStartup - pacedFrom - paced.Elapsed.TotalSeconds;
+            if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
         }
     }
 

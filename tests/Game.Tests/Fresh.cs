@@ -122,6 +122,16 @@ namespace Game.Tests
             cs_main.url_server = ServerUrl;
         }
 
+        protected PhotonCloud.Cloud cloud;
+
+        /// <summary>Starts the Photon cloud stand-in on a free port and points the game's Photon client at it.</summary>
+        protected void StartCloud()
+        {
+            cloud = new PhotonCloud.Cloud(0);
+            cloud.Start();
+            PhotonServerSettings.Address = "127.0.0.1:" + cloud.Port;
+        }
+
         static Dictionary<FieldInfo, object> initial;
 
         /// <summary>
@@ -153,6 +163,7 @@ namespace Game.Tests
         public void Dispose()
         {
             if (server != null) server.Stop();
+            if (cloud != null) { PlayerLoop.Reset(); cloud.Stop(); }
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }
     }

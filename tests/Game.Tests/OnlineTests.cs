@@ -1,14 +1,20 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
     public class OnlineTests : Fresh
     {
+        public OnlineTests() { StartCloud(); }
+
         void ToOnlinePanel()
         {
             BootToMenu();
@@ -19,6 +25,43 @@ namespace Game.Tests
         }
 
         static void Peer(string args) { Exec("peer " + args); PlayerLoop.Run(3); }
+
+        /// <summary>Runs frames at the real clock's pace (as the host does online) until the condition holds.</summary>
+        static bool Until(Func<bool> condition, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                if (condition()) return true;
+                Exec("wait 1");
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// A second device: the host as a process of its own, run from a copy of the build whose
+        /// settings beside it point at this test's game server and cloud, with its own data folder.
+        /// </summary>
+        Process SecondDevice(params string[] script)
+        {
+            string build = Path.Combine(DataPath, "build");
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
+            {
+                string relative = Path.GetRelativePath(AppContext.BaseDirectory, file);
+                if (!relative.StartsWith("Resources") && !relative.StartsWith("StreamingAssets") && !relative.StartsWith("Host.")
+                    && !new[] { "Game.dll", "Stubs.dll", "BigGustave.dll", "PhotonServerSettings.txt" }.Contains(relative)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(build, relative)));
+                File.Copy(file, Path.Combine(build, relative));
+            }
+            File.WriteAllText(Path.Combine(build, "Resources", "System", "Server.txt"), ServerUrl);
+            File.WriteAllText(Path.Combine(build, "PhotonServerSettings.txt"), PhotonServerSettings.Address);
+            File.WriteAllLines(Path.Combine(build, "script.txt"), script);
+            ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = build, RedirectStandardOutput = true };
+            foreach (string arg in new[] { "Host.dll", "script.txt", "--data", Path.Combine(DataPath, "device2") }) start.ArgumentList.Add(arg);
+            Process host = Process.Start(start);
+            host.OutputDataReceived += (s, e) => { };
+            host.BeginOutputReadLine();
+            return host;
+        }
 
         static string[] Lobbys()
         {
@@ -92,7 +135,9 @@ namespace Game.Tests
 
             Exec("click ui_button_startlobby");
             Assert.False(PhotonNetwork.room.IsOpen);
-            Assert.Contains(PhotonCloud.RemoteRpcs, r => r.StartsWith("All LoadScene scene_Game"));
+            ScriptedPeer bob = GameHost.PeerNamed("Bob");
+            bob.Read();
+            Assert.Contains("LoadScene scene_Game", bob.Received);
             Assert.Equal(900, MoneyTransaction.GetMoney());
             Assert.Equal(200f, DataTransfer.Inst.winRate);
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
@@ -103,13 +148,13 @@ namespace Game.Tests
         {
             ToOnlinePanel();
             Peer("create Alice Alices RACE");
-            PhotonNetwork.GetRoomList().Single(r => r.Name == "Alices").IsOpen = false;
+            GameHost.PeerNamed("Alice").SetOpen(false);
             Exec("click ui_button_lobbylist");
             Exec("click Lobbys/LobbyItem(Clone)/Connect:1");
             PlayerLoop.Run(3);
             Assert.False(PhotonNetwork.inRoom);
 
-            PhotonNetwork.GetRoomList().Single(r => r.Name == "Alices").IsOpen = true;
+            GameHost.PeerNamed("Alice").SetOpen(true);
             Exec("click Lobbys/LobbyItem(Clone)/Connect:1");
             PlayerLoop.Run(3);
             Assert.Equal("Alices", PhotonNetwork.room.Name);
@@ -120,6 +165,16 @@ namespace Game.Tests
             Assert.False(PhotonNetwork.inRoom);
             Assert.False(Object.FindObjectOfType<cs_menuui>().inLobby);
             Assert.Equal("null", Object.FindObjectOfType<cs_menuui>().WindowUI);
+
+            // Joining again: the client's room is its own copy, so what it wrote before is gone.
+            Exec("click ui_button_start");
+            Exec("click mode_3");
+            Exec("click ui_button_lobbylist");
+            Exec("click Lobbys/LobbyItem(Clone)/Connect:1");
+            PlayerLoop.Run(3);
+            Assert.Equal("Alices", PhotonNetwork.room.Name);
+            Assert.Equal(3, PhotonNetwork.player.ID);
+            Assert.Empty(PlayerLoop.Errors);
         }
 
         [Fact]
@@ -139,7 +194,8 @@ namespace Game.Tests
             Peer("drive Bob 100 120 397");
             PlayerLoop.Run(100);
             Assert.InRange(bob.transform.position.x, 396.5f, 398f);
-            Assert.True(PlayerLoop.RunUntil(() => PhotonCloud.RemoteRpcs.Any(r => r.StartsWith("Others SetTraffics")), 1000));
+            ScriptedPeer bobsClient = GameHost.PeerNamed("Bob");
+            Assert.True(PlayerLoop.RunUntil(() => { bobsClient.Read(); return bobsClient.Received.Count(r => r.StartsWith("SetTraffics ")) == 2; }, 1000));
 
             DriveIntoOncomingTraffic();
             Assert.NotNull(GameObject.Find("ContinueButton"));
@@ -178,6 +234,38 @@ namespace Game.Tests
             Assert.Equal("Place", row.GetChild(0).GetComponent<Text>().text);
             Assert.Equal("1250", row.GetChild(2).GetComponent<Text>().text);
             Assert.Contains(WWW.Requests, u => u.Contains("mode=race&score=2"));
+        }
+
+        [Fact]
+        public void AJoinerGetsTheMastersTrafficCarAndMapColour()
+        {
+            StartServer();
+            Process master = SecondDevice("wait 10", "click ButtonLoad", "wait 300", "click ui_button_start", "click mode_3", "wait 5",
+                "click ui_button_quickfree", "wait 50", "call MAIN ControlManager.Gas true", "wait 3000", "quit");
+            try
+            {
+                ToOnlinePanel();
+                Assert.True(Until(() => PhotonNetwork.GetRoomList().Any(r => r.Name == "RTD Online" && r.PlayerCount == 1), 1500));
+                // The master is in the game scene with its traffic a second after its room appears.
+                Exec("wait 50");
+                Exec("click ui_button_quickfree");
+                Assert.True(Until(() => SceneManager.GetActiveScene().name == "scene_Game", 100));
+                Assert.False(PhotonNetwork.isMasterClient);
+                Assert.True(Until(() => Object.FindObjectsOfType<mCarController2>().Any(c => !c.isMe), 250));
+                Assert.Equal(30, Object.FindObjectsOfType<mCarTraffic>().Length);
+                mCarController2 car = Object.FindObjectsOfType<mCarController2>().Single(c => !c.isMe);
+                string nick = PhotonNetwork.otherPlayers.Single().NickName;
+                Assert.StartsWith("Player #", nick);
+                Assert.Equal(nick, car.GetComponent<PlayerInfo>().nickName.text);
+                Assert.True(Until(() => GameObject.Find("NickNames").transform.childCount == 2, 250));
+                Assert.Contains(nick, GameObject.Find("NickNames").GetComponentsInChildren<Text>().Select(t => t.text));
+                Assert.True(Until(() => car.velocity > 25, 500));
+                Assert.Empty(PlayerLoop.Errors);
+            }
+            finally
+            {
+                master.Kill();
+            }
         }
     }
 }

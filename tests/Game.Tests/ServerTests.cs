@@ -258,6 +258,7 @@ namespace Game.Tests
         [Fact]
         public void FriendsAreListedWithTheirOnlineMark()
         {
+            StartCloud();
             string id = Other("other-device", "Racer");
             string far = Other("far-device", "Sleeper");
             BootToMenu();
@@ -281,7 +282,11 @@ namespace Game.Tests
             Exec("click ui_button_start");
             Exec("click mode_3");
             PlayerLoop.Run(3);
+            // A friend's room shows in the friends tab under the friend's name.
+            Exec("peer create Racer Racers RACE 0 " + id);
             Exec("click ui_button_lobbylist");
+            Exec("click tab_1");
+            Assert.Equal(new[] { "Racer" }, GameObject.Find("Lobbys").GetComponentsInChildren<cs_LobbyInfo>().Select(i => i.Name.text));
             Exec("click tab_2");
             Exec("choose game_mode/layout/Dropdown 1");
             Exec("click ui_button_createlobby");

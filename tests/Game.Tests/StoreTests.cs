@@ -68,6 +68,12 @@ namespace Game.Tests
             Assert.Equal(2, Appodeal.Shown.Count(s => s == "interstitial"));
         }
 
+        /// <summary>The sum of the results rows' prices as the screen shows them when the run ends.</summary>
+        static int ShownPrices()
+        {
+            return GameObject.Find("Rows").transform.Cast<Transform>().Sum(r => int.Parse(r.GetChild(2).GetComponent<UnityEngine.UI.Text>().text));
+        }
+
         [Fact]
         public void RewardAndBonusVideosPay()
         {
@@ -84,8 +90,7 @@ namespace Game.Tests
             StartRun(boot: false);
             int money = MoneyTransaction.GetMoney();
             DriveIntoOncomingTraffic();
-            Score score = GameObject.Find("MAIN").GetComponent<Score>();
-            int plain = score.scores.Sum(r => r.price);
+            int plain = ShownPrices();
             Assert.Equal((int)(plain * 1.3f), int.Parse(Show("Total")));
             Assert.False(DataTransfer.Inst.isBonus);
             Assert.Equal("active", Show("BonusVisual"));
@@ -93,8 +98,7 @@ namespace Game.Tests
             Exec("click ScoreRestartButton");
             PlayerLoop.Run(270);
             DriveIntoOncomingTraffic();
-            score = GameObject.Find("MAIN").GetComponent<Score>();
-            plain = score.scores.Sum(r => r.price);
+            plain = ShownPrices();
             Assert.Equal(plain, int.Parse(Show("Total")));
             money = MoneyTransaction.GetMoney();
             Exec("click BonusButton");
