@@ -118,6 +118,12 @@ namespace Game.Tests
         public void CareerNoDamageEndsAtAnyContactOrCompletesTheDistance()
         {
             StartMission(2);
+            // A slow car ahead in the player's lane.
+            GameObject prefab = (GameObject)Resources.Load("Traffic/traffic_sedan", typeof(GameObject));
+            cs_trafficset slow = ((GameObject)Object.Instantiate(prefab, new Vector3(407, 0.4f, 60), Quaternion.identity, GameObject.Find("Traffic/Forward").transform)).GetComponent<cs_trafficset>();
+            slow.pos_Forward = true;
+            slow.pos_number = 2;
+            slow.Speed = 5;
             Control.Gas(true);
             WaitForResults(6000);
             Assert.Equal("The car was damaged", Show("StatusDescription"));
