@@ -627,7 +627,6 @@ public class ScriptedPeer
 {
     readonly Queue<JsonObject> inbox = new Queue<JsonObject>();
     readonly CloudConnection connection;
-    public readonly string Nick;
     public readonly ExitGames.Client.Photon.Hashtable Properties;
     public int ID { get; private set; }
     /// <summary>The RPCs that reached this player, "method arg,arg,...".</summary>
@@ -635,7 +634,6 @@ public class ScriptedPeer
 
     public ScriptedPeer(string nick, ExitGames.Client.Photon.Hashtable props)
     {
-        Nick = nick;
         Properties = props;
         connection = new CloudConnection(PhotonServerSettings.Address, inbox);
         connection.Request(new JsonObject { ["op"] = "connect", ["nick"] = nick, ["props"] = Wire.Table(props) });
