@@ -164,11 +164,13 @@ namespace PhotonCloud
                     UpdateLobby();
                     break;
                 case "roomProps":
+                    if (room == null) break;
                     Merge(room.Props, m["props"]);
                     SendOthers(me, new JsonObject { ["op"] = "roomProps", ["props"] = m["props"].DeepClone() });
                     UpdateLobby();
                     break;
                 case "flags":
+                    if (room == null) break;
                     if (m["open"] != null) room.Open = (bool)m["open"];
                     if (m["visible"] != null) room.Visible = (bool)m["visible"];
                     SendOthers(me, new JsonObject { ["op"] = "flags", ["open"] = room.Open, ["visible"] = room.Visible });
