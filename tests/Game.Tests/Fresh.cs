@@ -62,12 +62,12 @@ namespace Game.Tests
 
         protected static ControlManager Control { get { return GameObject.Find("MAIN").GetComponent<ControlManager>(); } }
 
-        /// <summary>Holds gas and steers into the oncoming lane until the run ends.</summary>
+        /// <summary>Holds gas and steers into the oncoming lane until the run ends (a car on the way may end it sooner).</summary>
         protected static void DriveIntoOncomingTraffic()
         {
             Control.Gas(true);
             Control.Left(true);
-            Assert.True(PlayerLoop.RunUntil(() => Main.car.transform.position.x < 396.5f, 300));
+            Assert.True(PlayerLoop.RunUntil(() => Main.car.transform.position.x < 396.5f || Results(), 300));
             Control.Left(false);
             WaitForResults(6000);
         }
@@ -88,10 +88,12 @@ namespace Game.Tests
             Assert.InRange(Main.car.transform.position.x, 398f, 400.2f);
         }
 
+        static bool Results() { return GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0; }
+
         /// <summary>Runs until the results rows are shown.</summary>
         protected static void WaitForResults(int frames)
         {
-            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Rows") != null && GameObject.Find("Rows").transform.childCount > 0, frames));
+            Assert.True(PlayerLoop.RunUntil(Results, frames));
         }
 
         protected static void Exec(string command) { Host.GameHost.Exec(command); }
