@@ -164,7 +164,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
         bool masterHere = target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient;
         if (all || masterHere) PhotonClient.Invoke(this, methodName, parameters, PhotonNetwork.player, PhotonNetwork.time);
         if (PhotonNetwork.inRoom && !masterHere)
-            PhotonClient.Request(new JsonObject { ["op"] = "rpc", ["view"] = id, ["method"] = methodName, ["target"] = target.ToString(), ["args"] = Wire.Value(parameters), ["ts"] = PhotonNetwork.time });
+            PhotonClient.Request(Wire.RpcMessage(id, methodName, target, parameters));
     }
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
@@ -487,7 +487,7 @@ internal static class PhotonClient
                 if (PlayerLoop.Method(m.GetType(), "OnPhotonSerializeView") == null || !m.isActiveAndEnabled) continue;
                 PhotonStream stream = new PhotonStream(true, new List<object>());
                 PlayerLoop.Call(m, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { timestamp = PhotonNetwork.time, sender = PhotonNetwork.player } });
-                if (PhotonNetwork.inRoom) Request(new JsonObject { ["op"] = "ser", ["view"] = v.viewID, ["values"] = Wire.Value(stream.Data.ToArray()), ["ts"] = PhotonNetwork.time });
+                if (PhotonNetwork.inRoom) Request(Wire.SerializeMessage(v.viewID, stream.Data.ToArray()));
             }
         }
     }
@@ -611,6 +611,18 @@ internal static class Wire
         return h;
     }
 
+    /// <summary>An RPC sent to a group of players, stamped with the sender's clock.</summary>
+    internal static JsonObject RpcMessage(int view, string method, PhotonTargets target, object[] args)
+    {
+        return new JsonObject { ["op"] = "rpc", ["view"] = view, ["method"] = method, ["target"] = target.ToString(), ["args"] = Value(args), ["ts"] = PhotonNetwork.time };
+    }
+
+    /// <summary>The state a view's owner serialized, stamped with the sender's clock.</summary>
+    internal static JsonObject SerializeMessage(int view, object[] values)
+    {
+        return new JsonObject { ["op"] = "ser", ["view"] = view, ["values"] = Value(values), ["ts"] = PhotonNetwork.time };
+    }
+
     /// <summary>Merges changed properties in, as PUN does: a null value removes its key.</summary>
     internal static void Merge(ExitGames.Client.Photon.Hashtable into, ExitGames.Client.Photon.Hashtable changed)
     {
@@ -645,12 +657,12 @@ public class ScriptedPeer
     public void SetOpen(bool open) { Request(new JsonObject { ["op"] = "flags", ["open"] = open }); }
     public void Rpc(int view, string method, PhotonTargets target, params object[] args)
     {
-        Request(new JsonObject { ["op"] = "rpc", ["view"] = view, ["method"] = method, ["target"] = target.ToString(), ["args"] = Wire.Value(args), ["ts"] = PhotonNetwork.time });
+        Request(Wire.RpcMessage(view, method, target, args));
     }
     /// <summary>Sends the state the view's owner serializes (read by the others' OnPhotonSerializeView).</summary>
     public void Serialize(int view, params object[] values)
     {
-        Request(new JsonObject { ["op"] = "ser", ["view"] = view, ["values"] = Wire.Value(values), ["ts"] = PhotonNetwork.time });
+        Request(Wire.SerializeMessage(view, values));
     }
     public void Close() { connection.Close(); }
 
