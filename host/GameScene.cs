@@ -211,7 +211,7 @@ namespace Host
             GameObject over = B.Go("GameOver", canvas, true);
             GS_ForAnimationEvent ev = over.AddComponent<GS_ForAnimationEvent>();
             ev.score = score;
-            over.AddComponent<Animator>().clips["Entry"] = B.Clip("GameOverShow", 1f).Event(0.6f, "ShowScore");
+            over.AddComponent<Animator>().clips["Entry"] = B.Clip("GameOverShow", 1f).Event(0.6f, "ShowScore").Event(1f, "OffGameOverObject");
             score.GameOverObject = over;
             Transform image = B.Go("BackgroundImage", B.Go("Background", over.transform, true).transform, true).transform;
             Transform panel = B.Go("Background", B.Go("Score", image, true).transform, true).transform;

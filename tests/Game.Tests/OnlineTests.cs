@@ -208,8 +208,8 @@ namespace Game.Tests
             Assert.True(Main.car.velocity > 20);
         }
 
-        [Fact]
-        public void OnlineRaceStartsTogetherAndTheFinishingOrderGivesThePlace()
+        /// <summary>Creates a race lobby, lets the scripted Bob join and starts the race as its master.</summary>
+        void StartRaceWithBob()
         {
             ToOnlinePanel();
             Exec("click ui_button_lobbylist");
@@ -220,6 +220,12 @@ namespace Game.Tests
             Peer("join Bob");
             Exec("click ui_button_startlobby");
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+        }
+
+        [Fact]
+        public void OnlineRaceStartsTogetherAndTheFinishingOrderGivesThePlace()
+        {
+            StartRaceWithBob();
             PlayerLoop.Run(2);
             Assert.True((double)PhotonNetwork.room.CustomProperties["endToTime"] > 0);
             Peer("car Bob 2 403");
@@ -234,6 +240,22 @@ namespace Game.Tests
             Assert.Equal("Place", row.GetChild(0).GetComponent<Text>().text);
             Assert.Equal("1250", row.GetChild(2).GetComponent<Text>().text);
             Assert.Contains(WWW.Requests, u => u.Contains("mode=race&score=2"));
+        }
+
+        [Fact]
+        public void InAnOnlineRaceEachCrashResetsTheCar()
+        {
+            StartRaceWithBob();
+            Assert.True(PlayerLoop.RunUntil(() => Show("CountText") == "GO", 600));
+            for (int crash = 0; crash < 2; crash++)
+            {
+                Control.Gas(true);
+                Control.Left(true);
+                Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("GameOver") != null, 3000));
+                Control.Left(false);
+                Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("GameOver") == null && Main.car.velocity > 20, 600));
+            }
+            Assert.Empty(PlayerLoop.Errors);
         }
 
         [Fact]
