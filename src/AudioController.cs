@@ -91,6 +91,7 @@ public class AudioController : MonoBehaviour
     void Resume()
     {
         isPause = false;
+        engine.UnPause();
     }
 
     void ResetPlayer()

@@ -55,8 +55,8 @@ public class CameraShake : MonoBehaviour
                 // out and ends at the rest angles.
                 Vector3 deltaPos = Random.insideUnitSphere * i_Power * (1f - percentComplete);
 
-				cameraCar.eulerAngles = originalPosCar + deltaPos;
-                cameraOther.eulerAngles = originalPosOther + deltaPos;
+				cameraCar.localEulerAngles = originalPosCar + deltaPos;
+                cameraOther.localEulerAngles = originalPosOther + deltaPos;
             }
     }
 

@@ -508,6 +508,8 @@ public class CarController11 : MonoBehaviour
 		RL = 411;
         LL = 389;
 
+        // Reset once per step, so any side contact with a tracked collider freezes the yaw.
+        isRightCollision = false;
         for (int i = 0; i < otherColliders.Count; i++)
         {
             if (otherColliders[i] == null)
@@ -520,9 +522,6 @@ public class CarController11 : MonoBehaviour
 
             float directionCol = 0;
             float dist = 0;
-			// Reset per collider, so only the last tracked collider decides whether the yaw is
-			// frozen.
-			isRightCollision = false;
 			if (myCol.FutureCollisionCheck(otherColliders[i], out directionCol, out dist))
 			{
                 // Overlap along the driving axis means a head-on or rear hit; otherwise the

@@ -13,10 +13,9 @@ public class DailyTasks : MonoBehaviour
 
     void Update()
     {
-        // Task is a struct, and foreach yields copies, so the timers advanced here are never
-        // written back into the array.
-        foreach (var v in tasks)
-            v.Update();
+        // Task is a struct, so each one is advanced in place through its index.
+        for (int i = 0; i < tasks.Length; i++)
+            tasks[i].Update();
     }
 
     /// <summary>

@@ -103,7 +103,8 @@ public class Engine
         }
 
         steps[0] = 0;
-        testForFixedTime = steps[1];
+        // Shifts count fixed steps from this start, not from the game's start.
+        testForFixedTime = steps[1] + UnityEngine.Time.time / UnityEngine.Time.fixedDeltaTime;
 
         float xxx = 0;
         float xxx1 = 0;
@@ -165,8 +166,8 @@ public class Engine
 
     public float GetForce(float velocity)
     {	
-        // Shifts on elapsed fixed steps rather than speed, capped at gear 4.
-        if (UnityEngine.Time.time / UnityEngine.Time.fixedDeltaTime > testForFixedTime && currentGear < 4)
+        // Shifts on elapsed fixed steps rather than speed, capped at the top gear.
+        if (UnityEngine.Time.time / UnityEngine.Time.fixedDeltaTime > testForFixedTime && currentGear < a.Length - 1)
         {
             currentGear++;
             Debug.Log("Velocity = " + velocity + " # " + UnityEngine.Time.time / UnityEngine.Time.fixedDeltaTime + " # " + currentGear);

@@ -200,7 +200,7 @@ internal class Pursuit : iMode {
 	}
 
 	public override void FixedUpdate () {
-		if (isGo) {
+		if (isGo && !isCrash) {
 			scale -= 0.001f * Main.car.velocity;
 			scale += 0.005f * (pathSearch.fixedPosition.z + 120);
 			sliderRight.fillAmount = sliderLeft.fillAmount = scale * 0.001f;

@@ -164,4 +164,10 @@ public class HandController : MonoBehaviour
     void Pause() => isPause = true;
 
     void Resume() => isPause = false;
+
+    void OnDestroy()
+    {
+        Main.OnPause -= Pause;
+        Main.OnResume -= Resume;
+    }
 }

@@ -118,7 +118,7 @@ public class HeadControl : MonoBehaviour
         {
             // Crash motion: the body drifts up and tilts toward 45 degrees, at a rate scaled by
             // the remaining shake power.
-            bodyRight.Translate(bodyRight.up * i_Power * 0.0003f);
+            bodyRight.Translate(Vector3.up * i_Power * 0.0003f);
             bodyRight.localEulerAngles = new Vector3(Mathf.LerpAngle(bodyRight.localEulerAngles.x, 45, i_Power * 0.003f), 0, 0);
         }
     }
@@ -149,6 +149,14 @@ public class HeadControl : MonoBehaviour
             isPause = false;
         else
             isPause = false;
+    }
+
+    private void OnDestroy()
+    {
+        Main.OnPause -= Pause;
+        Main.OnResume -= Resume;
+        Main.OnResetPlayer -= ResetPosition;
+        car.OnCrash -= Crash;
     }
 
     public void ResetPosition()

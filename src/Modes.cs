@@ -55,8 +55,9 @@ public class Modes : MonoBehaviour {
 			case ModeType.TO_FINISH:
 				currentMode = new ToFinish (Main.car, gray, green, score, checkPoint, toFinishMyCarIco, toFinishAiCarIco, botAvatar);
 				break;
-			// Career sets no mode, so Start, Update and the getters would hit a null currentMode.
+			// Career has no mode of its own here and runs as a free ride.
 			case ModeType.CAREER:
+				currentMode = new Free_ride (Main.car, gray, score, progBar);
 				break;
 			default:
 				currentMode = new Free_ride (Main.car, gray, score, progBar);

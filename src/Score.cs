@@ -74,6 +74,12 @@ public class Score : MonoBehaviour
         Main.OnResume += Resume;
     }
 
+    void OnDestroy()
+    {
+        Main.OnPause -= Pause;
+        Main.OnResume -= Resume;
+    }
+
     void Start()
     {
         // Passes this screen only for online runs, and null otherwise.

@@ -17,6 +17,11 @@ public class cs_objectposition : MonoBehaviour {
 		Main.OnResume += new MethodPause (Resume);
 	}
 
+	void OnDestroy(){
+		Main.OnPause -= Pause;
+		Main.OnResume -= Resume;
+	}
+
 	public void Pause(){
 		if (DataTransfer.Inst.modeType != ModeType.ONLINE) {
 			isPause = true;

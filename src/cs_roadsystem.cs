@@ -357,7 +357,7 @@ public class cs_roadsystem : MonoBehaviour
         RoadAdd();
     }
 
-    void TrafficAdd()
+    void TrafficAdd(int attempt = 0)
     {
         if (!isPause)
         {
@@ -382,7 +382,8 @@ public class cs_roadsystem : MonoBehaviour
             //Проверяем безопасность спавна
             if (Physics.Raycast(positionCar + new Vector3(0, 1.77f, 32), -dirParent.forward, 26))
             {
-                TrafficAdd();
+                // Another point is tried, at most once per spawn point; if all stay blocked, the next tick tries again.
+                if (attempt < trafficPositionBack.Length + trafficPositionForward.Length) TrafficAdd(attempt + 1);
             }
             else
             {
@@ -404,7 +405,7 @@ public class cs_roadsystem : MonoBehaviour
     /// Only the master client spawns shared traffic; distance is measured from the leading player
     /// plus 250.
     /// </summary>
-    public void TrafficAddMp()
+    public void TrafficAddMp(int attempt = 0)
     {
         if (PhotonNetwork.isMasterClient)
         {
@@ -431,7 +432,7 @@ public class cs_roadsystem : MonoBehaviour
             {
                 if (Physics.Raycast(new Vector3(positionCar.x, positionCar.y + 1.77f, GetPosZ()), -dirParent.forward, 26))
                 {
-                    TrafficAddMp();
+                    if (attempt < trafficPositionBack.Length + trafficPositionForward.Length) TrafficAddMp(attempt + 1);
                 }
                 else
                 {

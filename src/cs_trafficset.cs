@@ -436,5 +436,7 @@ public class cs_trafficset : MonoBehaviour
     void OnDestroy()
     {
         GameMode.OnChangePositionCenter -= OnChangedPosCenter;
+        Main.OnPause -= Pause;
+        Main.OnResume -= Resume;
     }
 }

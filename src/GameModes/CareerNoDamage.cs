@@ -29,11 +29,10 @@ namespace GameModes
             trFill.transform.parent.parent.gameObject.SetActive(true);
             parentProgresBar.SetActive(true);
 
-            // This call runs before the inversion, so the first fill uses the raw distance.
-            UpdateFill();
             // The distance is stored as its reciprocal from here on, so the fill divides with a
             // multiply. For 1500, it becomes 1/1500.
             distanceToFinish = 1 / distanceToFinish;
+            UpdateFill();
         }
 
         void Update()

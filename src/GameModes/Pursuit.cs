@@ -47,15 +47,14 @@ namespace GameModes {
 		}
 
 		private void FixedUpdate () {
-			if (isGo) {
+			if (isGo && !isCrash) {
 				// Every physics step, the player's speed drains the bar and the police distance
 				// (offset by 120) fills it; 1000 loses, 0 wins.
 				scale -= 0.001f * Main.car.velocity;
 				scale += 0.005f * (pathSearch.fixedPosition.z + 120f);
 				sliderRight.fillAmount = sliderLeft.fillAmount = scale * 0.001f;
 
-				// Both checks can run in one step, and nothing stops this check from firing again
-				// on later steps.
+				// Both checks can run in one step; the crash they cause stops later steps.
 				if (scale >= 1000) {
 					Lose ();
 				}

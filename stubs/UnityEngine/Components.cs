@@ -251,9 +251,11 @@ namespace UnityEngine
         public bool mute { get; set; }
         public float pitch { get; set; } = 1;
         public float volume { get; set; } = 1;
-        public void Play() { isPlaying = true; }
-        public void Pause() { isPlaying = false; }
-        public void Stop() { isPlaying = false; }
+        bool paused;
+        public void Play() { isPlaying = true; paused = false; }
+        public void Pause() { paused |= isPlaying; isPlaying = false; }
+        public void UnPause() { isPlaying |= paused; paused = false; }
+        public void Stop() { isPlaying = false; paused = false; }
     }
 
     /// <summary>A clip: its length and the (time, method) events the host attaches to it.</summary>

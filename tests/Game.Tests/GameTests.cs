@@ -85,6 +85,19 @@ namespace Game.Tests
             Assert.Equal(cs_trafficset.State.ChangePosition, slow.Status);
             Assert.True(PlayerLoop.RunUntil(() => slow.pos_number == 2, 600));
             Assert.Equal(407f, slow.fixedPosition.x, 2);
+
+            // With every spawn point's safety ray blocked, no car spawns and the game goes on; the
+            // cars that leave the road drop their pause handlers.
+            BoxCollider block = new GameObject("Block").AddComponent<BoxCollider>();
+            block.transform.position = new Vector3(399, 1.77f, GameObject.Find("PointLeft").transform.GetChild(0).position.z + 15);
+            block.size = new Vector3(40, 4, 10);
+            Object.FindObjectOfType<cs_roadsystem>().TrafficDensity = 40;
+            DriveOnTheCentreLine();
+            Assert.True(PlayerLoop.RunUntil(() => slow == null && fast == null, 3000));
+            Assert.Empty(Object.FindObjectsOfType<cs_trafficset>());
+            System.Delegate onPause = (System.Delegate)typeof(Main).GetField("OnPause", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.All(onPause.GetInvocationList(), h => Assert.True(h.Target == null || (Object)h.Target != null));
+            Assert.Empty(PlayerLoop.Errors);
         }
 
         [Fact]

@@ -21,6 +21,13 @@ namespace Game.Tests
             Assert.Equal("active", Show("PoliceBar"));
             WaitForResults(4000);
             Assert.Equal("The police caught you", Show("StatusDescription"));
+            // The chase ends once: no further lose on later steps.
+            int sets = 0;
+            System.Action<string> output = Debug.Output;
+            Debug.Output = s => { if (s.StartsWith("SET description")) sets++; };
+            PlayerLoop.Run(20);
+            Debug.Output = output;
+            Assert.Equal(0, sets);
             string fine = Rows().Last();
             Assert.StartsWith("Fine=-", fine);
             Assert.Equal(int.Parse(fine.Split('=')[1]), PrefsJSON.GetInt("player", "stats", "amountFines"));
