@@ -193,13 +193,17 @@ public class PhotonManagerGame : Photon.MonoBehaviour
     public void SendFinishRPC(string nickName, double time)
     {
         topUsers.Add(new UserTop(nickName, time));
+        // After the local finish, the place is the count of finishers up to the local time.
+        int top = 0;
         for (int i = 0; i < topUsers.Count; i++)
         {
             if (finishTime >= topUsers[i].timeFinish)
             {
-                myTop = i + 1;
+                top++;
             }
         }
+        if (top > 0)
+            myTop = top;
     }
 
     public static int GetMyTop()

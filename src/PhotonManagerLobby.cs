@@ -81,6 +81,12 @@ public class PhotonManagerLobby : Photon.MonoBehaviour
             customProperties.Add("m", GetStringMode(mode));
         }
 
+        // A room with no rate given plays for none; LoadScene reads it.
+        if (!customProperties.ContainsKey("r"))
+        {
+            customProperties.Add("r", 0);
+        }
+
         string[] lobbyAvaiableKeys = new string[] { "m", "r", "p" };
         PhotonNetwork.CreateRoom(name, new RoomOptions()
         {
@@ -100,6 +106,12 @@ public class PhotonManagerLobby : Photon.MonoBehaviour
         if (!customProperties.ContainsKey("m"))
         {
             customProperties.Add("m", GetStringMode(mode));
+        }
+
+        // A room with no rate given plays for none; LoadScene reads it.
+        if (!customProperties.ContainsKey("r"))
+        {
+            customProperties.Add("r", 0);
         }
 
 		string[] lobbyAvaiableKeys = new string[] { "m", "r", "p" };

@@ -39,7 +39,7 @@ public class TrafficManager : Photon.MonoBehaviour
     {
         string distanceText = string.Empty;
         for (int i = 0; i < traffics.Count; i++)
-            distanceText += traffics[i].distance + (i < traffics.Count - 1 ? ";" : string.Empty);
+            distanceText += traffics[i].distance.ToString(System.Globalization.CultureInfo.InvariantCulture) + (i < traffics.Count - 1 ? ";" : string.Empty);
 
         if(player == null)
             photonView.RPC("SetTraffics", PhotonTargets.Others, distanceText, PhotonNetwork.time);
@@ -54,7 +54,7 @@ public class TrafficManager : Photon.MonoBehaviour
         string[] distances = distanceText.Split(';');
         for (int i = 0; i < distances.Length; i++)
             if (i < traffics.Count)
-                traffics[i].SetDistance(float.Parse(distances[i]),lag);
+                traffics[i].SetDistance(float.Parse(distances[i], System.Globalization.CultureInfo.InvariantCulture),lag);
     }
 
     public void CreateTraffic()

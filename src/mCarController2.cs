@@ -172,7 +172,8 @@ public class mCarController2 : Photon.MonoBehaviour
     {
         for (int i = 0; i < wheels.Length; i++)
         {
-            wheels[i].Rotate(velocity / (Mathf.PI * radius), 0, 0);
+            // Scaled by deltaTime times 50, so the spin matches a 50 Hz step at any frame rate.
+            wheels[i].Rotate(velocity / (Mathf.PI * radius) * Time.deltaTime * 50, 0, 0);
         }
     }
 
@@ -201,6 +202,7 @@ public class mCarController2 : Photon.MonoBehaviour
 
     void OnDestroy()
     {
+        Main.OnResume -= Resume;
         if (DataTransfer.Inst.modeType == ModeType.ONLINE)
         {
             MapLine mapLime;

@@ -91,11 +91,11 @@ namespace GameModes {
 
 		private System.Collections.IEnumerator EndRaceCorotine () {
 			DataTransfer.Inst.isFinish = true;
-			statusDescription = Lang.Get ("score_description_online", "" + PhotonManagerGame.GetMyTop (), "", "", "");
 
-			// The short wait lets the finishing order settle before the win or loss title is
-			// picked; the place text above is read before it.
+			// The short wait lets the finishing order settle before the place and the win or loss
+			// title are picked.
 			yield return new WaitForSeconds (0.1f);
+			statusDescription = Lang.Get ("score_description_online", "" + PhotonManagerGame.GetMyTop (), "", "", "");
 
 			if (PhotonManagerGame.GetMyTop () == 1) {
 				score.isToFinishWin = true;

@@ -144,6 +144,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARoomMadeWithNoRateStarts()
+        {
+            ToOnlinePanel();
+            PhotonManagerLobby manager = Object.FindObjectOfType<PhotonManagerLobby>();
+            manager.OnClickButton();
+            PlayerLoop.Run(3);
+            Peer("join Bob");
+            manager.StartRace();
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+            Assert.Equal(1000, MoneyTransaction.GetMoney());
+        }
+
+        [Fact]
         public void AClosedRoomRefusesAndLeavingReturnsToTheCar()
         {
             ToOnlinePanel();
@@ -195,7 +208,17 @@ namespace Game.Tests
             PlayerLoop.Run(100);
             Assert.InRange(bob.transform.position.x, 396.5f, 398f);
             ScriptedPeer bobsClient = GameHost.PeerNamed("Bob");
-            Assert.True(PlayerLoop.RunUntil(() => { bobsClient.Read(); return bobsClient.Received.Count(r => r.StartsWith("SetTraffics ")) == 2; }, 1000));
+            // A master whose region writes decimal commas still sends distances the others read.
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = comma;
+            try { Assert.True(PlayerLoop.RunUntil(() => { bobsClient.Read(); return bobsClient.Received.Count(r => r.StartsWith("SetTraffics ")) == 2; }, 1000)); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            string sent = bobsClient.Received.Last(r => r.StartsWith("SetTraffics "));
+            float any;
+            Assert.All(sent.Substring(12, sent.LastIndexOf(',') - 12).Split(';'), d => Assert.True(float.TryParse(d, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out any), d));
 
             DriveIntoOncomingTraffic();
             Assert.NotNull(GameObject.Find("ContinueButton"));
@@ -208,8 +231,8 @@ namespace Game.Tests
             Assert.True(Main.car.velocity > 20);
         }
 
-        /// <summary>Creates a race lobby, lets the scripted Bob join and starts the race as its master.</summary>
-        void StartRaceWithBob()
+        /// <summary>Creates a race lobby, lets the scripted Bob (and the other peers named) join and starts the race as its master.</summary>
+        void StartRaceWithBob(params string[] others)
         {
             ToOnlinePanel();
             Exec("click ui_button_lobbylist");
@@ -218,8 +241,25 @@ namespace Game.Tests
             Exec("click ui_button_createlobby");
             PlayerLoop.Run(3);
             Peer("join Bob");
+            foreach (string nick in others) Peer("join " + nick);
             Exec("click ui_button_startlobby");
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "scene_Game", 50));
+        }
+
+        [Fact]
+        public void AFinishReportedLateStillCountsIfItWasEarlier()
+        {
+            StartRaceWithBob("Carl");
+            Assert.True(PlayerLoop.RunUntil(() => Show("CountText") == "GO", 600));
+            double start = (double)PhotonNetwork.room.CustomProperties["endToTime"];
+            DriveOnTheCentreLine();
+            WaitForResults(8000);
+            Assert.Equal(1, PhotonManagerGame.GetMyTop());
+            Peer("finish Carl");
+            // Bob finished a second after the start; his message comes after Carl's.
+            GameHost.PeerNamed("Bob").Rpc(2, "SendFinishRPC", PhotonTargets.Others, "Bob", start + 1);
+            PlayerLoop.Run(3);
+            Assert.Equal(2, PhotonManagerGame.GetMyTop());
         }
 
         [Fact]
