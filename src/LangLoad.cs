@@ -117,6 +117,8 @@ public class LangLoad : MonoBehaviour
         {
             for (int i = 1; i < lines.Length; i++)
             {
+                // A trailing newline leaves an empty last line with no key.
+                if (lines[i] == string.Empty) continue;
                 string[] column = lines[i].Split("|"[0]);
                 // Duplicate keys make Hashtable.Add throw, and short rows throw an index error.
                 Lang.hs.Add(column[0], column[languageid]);

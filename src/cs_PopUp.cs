@@ -83,6 +83,7 @@ public class cs_PopUp : MonoBehaviour
     {
         // Cleared so a stale value from the previous input is not read by the callback.
         InputText = string.Empty;
+        ui_input.text = string.Empty;
         isInput = true;
         isShow = true;
         GetComponent<CanvasGroup>().alpha = 1f;

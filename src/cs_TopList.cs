@@ -28,6 +28,7 @@ public class cs_TopList : MonoBehaviour
         // Stops avatar loads for the old list before its items are destroyed.
         StopCoroutine("LoadingAvatars");
         youidbase = PrefsJSON.GetString("player", "asset");
+        youintop = false;
         if (parentItems.childCount>0)
         {
             for (int i = 0; i < parentItems.childCount; i++)
@@ -142,7 +143,7 @@ public class cs_TopList : MonoBehaviour
         if (time < 1)
         {
             OpenTop();
-            time = -9999999;
+            this.time = -9999999;
             timeString = Lang.Get("top_createleaders");
             timeText.text = "<color=#ff0000>" + timeString + "</color>";
         }
@@ -203,8 +204,8 @@ public class cs_TopList : MonoBehaviour
                 continue;
             }
             WWW query = new WWW(cs_main.url_server + "RTDO_getAvatar.php?playerid=" + info.idbase);
-            // Waits per item until it is loaded. A failed request never sets isAvatarLoad, so the
-            // loop waits forever; a bad Base64 body is ignored but still marks the item loaded.
+            // Waits per item until it is loaded. A failed request or a bad Base64 body leaves the
+            // default avatar but still marks the item loaded.
             while (!info.isAvatarLoad)
             {
                 if (query.isDone && query.error == null)
@@ -219,6 +220,8 @@ public class cs_TopList : MonoBehaviour
                     catch { }
                     info.isAvatarLoad = true;
                 }
+                else if (query.isDone)
+                    info.isAvatarLoad = true;
 
                 yield return new WaitForSeconds(0.01f);
             }

@@ -744,6 +744,8 @@ public class cs_menuui : MonoBehaviour
                         FindObjectOfType<PhotonManagerLobby>().SetInfoForMyPlayer();
                         TuningCheck = -1;
 
+                        // Cleared first, so the call selects mode 0 even when it is still chosen.
+                        IndexGameMode = -1;
                         ui_changegamemod(0);
                         ui_clicktuning(TuningCheck);
                         GetComponent<cs_friends>().LoadList();
@@ -1076,6 +1078,8 @@ public class cs_menuui : MonoBehaviour
             if (www.error != null)
             {
                 Debug.Log("error:" + www.error);
+                // An image that can't be read ends in the error popup, not in a broken share.
+                throw new System.IO.IOException(www.error);
             }
             string imgPath = Application.persistentDataPath + "/Share.jpg";
             System.IO.File.WriteAllBytes(imgPath, www.bytes);

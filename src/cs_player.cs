@@ -402,7 +402,8 @@ public class cs_player : MonoBehaviour
 		UserProfileGold.Find("place_1_text").GetComponent<Text>().text = "x" + gold;
 		UserProfileGold.Find("place_2_text").GetComponent<Text>().text = "x" + silver;
 		UserProfileGold.Find("place_3_text").GetComponent<Text>().text = "x" + bronze;
-		StartCoroutine(LoadUserInfo(id));
+		// Started by name, so StopCoroutine("LoadUserInfo") stops an earlier request.
+		StartCoroutine("LoadUserInfo", id);
 	}
 
 	public void CloseProfile()

@@ -194,9 +194,9 @@ namespace UnityEngine
         internal bool awoken, started, onEnableSent;
         public static void print(object message) { Debug.Log(message); }
         public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine, null); }
-        public Coroutine StartCoroutine(string methodName)
+        public Coroutine StartCoroutine(string methodName, object value = null)
         {
-            object r = PlayerLoop.Call(this, methodName, new object[0]);
+            object r = PlayerLoop.Call(this, methodName, value == null ? new object[0] : new[] { value });
             return r is IEnumerator ? PlayerLoop.StartCoroutine(this, (IEnumerator)r, methodName) : null;
         }
         public void StopCoroutine(string methodName) { PlayerLoop.StopCoroutines(this, methodName); }

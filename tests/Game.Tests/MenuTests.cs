@@ -231,6 +231,10 @@ namespace Game.Tests
             Exec("click ui_button_startgame");
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(ModeType.FREE_RIDE, DataTransfer.Inst.modeType);
+            // The window opened again with mode 0 chosen keeps it chosen.
+            Exec("key Escape");
+            Exec("click ui_button_start");
+            Assert.Equal(cs_main.hexToColor("2BC996EA"), GameObject.Find("ui_button_startgame").GetComponent<Image>().color);
             Exec("click mode_1");
             Assert.Equal(ModeType.TO_FINISH, DataTransfer.Inst.modeType);
             Exec("click ui_button_startgame");

@@ -235,18 +235,27 @@ namespace Game.Tests
         public void LeaderboardListsTheTopAndTheOwnPlace()
         {
             string id = Other("other-device", "Racer");
+            Other("second-device", "Second");
             Http("RTDO_sendscore.php?deviceid=other-device&mode=free&score=900");
             Http("RTDO_sendscore.php?deviceid=other-device&mode=race&score=3");
+            Http("RTDO_sendscore.php?deviceid=second-device&mode=free&score=500");
             BootToMenu();
-            Exec("click ui_button_top");
+            Http("RTDO_sendscore.php?deviceid=" + cs_main.Identifier + "&mode=free&score=100");
+            GameObject.Find("ui_button_top").GetComponent<Button>().Click();
+            // The avatar requests after the first one fail; the rest still finish.
+            cs_main.url_server = "http://127.0.0.1:9/";
+            PlayerLoop.Run(1);
             Transform[] rows = GameObject.Find("TopItems").transform.Cast<Transform>().ToArray();
             Assert.Equal(new[] { "Racer", "1", "900" }, new[] { rows[0].Find("Nick"), rows[0].Find("Place"), rows[0].Find("Score") }.Select(t => t.GetComponent<Text>().text));
-            Assert.Equal("∞", rows[2].Find("Place").GetComponent<Text>().text);
+            Assert.Equal(3, rows.Length);
             Assert.StartsWith("Reset in", Show("TopTime"));
             PlayerLoop.Run(5);
-            Assert.True(rows[0].GetComponent<cs_topitem>().isAvatarLoad);
+            Assert.All(rows, r => Assert.True(r.GetComponent<cs_topitem>().isAvatarLoad));
+            cs_main.url_server = ServerUrl;
+            // Not in the race top: the own row follows a separator.
             Exec("click tab_race");
             Assert.Equal("3", Show("TopItems/TopItem(Clone)/Score"));
+            Assert.Equal("∞", GameObject.Find("TopItems").transform.GetChild(2).Find("Place").GetComponent<Text>().text);
 
             rows = GameObject.Find("TopItems").transform.Cast<Transform>().ToArray();
             rows[0].GetComponent<Button>().Click();
