@@ -65,6 +65,9 @@ public class cs_TopList : MonoBehaviour
             {
                 timer = 0;
                 time -= 20;
+                // At zero the countdown reloads the board; a time the server gives is only shown.
+                if (time < 1)
+                    OpenTop();
                 GetTime(time);
             }
         }
@@ -139,10 +142,9 @@ public class cs_TopList : MonoBehaviour
         string timeString = String.Empty;
 
 
-        // At zero the board reloads and the countdown is turned off.
+        // At zero the countdown is turned off.
         if (time < 1)
         {
-            OpenTop();
             this.time = -9999999;
             timeString = Lang.Get("top_createleaders");
             timeText.text = "<color=#ff0000>" + timeString + "</color>";
