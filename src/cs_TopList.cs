@@ -210,20 +210,21 @@ public class cs_TopList : MonoBehaviour
             // default avatar but still marks the item loaded.
             while (!info.isAvatarLoad)
             {
-                if (query.isDone && query.error == null)
+                if (query.isDone)
                 {
-                    try
+                    if (query.error == null)
                     {
-                        var ava = query.text;
-                        texture = TextureScale.Base64ToTexture2D(ava);
-                        info.avatar = Sprite.Create(texture, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
+                        try
+                        {
+                            var ava = query.text;
+                            texture = TextureScale.Base64ToTexture2D(ava);
+                            info.avatar = Sprite.Create(texture, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
 
+                        }
+                        catch { }
                     }
-                    catch { }
                     info.isAvatarLoad = true;
                 }
-                else if (query.isDone)
-                    info.isAvatarLoad = true;
 
                 yield return new WaitForSeconds(0.01f);
             }
