@@ -8,7 +8,7 @@ public class AudioController : MonoBehaviour
 
     public float noise = 1f;
 
-    Dashboard dashbosrd;
+    Dashboard dashboard;
 
     float pitch;
     float volume;
@@ -19,7 +19,7 @@ public class AudioController : MonoBehaviour
 
     private void Start()
     {
-        dashbosrd = Main.car.GetComponent<Dashboard>();
+        dashboard = Main.car.GetComponent<Dashboard>();
 
         Main.car.SetAudio(this);
         Main.car.OnCrash += Crash;
@@ -50,8 +50,8 @@ public class AudioController : MonoBehaviour
 
                 // Maps rpm share to the volume range; with throttle off volume eases to 0 and
                 // engine sits at the range minimum.
-                engine.volume = (volumeRange.y - volumeRange.x) * volume * dashbosrd.tachometer.rpmPercentLocal + volumeRange.x;
-                engine.pitch = (pitchRange.y - pitchRange.x) * dashbosrd.tachometer.rpmPercentLocal + pitchRange.x;
+                engine.volume = (volumeRange.y - volumeRange.x) * volume * dashboard.tachometer.rpmPercentLocal + volumeRange.x;
+                engine.pitch = (pitchRange.y - pitchRange.x) * dashboard.tachometer.rpmPercentLocal + pitchRange.x;
 
                 screech.volume = Mathf.MoveTowards(screech.volume, 0, 0.04f);
             }
@@ -59,8 +59,8 @@ public class AudioController : MonoBehaviour
             {
                 // While paused, values creep towards their targets at steps scaled by rpm, so at
                 // zero rpm they stay put.
-                engine.volume = Mathf.MoveTowards(engine.volume, (volumeRange.y - volumeRange.x) * volume * dashbosrd.tachometer.rpmPercentLocal + volumeRange.x, 0.002f * volume * dashbosrd.tachometer.rpmPercentLocal);
-                engine.pitch = Mathf.MoveTowards(engine.pitch, (pitchRange.y - pitchRange.x) * dashbosrd.tachometer.rpmPercentLocal + pitchRange.x, 0.015f * dashbosrd.tachometer.rpmPercentLocal);
+                engine.volume = Mathf.MoveTowards(engine.volume, (volumeRange.y - volumeRange.x) * volume * dashboard.tachometer.rpmPercentLocal + volumeRange.x, 0.002f * volume * dashboard.tachometer.rpmPercentLocal);
+                engine.pitch = Mathf.MoveTowards(engine.pitch, (pitchRange.y - pitchRange.x) * dashboard.tachometer.rpmPercentLocal + pitchRange.x, 0.015f * dashboard.tachometer.rpmPercentLocal);
             }
         }
         else

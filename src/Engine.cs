@@ -106,41 +106,41 @@ public class Engine
         // Shifts count fixed steps from this start, not from the game's start.
         testForFixedTime = steps[1] + UnityEngine.Time.time / UnityEngine.Time.fixedDeltaTime;
 
-        float xxx = 0;
-        float xxx1 = 0;
+        float elapsedSteps = 0;
+        float gainScale = 0;
 
         // Sums weighted gains only until the total time budget, clipping the gear that crosses it.
         for (int i = 0; i < a.Length; i++)
         {
-            xxx += steps[i + 1];
-            if(xxx <= seconds / UnityEngine.Time.fixedDeltaTime)
+            elapsedSteps += steps[i + 1];
+            if(elapsedSteps <= seconds / UnityEngine.Time.fixedDeltaTime)
             {
-                xxx1 += (percentGear[i] * steps[i + 1]);
+                gainScale += (percentGear[i] * steps[i + 1]);
             }
             else
             {
-                xxx1 += (percentGear[i] * (steps[i + 1] - (xxx - seconds / UnityEngine.Time.fixedDeltaTime)));
+                gainScale += (percentGear[i] * (steps[i + 1] - (elapsedSteps - seconds / UnityEngine.Time.fixedDeltaTime)));
                 break;
             }
         }
 
         // Scales gear gains so the accumulated gain within the budget equals 100.
-        xxx1 = 100 / xxx1;
+        gainScale = 100 / gainScale;
 
         for (int i = 0; i < a.Length; i++)
         {
-            a[i] = percentGear[i] * xxx1;
+            a[i] = percentGear[i] * gainScale;
             Debug.Log("steps[" + i + "] = " + steps[i]);
         }
         Debug.Log("steps[" + (steps.Length - 1) + "] = " + steps[steps.Length - 1]);
 
-        float ggg = 0;
+        float weightedSteps = 0;
         for (int i = 0; i < a.Length; i++)
         {
-            ggg += steps[i + 1] * percentGear[i];
+            weightedSteps += steps[i + 1] * percentGear[i];
         }
 
-        Debug.Log("*** X = " + maxSpeed / ggg + " # " + ggg);
+        Debug.Log("*** X = " + maxSpeed / weightedSteps + " # " + weightedSteps);
 
         testA1 = 0;
         for (int i = 0; i < transmission.gears.Length; i++)

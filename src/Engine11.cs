@@ -159,7 +159,7 @@ public class Transmission
         }
     }
 
-    public void Updat0e(float velocity)
+    public void Update(float velocity)
     {
         if (isChangeGear)
         {

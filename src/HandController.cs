@@ -97,10 +97,10 @@ public class HandController : MonoBehaviour
         handRight.CrossFade("hand_right_pos_" + nextPos, timeFade, 0);
         // Closes the hand 0.5 s before the fade ends. For a 0.5 s fade the wait is 0, so it closes
         // right away.
-        StartCoroutine(TestCoroutine(timeFade-0.5f));
+        StartCoroutine(CloseHand(timeFade-0.5f));
     }
 
-    IEnumerator TestCoroutine(float fullTime)
+    IEnumerator CloseHand(float fullTime)
     {
         yield return new WaitForSeconds(fullTime);
         handRight.SetBool("isOpen", false);
