@@ -33,8 +33,8 @@ public class Transmission11
 		minSpeed = _minSpeed;
 		// Example: maxSpeed 200 with 5 gears gives stepDef 40 and step 44, so each upshift point
 		// sits 10% above an even split.
-		stepDef = maxSpeed / (Count * 1.0f);
-		step = maxSpeed / (Count * 1.0f) * 1.1f;
+		stepDef = maxSpeed / Count;
+		step = maxSpeed / Count * 1.1f;
 
 		//Градации по передачам в процентах скорости
 		float sum = 0;
