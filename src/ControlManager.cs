@@ -227,7 +227,7 @@ public class ControlManager : MonoBehaviour
 				break;
 			case CameraView.THIRD_PERSON:
 				firstParentCam.SetActive(false);
-				if (!thirdCam.isBeginRace) thirdCam.temp = firstCam.position;
+				if (!thirdCam.isBeginRace) thirdCam.cameraPosition = firstCam.position;
 				thirdCam.gameObject.SetActive(true);
 				thirdParentCam.SetActive(true);
 				break;

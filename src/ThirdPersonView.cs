@@ -6,7 +6,7 @@ public class ThirdPersonView : MonoBehaviour
     Transform trCamera;
     CarController11 car;
 
-    public Vector3 temp;
+    public Vector3 cameraPosition;
 
     Camera cam;
     float carAcceleration;
@@ -28,7 +28,7 @@ public class ThirdPersonView : MonoBehaviour
 
         transform.position = Vector3.right * Main.car.transform.position.x;
         trCamera.position = new Vector3(transform.position.x, 1, 20);
-        temp = new Vector3(transform.position.x, 1, 20);
+        cameraPosition = new Vector3(transform.position.x, 1, 20);
     }
 
     void Update()
@@ -37,9 +37,9 @@ public class ThirdPersonView : MonoBehaviour
         {
             if (!isCrash)
             {
-                temp = Vector3.Lerp(temp, new Vector3(follow.position.x,follow.position.y + 3.2f, -9.7f), Time.deltaTime * 5);
-                trCamera.position = temp;
-                trCamera.LookAt(new Vector3(temp.x, 0.7f, 12));
+                cameraPosition = Vector3.Lerp(cameraPosition, new Vector3(follow.position.x,follow.position.y + 3.2f, -9.7f), Time.deltaTime * 5);
+                trCamera.position = cameraPosition;
+                trCamera.LookAt(new Vector3(cameraPosition.x, 0.7f, 12));
 
                 carAcceleration = car.GetAcceleration() * 35;
 
@@ -75,7 +75,7 @@ public class ThirdPersonView : MonoBehaviour
     {
         if (follow == null)
             print("follow is null");
-        temp = follow.position;
+        cameraPosition = follow.position;
         isCrash = false;
     }
 
@@ -92,7 +92,7 @@ public class ThirdPersonView : MonoBehaviour
     public void EndAnimationBeginRace()
     {
         GameObject.Find("MAIN").GetComponent<ControlManager>().ChangeCamera();
-        temp = trCamera.position;
+        cameraPosition = trCamera.position;
         GetComponent<Animator>().enabled = false;
         isBeginRace = false;
     }
