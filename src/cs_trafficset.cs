@@ -183,7 +183,7 @@ public class cs_trafficset : MonoBehaviour
                         timerchange += Time.fixedDeltaTime;
                         if (timerchange > 3f)
                         {
-                            isClearSide();
+                            isSideBlocked();
                             timerchange = 0;
                         }
                     }
@@ -286,7 +286,7 @@ public class cs_trafficset : MonoBehaviour
         {
             // The catch-up fraction grows with the time since the last physics step. The second
             // term offsets by half the speed difference between this car and the player's car.
-            tr.position += (fixedPosition - tr.position) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime - new Vector3(0, 0, (Main.car.velocity - GetVelocity()) / 2f) * Time.deltaTime; ;
+            tr.position += (fixedPosition - tr.position) / (deltaPositionCount * Time.fixedDeltaTime) * Time.deltaTime - new Vector3(0, 0, (Main.car.velocity - GetVelocity()) / 2f) * Time.deltaTime;
         }
     }
 
@@ -302,7 +302,7 @@ public class cs_trafficset : MonoBehaviour
     /// Returns true when the target lane is blocked, and then no lane change starts. On false it
     /// sets the target x and action, which starts the sideways move.
     /// </summary>
-    public bool isClearSide()
+    public bool isSideBlocked()
     {
         int nextnumber;
         Vector3 v1;
@@ -346,7 +346,7 @@ public class cs_trafficset : MonoBehaviour
             if (Status == State.Drive || Status == State.Acceleration)
             {
                 ForwardDistance = hit.distance;
-                ForwardGO = (GameObject)hit.transform.gameObject;
+                ForwardGO = hit.transform.gameObject;
                 GiveCommand(ForwardGO);
                 if (ForwardGO.tag == "Traffic")
                 {
