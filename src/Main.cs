@@ -19,8 +19,7 @@ public class Main : MonoBehaviour
     private void Awake()
     {
         // At graphics levels 2 and below, the scene renders at half the saved screen size.
-        var w = PlayerPrefs.GetInt("_graphics");
-        if (w <= 2)
+        if (PlayerPrefs.GetInt("_graphics") <= 2)
             Screen.SetResolution(PlayerPrefs.GetInt("ScreenW") / 2, PlayerPrefs.GetInt("ScreenH") / 2, true);
 
         // The mode object is activated before the car is spawned. The mode's Start later reads

@@ -305,13 +305,13 @@ public class PathSearch : MonoBehaviour
             }
         }
 
-        int hs = 0;
+        int steps = 0;
         Vertex last = vertices[verticesCount - 1];
 
         // Walks back from the goal to link cameTo forward; capped at 80 steps to stop on a cycle.
-        for (Vertex temp = last; temp.cameFrom != null && hs < 80; temp = temp.cameFrom)
+        for (Vertex temp = last; temp.cameFrom != null && steps < 80; temp = temp.cameFrom)
         {
-            hs++;
+            steps++;
             temp.cameFrom.cameTo = temp;
         }
 

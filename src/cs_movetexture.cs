@@ -15,11 +15,8 @@ public class cs_movetexture : MonoBehaviour {
 	}
 	// Update is called once per frame
 	void Update () {
-		
-		float timer = Time.deltaTime;
-
-		mx += timer * x;
-		my += timer * y;
+		mx += Time.deltaTime * x;
+		my += Time.deltaTime * y;
 
 		_material.SetTextureOffset ("_MainTex", new Vector2 (mx, my));
 	}

@@ -25,13 +25,13 @@ public class cs_PoolSystem : MonoBehaviour
 
     private void Awake()
     {
-        objects = new PoolObject[base.transform.childCount];
+        objects = new PoolObject[transform.childCount];
         // Every child is hidden in the loop below, which decrements the count, so it ends at 0 and
         // "count == length" means all shown.
         PoolLenght = (PoolItemsCount = objects.Length);
         for (int i = 0; i < objects.Length; i++)
         {
-            objects[i].go = base.transform.GetChild(i).gameObject;
+            objects[i].go = transform.GetChild(i).gameObject;
             objects[i].name = "[" + i + "] " + objects[i].go.name;
             cs_poolitem item = objects[i].go.GetComponent<cs_poolitem>();
             item.index = i;
@@ -61,7 +61,7 @@ public class cs_PoolSystem : MonoBehaviour
         if (PoolItemsCount != 0)
         {
             // The last sibling is the most recently shown object.
-            Transform child = base.transform.GetChild(base.transform.childCount - 1);
+            Transform child = transform.GetChild(transform.childCount - 1);
             int indexobject = child.GetComponent<cs_poolitem>().index;
             HideObject(indexobject);
         }
@@ -86,7 +86,7 @@ public class cs_PoolSystem : MonoBehaviour
         if (PoolItemsCount != PoolLenght)
         {
             // First sibling is always a hidden object while the count is below the length.
-            Transform child = base.transform.GetChild(0);
+            Transform child = transform.GetChild(0);
             int indexobject = child.GetComponent<cs_poolitem>().index;
             objects[indexobject].go.transform.localPosition = position;
             objects[indexobject].go.transform.SetAsLastSibling();
