@@ -124,13 +124,13 @@ internal class On_time : iMode {
 		averageSpeed += stepAverageSpeed;
 		// The checkpoint distance is the ground covered in 30 s at the current average speed,
 		// rounded down to a multiple of 20; for example 13.3 × 30 = 400 exactly.
-		float n = Mathf.Floor (averageSpeed * 30f / 20f) * 20f;
+		float distance = Mathf.Floor (averageSpeed * 30f / 20f) * 20f;
 
-		// The marker is placed at n × 3.6, while the slider counts only n.
-		checkPoint.localPosition = Vector3.forward * n * 3.6f;
+		// The marker is placed at distance × 3.6, while the slider counts only distance.
+		checkPoint.localPosition = Vector3.forward * distance * 3.6f;
 
 		slider.minValue = slider.maxValue;
-		slider.maxValue += n;
+		slider.maxValue += distance;
 	}
 
 	private void Lose () {
