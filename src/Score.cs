@@ -215,7 +215,7 @@ public class Score : MonoBehaviour
     /// </summary>
     public void AddBonus()
     {
-        float tempSum = sum * 1f, tempSumVip = sumVip * 1f;
+        float tempSum = sum, tempSumVip = sumVip;
         sum *= 2;
         sumVip *= 2;
 
@@ -224,8 +224,8 @@ public class Score : MonoBehaviour
 
         DataTransfer.Inst.isBonus = false;
 
-        totalOUTVip.text = string.Empty + (int)(sum);
-        totalVip.text = string.Empty + (int)(sumVip);
+        totalOUTVip.text = string.Empty + (int)sum;
+        totalVip.text = string.Empty + (int)sumVip;
 
         if (PurchaseManagerGS.Instance.isVip)
         {
@@ -235,7 +235,7 @@ public class Score : MonoBehaviour
         else
         {
             PrefsJSON.Set("player", "stats", "totalEarned", string.Empty + (PrefsJSON.GetInt("player", "stats", "totalEarned") + (int)tempSum));
-            MoneyTransaction.AddMoney((int)(tempSum));
+            MoneyTransaction.AddMoney((int)tempSum);
         }
     }
 
@@ -269,39 +269,38 @@ public class Score : MonoBehaviour
             }
         }
 
-        totalOUTVip.text = string.Empty + (int)(sum);
-        totalVip.text = string.Empty + (int)(sumVip);
+        totalOUTVip.text = string.Empty + (int)sum;
+        totalVip.text = string.Empty + (int)sumVip;
 
         if (PurchaseManagerGS.Instance.isVip)
         {
-            PrefsJSON.Set("player", "stats", "totalEarned", string.Empty + (PrefsJSON.GetInt("player", "stats", "totalEarned") + (int)(sumVip)));
-            MoneyTransaction.AddMoney((int)(sumVip));
+            PrefsJSON.Set("player", "stats", "totalEarned", string.Empty + (PrefsJSON.GetInt("player", "stats", "totalEarned") + (int)sumVip));
+            MoneyTransaction.AddMoney((int)sumVip);
 
             if (DataTransfer.Inst.modeType == ModeType.ONLINE)
             {
-                cs_main.SendScoreFreeride((int)(sumVip));
+                cs_main.SendScoreFreeride((int)sumVip);
             }
         }
         else
         {
-            PrefsJSON.Set("player", "stats", "totalEarned", string.Empty + (PrefsJSON.GetInt("player", "stats", "totalEarned") + (int)(sum)));
-            MoneyTransaction.AddMoney((int)(sum));
+            PrefsJSON.Set("player", "stats", "totalEarned", string.Empty + (PrefsJSON.GetInt("player", "stats", "totalEarned") + (int)sum));
+            MoneyTransaction.AddMoney((int)sum);
 
             if (DataTransfer.Inst.modeType == ModeType.ONLINE)
             {
-                cs_main.SendScoreFreeride((int)(sum));
+                cs_main.SendScoreFreeride((int)sum);
             }
         }
 
-        float r = 0;
         // Weighted per-time rating. Example: results 10, 20 and 500 at indices 0, 2 and 3 over
         // time 100 give (10 + 6 + 5) / 100 = 0.21. A time of 0 makes this float division infinite
         // or NaN.
-        r = scores[0].result * 1f + scores[2].result * 0.3f + scores[3].result * 0.01f;
-        r /= scores[4].result;
+        float hazardLevel = scores[0].result + scores[2].result * 0.3f + scores[3].result * 0.01f;
+        hazardLevel /= scores[4].result;
 
         PrefsJSON.Set("player", "stats", "countRuns", string.Empty + (PrefsJSON.GetInt("player", "stats", "countRuns") + 1));
-        PrefsJSON.Set("player", "stats", "sumHazardLevel", string.Empty + (PrefsJSON.GetFloat("player", "stats", "sumHazardLevel") + r));
+        PrefsJSON.Set("player", "stats", "sumHazardLevel", string.Empty + (PrefsJSON.GetFloat("player", "stats", "sumHazardLevel") + hazardLevel));
         PrefsJSON.Set("player", "stats", "totalDistance", string.Empty + (PrefsJSON.GetFloat("player", "stats", "totalDistance") + scores[1].result));
     }
 
@@ -702,13 +701,13 @@ public class ScoreItem
     public bool isReverce;
     public float factor = 1;
 
-    private ScoreItem() { si = string.Empty; }
+    private ScoreItem() { resultFormat = string.Empty; }
 
     public ScoreItem(string _name, float _factor)
     {
         name = _name;
         factor = _factor;
-        si = string.Empty;
+        resultFormat = string.Empty;
         Init();
     }
 
@@ -717,25 +716,25 @@ public class ScoreItem
         // The localized text must look like "title~format". Without a "~", s[1] throws.
         string[] s = Lang.Get("score_item_" + name).Split('~');
         title = s[0];
-        si = s[1];
+        resultFormat = s[1];
     }
 
     public string title { get; private set; }
 
-    public string si { get; private set; }
+    public string resultFormat { get; private set; }
 
     public string resultString
     {
         get
         {
             // Negative results display as "-" instead of a number.
-            return result >= 0 ? string.Format(si, result) : "-";
+            return result >= 0 ? string.Format(resultFormat, result) : "-";
         }
     }
 
     public string StringValue(float value)
     {
-        return string.Format(si, value);
+        return string.Format(resultFormat, value);
     }
 
     public int price
