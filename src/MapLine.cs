@@ -104,17 +104,17 @@ public class MapLine : MonoBehaviour
 
     public int GetIndexColorForNewPlayer()
     {
-        int buff = 0;
+        int index = 0;
         for (int i = 0; i < isBusy.Length; i++)
         {
             if (!isBusy[i])
             {
-                buff = i;
+                index = i;
                 isBusy[i] = true;
                 break;
             }
         }
-        return buff;
+        return index;
     }
 
     class CarLine

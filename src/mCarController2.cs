@@ -77,7 +77,7 @@ public class mCarController2 : Photon.MonoBehaviour
     private Vector3 fixedPosition;
     private float deltaPositionZ;
     private float oldFixedPositionZ;
-    private float tergetPosition;
+    private float targetPosition;
     private int deltaPositionCount = 1;
 
     private void FixedUpdate()
@@ -96,28 +96,28 @@ public class mCarController2 : Photon.MonoBehaviour
 
             fixedPosition.x = Mathf.MoveTowards(fixedPosition.x, newPositionX, (Mathf.Abs(fixedPosition.x - newPositionX) + 0.01f) * Time.fixedDeltaTime * tempPosX);
 
-            tergetPosition = PhotonManagerGame.center.position.z + newDistance;
+            targetPosition = PhotonManagerGame.center.position.z + newDistance;
 
 
 
             if (DataTransfer.Inst.multiplayerMode == MultiplayerMode.FREE)
             {
-                if (tergetPosition < - PhotonManagerGame.distanceCycle * 0.5f)
+                if (targetPosition < - PhotonManagerGame.distanceCycle * 0.5f)
                 {
-                    tergetPosition += PhotonManagerGame.distanceCycle;
+                    targetPosition += PhotonManagerGame.distanceCycle;
                 }
-                else if (tergetPosition > PhotonManagerGame.distanceCycle * 0.5f)
+                else if (targetPosition > PhotonManagerGame.distanceCycle * 0.5f)
                 {
-                    tergetPosition -= PhotonManagerGame.distanceCycle;
+                    targetPosition -= PhotonManagerGame.distanceCycle;
                 }
                 
-                float newPositionZ = Mathf.Lerp(fixedPosition.z, tergetPosition - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
+                float newPositionZ = Mathf.Lerp(fixedPosition.z, targetPosition - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
                 fixedPosition.z = newPositionZ;
             
                 deltaPositionCount++;
-                if (Mathf.Abs(fixedPosition.z - tergetPosition) > 500)
+                if (Mathf.Abs(fixedPosition.z - targetPosition) > 500)
                 {
-                    fixedPosition.z = tergetPosition;
+                    fixedPosition.z = targetPosition;
                     tr.position = fixedPosition;
                 }
                 
@@ -205,10 +205,10 @@ public class mCarController2 : Photon.MonoBehaviour
         Main.OnResume -= Resume;
         if (DataTransfer.Inst.modeType == ModeType.ONLINE)
         {
-            MapLine mapLime;
-            if (mapLime = FindObjectOfType<MapLine>())
+            MapLine mapLine;
+            if (mapLine = FindObjectOfType<MapLine>())
             {
-                mapLime.RemotePlayer(photonView.viewID);
+                mapLine.RemotePlayer(photonView.viewID);
             }
         }
     }
