@@ -278,9 +278,9 @@ public class PhotonManagerGame : Photon.MonoBehaviour
                     {
                         if (!_usersList[i].isLoadAvatar)
                         {
-                            bool noloaded = false;
+                            bool isLoaded = false;
                             WWW www = new WWW(cs_main.url_server + "RTDO_getAvatar.php?playerid=" + ls_loadavatararray[0]);
-                            while (!noloaded)
+                            while (!isLoaded)
                             {
                                 if (www.isDone)
                                 {
@@ -288,13 +288,10 @@ public class PhotonManagerGame : Photon.MonoBehaviour
                                     {
                                         try
                                         {
-                                            noloaded = true;
+                                            isLoaded = true;
                                             if (PhotonManagerLobby.usersList[i].idBase == ls_loadavatararray[0])
                                             {
-                                                Texture2D tex = new Texture2D(128, 128); ;
-                                                string base64 = www.text;
-
-                                                tex = TextureScale.Base64ToTexture2D(base64);
+                                                Texture2D tex = TextureScale.Base64ToTexture2D(www.text);
                                                 Sprite sprite = Sprite.Create(tex, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
 
                                                 PhotonManagerLobby.usersList[i].avatar = sprite;
@@ -307,7 +304,7 @@ public class PhotonManagerGame : Photon.MonoBehaviour
                                         {
                                         }
                                     }
-                                    noloaded = true;
+                                    isLoaded = true;
                                 }
                                 else
                                 {

@@ -410,27 +410,25 @@ public class cs_Lobby : Photon.MonoBehaviour
                         {
                             try
                             {
-                                int getIdUser = -1;
-                                int getUserUl = -1;
+                                int userIndex = -1;
+                                int userSlot = -1;
                                 for (int x = 0; x < users.Count; x++)
                                 {
                                     if (users[x].idLobby == id)
                                     {
-                                        getIdUser = x;
+                                        userIndex = x;
                                     }
                                     if (users[i].nickName == Users[x].GetChild(0).GetComponent<cs_LobbyInfo>().Name.text)
                                     {
-                                        getUserUl = x;
+                                        userSlot = x;
                                     }
                                 }
-                                if (getIdUser != -1 && getUserUl != -1)
+                                if (userIndex != -1 && userSlot != -1)
                                 {
-                                    Texture2D avatar = new Texture2D(128, 128);
-                                    string str = www_loadavatar.text;
-                                    avatar = TextureScale.Base64ToTexture2D(str);
+                                    Texture2D avatar = TextureScale.Base64ToTexture2D(www_loadavatar.text);
                                     Sprite _loadavatar = Sprite.Create(avatar, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
                                     PhotonManagerLobby.usersList[i].avatar = _loadavatar;
-                                    Users[getUserUl].GetChild(0).GetComponent<cs_LobbyInfo>().Avatar.sprite = _loadavatar;
+                                    Users[userSlot].GetChild(0).GetComponent<cs_LobbyInfo>().Avatar.sprite = _loadavatar;
                                     users[i].isLoadAvatar = true;
                                 }
                             }
@@ -580,7 +578,7 @@ public class cs_Lobby : Photon.MonoBehaviour
 
     void CreateFakeItemLobby(string name, MultiplayerMode mode = MultiplayerMode.FREE, int maxplayer = 8, int rate = 0)
     {
-        cs_LobbyInfo item = Instantiate(prefab_lobby_item, lobbysParent).transform.gameObject.GetComponent<cs_LobbyInfo>();
+        cs_LobbyInfo item = Instantiate(prefab_lobby_item, lobbysParent).GetComponent<cs_LobbyInfo>();
         item.Name.text = name;
         item.Mode.text = Lang.Get("mp_mode_" + mode).Split('/')[0];
         item.Rate.text = rate == 0 ? Lang.Get("mp_rate_none") : string.Empty + rate;
@@ -606,7 +604,7 @@ public class cs_Lobby : Photon.MonoBehaviour
 
     void CreateItemLobby(RoomInfo room, bool isFriends = false, string name = "", Sprite avatar = null)
     {
-        cs_LobbyInfo item = Instantiate(prefab_lobby_item, lobbysParent).transform.GetComponent<cs_LobbyInfo>();
+        cs_LobbyInfo item = Instantiate(prefab_lobby_item, lobbysParent).GetComponent<cs_LobbyInfo>();
         item.Avatar.enabled = isFriends;
         string rate = room.CustomProperties["r"].ToString();
         if (avatar != null) 
