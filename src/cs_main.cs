@@ -150,7 +150,7 @@ public CarManager Manager;
 						GOCar.SetActive(false);
 						// The new car takes over the old car's out-of-view position so it slides
 						// in from the same place.
-						gameObject.transform.GetChild(SelectCar).transform.localPosition = GOCar.transform.localPosition;
+						transform.GetChild(SelectCar).localPosition = GOCar.transform.localPosition;
 						GOCar = gameObject.transform.GetChild(SelectCar).gameObject;
 						GOCar.SetActive(true);
 						UpdateCar();
@@ -415,8 +415,7 @@ public CarManager Manager;
 	/// </summary>
 	public static string colorToHex(Color32 color)
 	 {
-		  string hex = color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
-		  return hex;
+		  return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
 	 }
 	/// <summary>
 	/// Accepts RRGGBB or RRGGBBAA, with an optional "0x" or "#". Alpha defaults to 255.

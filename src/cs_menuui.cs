@@ -141,11 +141,11 @@ public class cs_menuui : MonoBehaviour
         // nested images. The fourth image is shown only while its row is selected.
         for (int i = 0; i < 3; i++)
         {
-            Transform getlevel = GameObject.Find(i + "_tuning").transform;
-            TunColor[i, 0] = getlevel.GetComponent<Image>();
-            TunColor[i, 1] = getlevel.transform.GetChild(0).GetComponent<Image>();
-            TunColor[i, 2] = getlevel.transform.GetChild(1).GetChild(0).GetComponent<Image>();
-            TunColor[i, 3] = getlevel.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>();
+            Transform row = GameObject.Find(i + "_tuning").transform;
+            TunColor[i, 0] = row.GetComponent<Image>();
+            TunColor[i, 1] = row.GetChild(0).GetComponent<Image>();
+            TunColor[i, 2] = row.GetChild(1).GetChild(0).GetComponent<Image>();
+            TunColor[i, 3] = row.GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>();
         }
 
         //premium
@@ -182,7 +182,7 @@ public class cs_menuui : MonoBehaviour
         // The saved car id picks the starting model. ChangeCar then starts the slide animation
         // that replaces it with the carousel's current car.
         GOCar = Manager.carSettings[PrefsJSON.GetInt("player", "currentcarid")].menu_obj;
-        GOCarBlock = GOCar.transform.Find("Block").GetChild(0).transform;
+        GOCarBlock = GOCar.transform.Find("Block").GetChild(0);
         UpdateCurrency();
         LoadAllSettings();
         ChangeCar();
@@ -260,12 +260,12 @@ public class cs_menuui : MonoBehaviour
                     IndexCarPosition = SelectCars.indexCurrentCar;
                     isFirst = false;
                     GOCar.SetActive(false);
-                    base.gameObject.transform.GetChild(IndexCarPosition).transform.localPosition = GOCar.transform.localPosition;
-                    GOCar = base.gameObject.transform.GetChild(IndexCarPosition).gameObject;
+                    transform.GetChild(IndexCarPosition).localPosition = GOCar.transform.localPosition;
+                    GOCar = transform.GetChild(IndexCarPosition).gameObject;
                     GOCar.SetActive(true);
                     for (int i = 0; i < Manager.carSettings.Count; i++)
                     {
-                        if (Manager.carSettings[i].menu_obj == GOCar.gameObject)
+                        if (Manager.carSettings[i].menu_obj == GOCar)
                         {
                             IndexCar = i;
                             break;
@@ -700,15 +700,15 @@ public class cs_menuui : MonoBehaviour
             if (windowui != "null")
             {
                 Windowscg.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
-                for (int i = 0; i < Windowscg.gameObject.transform.childCount; i++)
+                for (int i = 0; i < Windowscg.transform.childCount; i++)
                 {
-                    if (Windowscg.gameObject.transform.GetChild(i).name == windowui)
+                    if (Windowscg.transform.GetChild(i).name == windowui)
                     {
-                        Windowscg.gameObject.transform.GetChild(i).gameObject.SetActive(true);
+                        Windowscg.transform.GetChild(i).gameObject.SetActive(true);
                     }
                     else
                     {
-                        Windowscg.gameObject.transform.GetChild(i).gameObject.SetActive(false);
+                        Windowscg.transform.GetChild(i).gameObject.SetActive(false);
                     }
 
                 }
