@@ -75,7 +75,7 @@ public class cs_TopList : MonoBehaviour
 
     void Parse(string text)
     {
-        var snd = GameObject.Find("Sounds").GetComponent<cs_Sound>();
+        var sound = GameObject.Find("Sounds").GetComponent<cs_Sound>();
         // Lines are records of key→value pairs split by ↔. Every line but the last is a
         // leaderboard row; the last holds time, place and score for this player. A pair missing →
         // throws.
@@ -111,7 +111,7 @@ public class cs_TopList : MonoBehaviour
                     item.avatar = GetComponent<cs_player>().ProfileAvatar.sprite;
                 }
                 // Captures this row's own Hashtable, so each button opens the right profile.
-                _item.GetComponent<Button>().onClick.AddListener(() => { ClickOnButton(hs["id"].ToString(), hs["nick"].ToString()); snd.sound_click(); });
+                _item.GetComponent<Button>().onClick.AddListener(() => { ClickOnButton(hs["id"].ToString(), hs["nick"].ToString()); sound.sound_click(); });
 
             }
             else
@@ -216,8 +216,7 @@ public class cs_TopList : MonoBehaviour
                     {
                         try
                         {
-                            var ava = query.text;
-                            texture = TextureScale.Base64ToTexture2D(ava);
+                            texture = TextureScale.Base64ToTexture2D(query.text);
                             info.avatar = Sprite.Create(texture, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
 
                         }

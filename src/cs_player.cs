@@ -319,9 +319,7 @@ public class cs_player : MonoBehaviour
 					{
 						// Any decode failure, such as an empty reply, lands in the catch and
 						// leaves the current avatar.
-						Texture2D texture = new Texture2D(128, 128);
-						string base64 = www_loadavatar.text;
-						texture = TextureScale.Base64ToTexture2D(base64);
+						Texture2D texture = TextureScale.Base64ToTexture2D(www_loadavatar.text);
 						Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f));
 						HeaderProfileAvatar.sprite = (ProfileAvatar.sprite = sprite);
 						PhotonManagerLobby.usersList[0].avatar = sprite;
