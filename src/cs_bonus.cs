@@ -6,14 +6,13 @@ public class cs_bonus : MonoBehaviour
 {
     public static void Get(string hash)
     {
-        JSONClass data = new JSONClass();
-        data = (JSON.Parse(System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(hash.ToString()))) as JSONClass);
+        JSONClass data = JSON.Parse(System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(hash))) as JSONClass;
         int money = data["data"]["Money"].AsInt;
-        var o = data["data"]["Cars"].AsArray;
+        var carList = data["data"]["Cars"].AsArray;
         int vip = data["data"]["Vip"].AsInt;
         int ads = data["data"]["Ads"].AsInt;
 
-        var arraycar = o.ToString().Replace("[", string.Empty).Replace(" ", string.Empty).Replace("\"", string.Empty).Replace("]", string.Empty).Split(","[0]);
+        var arraycar = carList.ToString().Replace("[", string.Empty).Replace(" ", string.Empty).Replace("\"", string.Empty).Replace("]", string.Empty).Split(","[0]);
 
         string text = string.Empty;
 
