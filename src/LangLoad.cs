@@ -103,11 +103,11 @@ public class LangLoad : MonoBehaviour
 
         int languageid = -1;
 
-        string[] determinant = lines[0].Split("|"[0]);
+        string[] languages = lines[0].Split("|"[0]);
 
-        for(int i = 0; i < determinant.Length; i++)
+        for(int i = 0; i < languages.Length; i++)
         {
-            if(determinant[i] == language)
+            if(languages[i] == language)
             {
                 languageid = i;   
             }

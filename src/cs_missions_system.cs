@@ -53,13 +53,13 @@ public class cs_missions_system : MonoBehaviour {
 		menu = FindObjectOfType<cs_menuui> ();
 		ButtonMissions = new ButMisson[3];
 		string currentMissions = PlayerPrefs.GetString ("_mcom");
-		var ms = currentMissions.Split (';');
-		int midd = 0;
+		var completed = currentMissions.Split (';');
+		int missionId = 0;
 
-		CareerRecord.text = Lang.Get("gamemode_progress") + "\n" + (((ms.Length - 1) * 100 / missions.Count)).ToString () + "%";
+		CareerRecord.text = Lang.Get("gamemode_progress") + "\n" + (((completed.Length - 1) * 100 / missions.Count)).ToString () + "%";
 
-		if (missions.Count - ms.Length < 3) {
-			misscount = missions.Count - ms.Length + 1;
+		if (missions.Count - completed.Length < 3) {
+			misscount = missions.Count - completed.Length + 1;
 		}
 
 		for (int i = 0; i < misscount; i++) {
@@ -74,17 +74,17 @@ public class cs_missions_system : MonoBehaviour {
 			ButtonMissions [i].button = bpoint.GetComponent<Button> ();
 
 			if (currentMissions != null) {
-				for (int q = 0; q < ms.Length; q++) {
-					if (ms [q] != string.Empty) {
-						if (ms [q] == string.Empty + midd) {
-							midd++;
+				for (int q = 0; q < completed.Length; q++) {
+					if (completed [q] != string.Empty) {
+						if (completed [q] == string.Empty + missionId) {
+							missionId++;
 							q = -1;
 						}
 					}
 				}
 			}
-			ButtonMissions [i].missionID = midd;
-			midd++;
+			ButtonMissions [i].missionID = missionId;
+			missionId++;
 			int butId = i;
 			ButtonMissions [i].button.GetComponent<Image> ().sprite = buttonImages [(int)missions [ButtonMissions [i].missionID].type * 2];
 			ButtonMissions [i].button.onClick.AddListener (()=>{
