@@ -10,8 +10,8 @@ public class CameraShake : MonoBehaviour
     private float i_Power;
     private float percentComplete;
 
-    private Vector3 originalPosCar;
-    private Vector3 originalPosOther;
+    private Vector3 originalAnglesCar;
+    private Vector3 originalAnglesOther;
 
 	private bool isCrash;
 
@@ -31,8 +31,8 @@ public class CameraShake : MonoBehaviour
         // instead of capturing an already-shaken angle.
         if (percentComplete == 1f)
         {
-			originalPosCar = cameraCar.localEulerAngles;
-            originalPosOther = cameraOther.localEulerAngles;
+			originalAnglesCar = cameraCar.localEulerAngles;
+            originalAnglesOther = cameraOther.localEulerAngles;
         }
         
         elapsed = 0f;
@@ -53,10 +53,10 @@ public class CameraShake : MonoBehaviour
 
                 // Offset shrinks linearly to zero as percentComplete reaches 1, so the shake fades
                 // out and ends at the rest angles.
-                Vector3 deltaPos = Random.insideUnitSphere * i_Power * (1f - percentComplete);
+                Vector3 deltaAngles = Random.insideUnitSphere * i_Power * (1f - percentComplete);
 
-				cameraCar.localEulerAngles = originalPosCar + deltaPos;
-                cameraOther.localEulerAngles = originalPosOther + deltaPos;
+				cameraCar.localEulerAngles = originalAnglesCar + deltaAngles;
+                cameraOther.localEulerAngles = originalAnglesOther + deltaAngles;
             }
     }
 

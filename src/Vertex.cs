@@ -21,7 +21,7 @@ public class Vertex
     float targSpeed = 0;
 
     int indexSide = 0;
-    float tempPos = 0.02f;
+    float cornerOffset = 0.02f;
 
     public Vertex()
     {
@@ -109,10 +109,10 @@ public class Vertex
         {
             switch (indexSide)
             {
-                case 0: return new Vector3(x + tempPos, 0, y - tempPos);
-                case 1: return new Vector3(x - tempPos, 0, y - tempPos);
-                case 2: return new Vector3(x + tempPos, 0, y + tempPos);
-                case 3: return new Vector3(x - tempPos, 0, y + tempPos);
+                case 0: return new Vector3(x + cornerOffset, 0, y - cornerOffset);
+                case 1: return new Vector3(x - cornerOffset, 0, y - cornerOffset);
+                case 2: return new Vector3(x + cornerOffset, 0, y + cornerOffset);
+                case 3: return new Vector3(x - cornerOffset, 0, y + cornerOffset);
 
                 default:
                     return new Vector3(x, 0, y);
