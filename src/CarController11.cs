@@ -379,13 +379,12 @@ public class CarController11 : MonoBehaviour
         tr.position = new Vector3(Mathf.Clamp(tr.position.x + sideVelocity * 0.35f * Time.deltaTime * 50, LL, RL), rb.position.y, rb.position.z);
 
         //Rotate wheel and steeringWheel
-        Transform t = WheelRotationMesh;
         // Steering input scaled by 60 and clamped asymmetrically to -100 and 55 degrees.
         Quaternion q = Quaternion.Lerp(WheelRotationMesh.localRotation, Quaternion.Euler(Mathf.Clamp(-deltaSideAcceleration * (40 + 20), -100, 55), 0, 0), 0.1f);
 
         WheelRotationLeft.localRotation = q;
 		WheelRotationRight.localRotation = q;
-        t.localRotation = q;
+        WheelRotationMesh.localRotation = q;
 
         //по наклонам
         if (tr.localEulerAngles.z < 350 && tr.localEulerAngles.z > 10)

@@ -54,7 +54,7 @@ public class Wheel7 : MonoBehaviour
 	
 	void Update ()
 	{
-		obj.transform.position = transform.position + transform.up * (upLimit - hitDistanse + radius);
+		obj.position = transform.position + transform.up * (upLimit - hitDistanse + radius);
 	}
 	
 	public void SetMaxDistanse(float weight) {
