@@ -149,11 +149,11 @@ public class cs_WeatherSystem_v2 : MonoBehaviour {
         Vmoon.y = 100 * py;
         if (!isDay)
         {
-            Moon.transform.localPosition = Vmoon;
+            Moon.localPosition = Vmoon;
         }
         else
         {
-            Sun.transform.localPosition = Vmoon;
+            Sun.localPosition = Vmoon;
         }
     }
 
@@ -175,14 +175,14 @@ public class cs_WeatherSystem_v2 : MonoBehaviour {
             cSky.a = skya;
             Vmoon.x = -500;
             Vmoon.y = -100;
-            Moon.transform.localPosition = Vmoon;
+            Moon.localPosition = Vmoon;
         }
         else
         {
             buildingLight.SetFloat("_isEnabled", 0f);
             Vmoon.x = -500;
             Vmoon.y = -100;
-            Sun.transform.localPosition = Vmoon;
+            Sun.localPosition = Vmoon;
             skya = Random.Range(0.100f, 0.22f);
             stara = Random.Range(0.1f,0.2f);
             cSky.a = skya;

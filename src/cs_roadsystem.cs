@@ -107,13 +107,13 @@ public class cs_roadsystem : MonoBehaviour
         }
 
         Ambient = UnityEngine.Random.Range(0, 3);
-        BackGround = GameObject.Find("BackGround").gameObject;
+        BackGround = GameObject.Find("BackGround");
         BGmat = BackGround.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial;
         rand = new Random();
-        parent_road = gameObject.transform.Find("Roads");
+        parent_road = transform.Find("Roads");
         trafficcount = 0;
         traffics = Resources.LoadAll("Traffic");
-        parent_traffic = gameObject.transform.Find("Traffic");
+        parent_traffic = transform.Find("Traffic");
         trafficDirection = new Transform[2] { parent_traffic.Find("Back"), parent_traffic.Find("Forward") };
        
         trafficPositionBack = new Transform[GameObject.Find("PointLeft").transform.childCount];
@@ -137,7 +137,7 @@ public class cs_roadsystem : MonoBehaviour
         // Uses the second-to-last block, so at least two blocks must exist; RoadAddBack plus
         // road_maxcount adds give road_maxcount + 1.
         maxz = roads[roads.Count - 2].transform.position.z;
-        parent_traffic.transform.localPosition = new Vector3(0, 0.4f, maxz - 60);
+        parent_traffic.localPosition = new Vector3(0, 0.4f, maxz - 60);
 
         isChangeBG = true;
     }
@@ -533,7 +533,6 @@ public class cs_roadsystem : MonoBehaviour
 
 
         PhotonNetwork.InstantiateSceneObject("Traffic/" + traffics[UnityEngine.Random.Range(0, traffics.Length)].name, direction == 0 ? trafficPositionBack[position].position : trafficPositionForward[position].position, Quaternion.Euler(0, 180 * (1 - direction), 0), 0, new object[] { distance, UnityEngine.Random.Range(27f, 29f), "" + trafficDirection[direction].parent.name + "/" + trafficDirection[direction].name, !(direction == 0) });
-        return;
     }
 
     /// <summary>

@@ -76,13 +76,13 @@ public class cs_weathersystem : MonoBehaviour {
         {
             Vmoon.x = (DayTime - range01) * koefleft;
             Vmoon.y = 210 - Vmoon.x * Vmoon.x / 1000;
-            Moon.transform.localPosition = Vmoon;
+            Moon.localPosition = Vmoon;
         }
         else if (DayTime < range11)
         {
             Vmoon.x = DayTime * koefright;
             Vmoon.y = 210 - Vmoon.x * Vmoon.x / 1000;
-            Moon.transform.localPosition = Vmoon;
+            Moon.localPosition = Vmoon;
         }
         // Lighting is refreshed only every 20 frames.
         if (Time.frameCount % 20 == 0)

@@ -37,7 +37,7 @@ public class mCarTraffic : Photon.MonoBehaviour
 
         cs_ts.Speed = (float)photonView.instantiationData[1];
         cs_ts.NormSpeed = cs_ts.Speed;
-        tr.SetParent(GameObject.Find(string.Empty + (string)photonView.instantiationData[2]).transform);
+        tr.SetParent(GameObject.Find((string)photonView.instantiationData[2]).transform);
         cs_ts.pos_Forward = (bool)photonView.instantiationData[3];
         GetComponent<ColliderGS>().SetCenterZ();
 
