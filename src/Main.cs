@@ -14,7 +14,7 @@ public class Main : MonoBehaviour
     public GameObject countdown;
     public GameObject background;
     [SerializeField] GameObject hintObject;
-    public static float fixedDelta;
+    public static float deltaTime;
 
     private void Awake()
     {
@@ -96,7 +96,7 @@ public class Main : MonoBehaviour
     void Update()
     {
         // Keeps the frame's delta time in a static field so other code can read it.
-        fixedDelta = Time.deltaTime;
+        deltaTime = Time.deltaTime;
     }
 
     void LoadLevel()

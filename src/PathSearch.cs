@@ -35,7 +35,7 @@ public class PathSearch : MonoBehaviour
     float axis;
 
     int deltaPositionCount = 1;
-    float temp;
+    float followSpeed;
     int iterSumSpeed = 0;
 
     Vertex nextVertex;
@@ -101,15 +101,15 @@ public class PathSearch : MonoBehaviour
                         // Follows the player's speed as it was a ring buffer of 25 physics steps
                         // ago, scaled down the further ahead this car is.
                         if (currentSpeed < sumSpeed[iterSumSpeed] * (1f - (fixedPosition.z - 20f) * 0.1f))
-                            temp = Mathf.Lerp(currentSpeed, sumSpeed[iterSumSpeed] * (1f - (fixedPosition.z - 20f) * 0.1f), (accelerationForce * (1 + Mathf.Abs(fixedPosition.z) * 0.002f)));
-                        else temp = Mathf.Lerp(currentSpeed, sumSpeed[iterSumSpeed] * (1f - (fixedPosition.z - 20f) * 0.1f), (accelerationForce * (1 + Mathf.Abs(fixedPosition.z) * 1f)));
+                            followSpeed = Mathf.Lerp(currentSpeed, sumSpeed[iterSumSpeed] * (1f - (fixedPosition.z - 20f) * 0.1f), (accelerationForce * (1 + Mathf.Abs(fixedPosition.z) * 0.002f)));
+                        else followSpeed = Mathf.Lerp(currentSpeed, sumSpeed[iterSumSpeed] * (1f - (fixedPosition.z - 20f) * 0.1f), (accelerationForce * (1 + Mathf.Abs(fixedPosition.z) * 1f)));
 
                         // Takes the slower of player-matching and path-speed, but never brakes
                         // faster than one brakeForce step towards 10.
-                        if (temp < tempDeltaSpeed)
+                        if (followSpeed < tempDeltaSpeed)
                         {
-                            if (temp > Mathf.Lerp(currentSpeed, 10, brakeForce))
-                                currentSpeed = temp;
+                            if (followSpeed > Mathf.Lerp(currentSpeed, 10, brakeForce))
+                                currentSpeed = followSpeed;
                             else currentSpeed = Mathf.Lerp(currentSpeed, 10, brakeForce);
                         }
                         else
