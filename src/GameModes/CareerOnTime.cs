@@ -123,7 +123,7 @@ namespace GameModes
             // Each checkpoint reached adds a full leg's time.
             AddTime(timerToCheckPoint);
 
-            if (indexNextCheckPoint >= 4)
+            if (indexNextCheckPoint >= checkPoint.Length)
                 Finish();
         }
 
