@@ -220,7 +220,7 @@ public class PhotonManagerLobby : Photon.MonoBehaviour
     {
         if (PhotonNetwork.isMasterClient)
         {
-            if (PhotonNetwork.room.CustomProperties["m"].ToString() != "FREE")
+            if (PhotonNetwork.room.CustomProperties["m"].ToString() != GetStringMode(MultiplayerMode.FREE))
             {
                 PhotonNetwork.room.IsOpen = false;
                 PhotonNetwork.room.IsVisible = false;

@@ -164,7 +164,7 @@ public class cs_Lobby : Photon.MonoBehaviour
             {
                 if(i < users.Count)
                 {
-                    Transform user = Instantiate(prefab_user, Users[i].transform).transform;
+                    Transform user = Instantiate(prefab_user, Users[i]).transform;
                     cs_LobbyInfo info = user.GetComponent<cs_LobbyInfo>();
                     if(users[i].avatar == null)
                     {
@@ -190,7 +190,7 @@ public class cs_Lobby : Photon.MonoBehaviour
                     info.Name.text = users[i].nickName;
                     var carSettings = GetComponent<CarManager>().carSettings;
                     int idCar = users[i].idCar;
-                    if (idCar >= 0 && idCar < carSettings.Count())
+                    if (idCar >= 0 && idCar < carSettings.Count)
                     {
                         info.Car.sprite = carSettings[idCar].sprite;
                     }
@@ -198,7 +198,7 @@ public class cs_Lobby : Photon.MonoBehaviour
                 }
                 else
                 {
-                    Transform user = Instantiate(prefab_invite, Users[i].transform).transform;
+                    Transform user = Instantiate(prefab_invite, Users[i]).transform;
                     user.GetComponent<Button>().onClick.AddListener(() => {
                         GameObject.Find("Sounds").GetComponent<cs_Sound>().sound_click();
                         OpenIviteFriends();
@@ -207,7 +207,7 @@ public class cs_Lobby : Photon.MonoBehaviour
             }
             else
             {
-                Transform user = Instantiate(prefab_none, Users[i].transform).transform;
+                Transform user = Instantiate(prefab_none, Users[i]).transform;
             }
         }
         UpdateFriendList();
@@ -263,7 +263,7 @@ public class cs_Lobby : Photon.MonoBehaviour
 
         LoadInfoPlayers();
 
-        if((int)PhotonManagerLobby.GetMode(cp["m"].ToString()) == 0)
+        if(PhotonManagerLobby.GetMode(cp["m"].ToString()) == MultiplayerMode.FREE)
         {
             managerLobby.LoadScene("scene_Game");
         }
