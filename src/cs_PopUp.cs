@@ -45,7 +45,7 @@ public class cs_PopUp : MonoBehaviour
         {
             button = Lang.Get("popup_ok");
         }
-        UnityEngine.Object.FindObjectOfType<cs_PopUp>().Private_Show(title, message, button);
+        FindObjectOfType<cs_PopUp>().Private_Show(title, message, button);
     }
 
     public static void Show(MethodPopUp method, string title, string message, string left = "", string right = "")
@@ -58,7 +58,7 @@ public class cs_PopUp : MonoBehaviour
         {
             right = Lang.Get("popup_yes");
         }
-        UnityEngine.Object.FindObjectOfType<cs_PopUp>().Private_Show(method, title, message, left, right);
+        FindObjectOfType<cs_PopUp>().Private_Show(method, title, message, left, right);
     }
 
     public static void Show_Input(MethodPopUp method, int lenght, string title, string placeholder = "", string message = "", string left = "", string right = "", int minlenght = 0)
@@ -71,12 +71,12 @@ public class cs_PopUp : MonoBehaviour
         {
             right = Lang.Get("popup_yes");
         }
-        UnityEngine.Object.FindObjectOfType<cs_PopUp>().Private_Show_Input(method, lenght, title, placeholder, message, left, right, minlenght);
+        FindObjectOfType<cs_PopUp>().Private_Show_Input(method, lenght, title, placeholder, message, left, right, minlenght);
     }
 
     public static void Hide()
     {
-        UnityEngine.Object.FindObjectOfType<cs_PopUp>().Private_Hide();
+        FindObjectOfType<cs_PopUp>().Private_Hide();
     }
 
     public void Private_Show_Input(MethodPopUp method, int lenght, string title, string placeholder = "", string message = "", string left = "", string right = "", int minlenght = 0)

@@ -96,7 +96,7 @@ public class cs_player : MonoBehaviour
 
 	public void EnterNickName()
 	{
-		string inputText = UnityEngine.Object.FindObjectOfType<cs_PopUp>().InputText;
+		string inputText = FindObjectOfType<cs_PopUp>().InputText;
 		// StopCoroutine by name does not stop coroutines started with an IEnumerator, so an
 		// earlier nickname request can still finish.
 		StopCoroutine("ChangeNickName");
@@ -352,7 +352,7 @@ public class cs_player : MonoBehaviour
 	/// </summary>
 	public void EnterBonusCode()
 	{
-		string code = UnityEngine.Object.FindObjectOfType<cs_PopUp>().InputText.ToUpper();
+		string code = FindObjectOfType<cs_PopUp>().InputText.ToUpper();
 		if (code.Length == 4)
 		{
 			print(">>" + PlayerPrefs.GetString("_hidecoup"));
@@ -423,7 +423,7 @@ public class cs_player : MonoBehaviour
 
 	public void OpenFriendInventory()
 	{
-		cs_Inventory inventory = UnityEngine.Object.FindObjectOfType<cs_Inventory>();
+		cs_Inventory inventory = FindObjectOfType<cs_Inventory>();
 		// Throws FormatException unless the stored id is numeric, including the "nullid"
 		// placeholder.
 		inventory.inventorySet.id = int.Parse(UserIDbase);
