@@ -26,7 +26,7 @@ public class cs_cameramenu : MonoBehaviour
         XX = Input.acceleration.y;
         YY = Input.acceleration.x;
         vector.x = Mathf.Lerp(vector.x, (XX + 0.5f) * Sensitivity, Time.deltaTime);
-        vector.y = Mathf.Lerp(vector.y, -YY * Sensitivity, Time.deltaTime); ;
+        vector.y = Mathf.Lerp(vector.y, -YY * Sensitivity, Time.deltaTime);
         transform.eulerAngles = vector;
     }
 }

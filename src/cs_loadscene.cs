@@ -14,7 +14,7 @@ public class cs_loadscene : MonoBehaviour
 
     AsyncOperation asyncLoad;
     bool isDone;
-    Color col1 = Color.white;
+    Color backgroundColor = Color.white;
 
     float delta;
 
@@ -45,8 +45,8 @@ public class cs_loadscene : MonoBehaviour
     {
         delta += Time.deltaTime;
         // Brightness swings between 0.72 and 1.0.
-        col1.b = col1.g = col1.r = 0.86f + 0.14f * Mathf.Sin(delta);
-        BackGround.color = col1;
+        backgroundColor.b = backgroundColor.g = backgroundColor.r = 0.86f + 0.14f * Mathf.Sin(delta);
+        BackGround.color = backgroundColor;
 
         // Unity stops an async load at progress 0.9 while allowSceneActivation is false, so this
         // marks "ready, waiting for activation"; isDone makes the ad and text change run once per

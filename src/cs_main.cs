@@ -151,7 +151,7 @@ public CarManager Manager;
 						// The new car takes over the old car's out-of-view position so it slides
 						// in from the same place.
 						transform.GetChild(SelectCar).localPosition = GOCar.transform.localPosition;
-						GOCar = gameObject.transform.GetChild(SelectCar).gameObject;
+						GOCar = transform.GetChild(SelectCar).gameObject;
 						GOCar.SetActive(true);
 						UpdateCar();
 					}

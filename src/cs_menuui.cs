@@ -126,12 +126,12 @@ public class cs_menuui : MonoBehaviour
         sliderMaxSpeed = GameObject.Find("progress_0_tuning").transform;
         sliderMaxAcceleration = GameObject.Find("progress_1_tuning").transform;
         sliderMaxControl = GameObject.Find("progress_2_tuning").transform;
-        slMaxSpeed = (sliderMaxSpeed.GetChild(1)).GetComponent<Image>();
-        slMaxSpeedNext = (sliderMaxSpeed.GetChild(0)).GetComponent<Image>();
-        slMaxControl = (sliderMaxControl.GetChild(1)).GetComponent<Image>();
-        slMaxControlNext = (sliderMaxControl.GetChild(0)).GetComponent<Image>();
-        slMaxAcceleration = (sliderMaxAcceleration.GetChild(1)).GetComponent<Image>();
-        slMaxAccelerationNext = (sliderMaxAcceleration.GetChild(0)).GetComponent<Image>();
+        slMaxSpeed = sliderMaxSpeed.GetChild(1).GetComponent<Image>();
+        slMaxSpeedNext = sliderMaxSpeed.GetChild(0).GetComponent<Image>();
+        slMaxControl = sliderMaxControl.GetChild(1).GetComponent<Image>();
+        slMaxControlNext = sliderMaxControl.GetChild(0).GetComponent<Image>();
+        slMaxAcceleration = sliderMaxAcceleration.GetChild(1).GetComponent<Image>();
+        slMaxAccelerationNext = sliderMaxAcceleration.GetChild(0).GetComponent<Image>();
         slmainspeed = GameObject.Find("0_progress_null").GetComponent<Image>();
         slmainacceleration = GameObject.Find("1_progress_null").GetComponent<Image>();
         slmaincontrol = GameObject.Find("2_progress_null").GetComponent<Image>();
@@ -1037,7 +1037,7 @@ public class cs_menuui : MonoBehaviour
         {
             // The repaint price scales with the metallic value. For example, metallic 0.5 on a
             // 10,000 car gives 1.5 × 10,000 × 0.2 = 3,000, rounded up to hundreds.
-            COST = (int)(((MetalicSlider.value + 1) * Manager.carSettings[IndexCar].cost * 0.2f));
+            COST = (int)((MetalicSlider.value + 1) * Manager.carSettings[IndexCar].cost * 0.2f);
             COST = Mathf.CeilToInt(COST / 100f) * 100;
         }
         UpdateCost();
