@@ -27,7 +27,7 @@ public class SelectCars : MonoBehaviour
             go_Lock = _go_Lock;
             center = _center;
             obj = center.GetChild(0);
-            obj.transform.localPosition = Vector3.back * radius;
+            obj.localPosition = Vector3.back * radius;
         }
 
         public void Lock(bool isLock)
