@@ -217,8 +217,7 @@ public class PrefsJSON {
 
     private static string GetData()
     {
-        string _data = PlayerPrefs.GetString("data");
-        return _data;
+        return PlayerPrefs.GetString("data");
     }
 
     /// <summary>

@@ -30,11 +30,11 @@ public class cs_bonuseveryday : MonoBehaviour
                 script.ui_changeposition("pivot_Window");
                 script.ui_openUI("UI_EveryDayBonus");
                 Transform childButton = GameObject.Find("EveryDayBonusItems").transform;
-                for (int ij = 0; ij < 5; ij++)
+                for (int i = 0; i < 5; i++)
                 {
-                    childButton.GetChild(ij).Find("Bonus").GetComponent<Text>().text = Bonus[ij].ToString("### ### ###");
-                    if (BonusPosition >= ij)
-                        childButton.GetChild(ij).GetComponent<Image>().color = cs_main.hexToColor("00FF76FF");
+                    childButton.GetChild(i).Find("Bonus").GetComponent<Text>().text = Bonus[i].ToString("### ### ###");
+                    if (BonusPosition >= i)
+                        childButton.GetChild(i).GetComponent<Image>().color = cs_main.hexToColor("00FF76FF");
                 }
             }
         }
