@@ -88,7 +88,7 @@ public class MapLine : MonoBehaviour
         carsLine[colorIndex] = new CarLine(carLineObject, photonCarID, ScreenWidth, nickNameObject, toFinish.distanceToFinish);
     }
 
-    public void RemotePlayer(int _photonCarID)
+    public void RemovePlayer(int _photonCarID)
     {
         for (int i = 0; i < carsLine.Length; i++)
         {
@@ -152,7 +152,7 @@ public class MapLine : MonoBehaviour
                 distance -= PhotonManagerGame.distanceCycle;
 
             distance = (distance / PhotonManagerGame.distanceCycle) * ScreenWidth;
-            carLine.transform.localPosition = new Vector3(distance, -8, 0);
+            carLine.localPosition = new Vector3(distance, -8, 0);
         }
 
         public void Remove()

@@ -24,7 +24,7 @@ public class mCarController2 : Photon.MonoBehaviour
     public int idCar;
     private void Awake()
     {
-        tr = this.transform;
+        tr = transform;
         if (!isMe)
         {
             defaultRotate = exterier.localEulerAngles;
@@ -111,8 +111,7 @@ public class mCarController2 : Photon.MonoBehaviour
                     targetPosition -= PhotonManagerGame.distanceCycle;
                 }
                 
-                float newPositionZ = Mathf.Lerp(fixedPosition.z, targetPosition - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
-                fixedPosition.z = newPositionZ;
+                fixedPosition.z = Mathf.Lerp(fixedPosition.z, targetPosition - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
             
                 deltaPositionCount++;
                 if (Mathf.Abs(fixedPosition.z - targetPosition) > 500)
@@ -126,8 +125,7 @@ public class mCarController2 : Photon.MonoBehaviour
             {
                 if (isCanGo)
                 {
-                    float newPositionZ = Mathf.Lerp(fixedPosition.z, PhotonManagerGame.center.position.z + newDistance - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
-                    fixedPosition.z = newPositionZ;
+                    fixedPosition.z = Mathf.Lerp(fixedPosition.z, PhotonManagerGame.center.position.z + newDistance - (Main.car.velocity + velocity) * Time.fixedDeltaTime, Mathf.Abs(oldVelocity - velocity) * 0.04f + 0.03f);
                 }
 
                 deltaPositionCount++;
@@ -208,7 +206,7 @@ public class mCarController2 : Photon.MonoBehaviour
             MapLine mapLine;
             if (mapLine = FindObjectOfType<MapLine>())
             {
-                mapLine.RemotePlayer(photonView.viewID);
+                mapLine.RemovePlayer(photonView.viewID);
             }
         }
     }
