@@ -88,7 +88,7 @@ public class cs_PopUp : MonoBehaviour
         isShow = true;
         GetComponent<CanvasGroup>().alpha = 1f;
         GetComponent<CanvasGroup>().blocksRaycasts = true;
-        ui_butright.transform.parent.gameObject.SetActive(value: true);
+        ui_butright.transform.parent.gameObject.SetActive(true);
         totalMethod = method;
         ui_title.text = title;
         minl = minlenght;
@@ -99,8 +99,8 @@ public class cs_PopUp : MonoBehaviour
         ui_input.characterLimit = lenght;
         ui_butleft.text = left;
         ui_butright.text = right;
-        go_Input.SetActive(value: true);
-        ui_message.gameObject.SetActive(value: false);
+        go_Input.SetActive(true);
+        ui_message.gameObject.SetActive(false);
     }
 
     public void Private_Show(string title, string message, string button = "")
@@ -114,9 +114,9 @@ public class cs_PopUp : MonoBehaviour
         ui_butleft.text = button;
         // One-button form hides the right button, so the callback stored by an earlier dialog
         // cannot be triggered.
-        ui_butright.transform.parent.gameObject.SetActive(value: false);
-        go_Input.SetActive(value: false);
-        ui_message.gameObject.SetActive(value: true);
+        ui_butright.transform.parent.gameObject.SetActive(false);
+        go_Input.SetActive(false);
+        ui_message.gameObject.SetActive(true);
     }
 
     public void Private_Show(MethodPopUp method, string title, string message, string left = "", string right = "")
@@ -125,14 +125,14 @@ public class cs_PopUp : MonoBehaviour
         isInput = false;
         GetComponent<CanvasGroup>().alpha = 1f;
         GetComponent<CanvasGroup>().blocksRaycasts = true;
-        ui_butright.transform.parent.gameObject.SetActive(value: true);
+        ui_butright.transform.parent.gameObject.SetActive(true);
         totalMethod = method;
         ui_title.text = title;
         ui_message.text = message;
         ui_butleft.text = left;
         ui_butright.text = right;
-        go_Input.SetActive(value: false);
-        ui_message.gameObject.SetActive(value: true);
+        go_Input.SetActive(false);
+        ui_message.gameObject.SetActive(true);
     }
 
     public void Private_Hide()

@@ -151,16 +151,16 @@ public class cs_TopList : MonoBehaviour
         }
         else
         {
-            int secH = time / 3600;
+            int hours = time / 3600;
             // Example: 5000 s gives 1 h 23 m.
-            int secM = (time % 3600) / 60;
-            if (secH != 0)
+            int minutes = (time % 3600) / 60;
+            if (hours != 0)
             {
-                timeString = Lang.Get("top_hm", "" + secH, "" + secM);
+                timeString = Lang.Get("top_hm", "" + hours, "" + minutes);
             }
             else
             {
-                timeString = Lang.Get("top_m", "" + secM);
+                timeString = Lang.Get("top_m", "" + minutes);
             }
             timeText.text = Lang.Get("top_finish") + Environment.NewLine + "<color=#ff0000>" + timeString + "</color>";
         }

@@ -294,7 +294,7 @@ public class cs_player : MonoBehaviour
 				// Sprite rect assumes exactly 128x128, which this resize guarantees.
 				texture = TextureScale.Resize(texture, 128, 128);
 				Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f));
-				HeaderProfileAvatar.sprite = (ProfileAvatar.sprite = sprite);
+				HeaderProfileAvatar.sprite = ProfileAvatar.sprite = sprite;
 				PhotonManagerLobby.usersList[0].avatar = sprite;
 				string str = TextureScale.Texture2DToBase64(texture);
 				WWWForm form = new WWWForm();
@@ -321,7 +321,7 @@ public class cs_player : MonoBehaviour
 						// leaves the current avatar.
 						Texture2D texture = TextureScale.Base64ToTexture2D(www_loadavatar.text);
 						Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f));
-						HeaderProfileAvatar.sprite = (ProfileAvatar.sprite = sprite);
+						HeaderProfileAvatar.sprite = ProfileAvatar.sprite = sprite;
 						PhotonManagerLobby.usersList[0].avatar = sprite;
 					}
 					catch
