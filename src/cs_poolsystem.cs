@@ -28,7 +28,7 @@ public class cs_PoolSystem : MonoBehaviour
         objects = new PoolObject[transform.childCount];
         // Every child is hidden in the loop below, which decrements the count, so it ends at 0 and
         // "count == length" means all shown.
-        PoolLenght = (PoolItemsCount = objects.Length);
+        PoolLenght = PoolItemsCount = objects.Length;
         for (int i = 0; i < objects.Length; i++)
         {
             objects[i].go = transform.GetChild(i).gameObject;
