@@ -195,8 +195,6 @@ public class cs_TopList : MonoBehaviour
 
     IEnumerator LoadingAvatars()
     {
-
-        Texture2D texture = new Texture2D(128, 128);
         for (int i = 0; i < parentItems.childCount; i++)
         {
             var item = parentItems.GetChild(i);
@@ -216,7 +214,7 @@ public class cs_TopList : MonoBehaviour
                     {
                         try
                         {
-                            texture = TextureScale.Base64ToTexture2D(query.text);
+                            Texture2D texture = TextureScale.Base64ToTexture2D(query.text);
                             info.avatar = Sprite.Create(texture, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
 
                         }
